@@ -1,0 +1,36 @@
+namespace LanraVel.Client.Common.Views.UserProfile;
+
+using LanraVel.Client.Common.ViewModels;
+using LanraVel.Client.Common.ViewModels.UserProfil;
+using LanraVel.Common;
+using LanraVel.Common.DataContracts;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class UnitAdminPage : ContentPage
+    {
+        public UnitAdminViewModel ViewModel { get; private set; }
+        public UnitAdminPage()
+        {
+            InitializeComponent();
+            ViewModel = CrossViewModelLocator.Instance.UnitAdminViewModel;
+            BindingContext = ViewModel;
+        }
+
+        protected override async void OnAppearing()
+        {
+            base.OnAppearing();
+            // async void: an exception from InitAsync is not observed by a caller. Runs on every
+            // appearance, so initialisation repeats.
+            await ViewModel.InitAsync();
+        }
+        private void ServerUrlPickerSelectedIndexChanged(object sender, System.EventArgs e)
+        {
+            // SelectedItem is null when nothing is picked; the indexer then receives a null key,
+            // which a Dictionary rejects. The picker binding is OneTime, so this handler is the
+            // only path back to the view model.
+            ViewModel.SelectedEnvironment = Constants.Environments[ServerUrlPicker.SelectedItem?.ToString()];
+        }
+    }

@@ -1,0 +1,9 @@
+namespace LanraVel.Common.Model.Enums
+{
+    public enum GridUnit
+    {
+        Pixels,
+        Stars,
+        Auto
+    }
+}

@@ -1,0 +1,18 @@
+namespace LanraVel.Common.Model.Enums
+{
+    public enum ListSourceType
+    {
+        // Static, from database
+        Static = 0,
+
+        WassernetzUri = 1,
+
+        // School subject - sub-subject for example
+        Hierachical = 10,
+
+        External = 20,
+        UserGroup = 30,
+        User = 31,
+        Wfs = 32
+    }
+}

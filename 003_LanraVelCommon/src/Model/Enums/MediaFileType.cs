@@ -1,0 +1,18 @@
+using System;
+namespace LanraVel.Common.Model.Enums
+{
+    public enum MediaFileType
+    {
+        None = 0,
+        Picture = 1,
+        Voice = 2,
+        Signature = 3,
+        [Obsolete("Use Pdf instead. For retrocompatibility")]
+        Document = 4,
+        /// <summary>
+        /// Document and Pdf share the value 4, so a stored 4 reads as either name.
+        /// </summary>
+        Pdf = 4,
+        Skizze = 5
+    }
+}
