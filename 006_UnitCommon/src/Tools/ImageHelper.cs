@@ -2,7 +2,6 @@ using ImageMagick;
 using SkiaSharp;
 using System;
 using System.IO;
-using System.Linq;
 
 namespace Unit.Common.Tools
 {
@@ -28,7 +27,7 @@ namespace Unit.Common.Tools
             try
             {
                 var magickImage = new MagickImage(imagePath);
-                return magickImage.Quality;
+                return (int)magickImage.Quality;
             }
             catch
             {

@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using Unit.Common.Model.Map.Shapes;
 using Unit.Common.Tools.Map.Coordinates;
 
 namespace Unit.Common.Tools.Map

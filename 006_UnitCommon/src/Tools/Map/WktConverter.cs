@@ -5,7 +5,6 @@ using Geo;
 using Geo.Abstractions.Interfaces;
 using Geo.Geometries;
 using Geo.IO.Wkt;
-using Unit.Common.Model.Map.MapElements;
 using Unit.Common.Model.Map.Shapes;
 
 namespace Unit.Common.Tools.Map

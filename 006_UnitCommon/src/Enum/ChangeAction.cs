@@ -1,0 +1,9 @@
+namespace Unit.Common.Enum
+{
+    public enum ChangeAction
+    {
+        Add,
+        Update,
+        Delete
+    }
+}
