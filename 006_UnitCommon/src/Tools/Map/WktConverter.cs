@@ -129,7 +129,7 @@ namespace Unit.Common.Tools.Map
 					{
 					var polygonItem = (Polygon)geom;
 					List<UnitPoint> points = new List<UnitPoint>();
-					foreach (var point in  polygonItem.Shell.Coordinates)
+					foreach (var point in polygonItem.Shell.Coordinates.Take(polygonItem.Shell.Coordinates.Count - 1))
 					{
 						points.Add(new UnitPoint(point.Longitude, point.Latitude));
 					}
@@ -147,7 +147,7 @@ namespace Unit.Common.Tools.Map
 						{
 					var polygonItem = (Polygon)geom;
 					List<UnitPoint> points = new List<UnitPoint>();
-					foreach (var point in polygonItem.Shell.Coordinates)
+					foreach (var point in polygonItem.Shell.Coordinates.Take(polygonItem.Shell.Coordinates.Count - 1))
 					{
 						points.Add(new UnitPoint(point.Longitude, point.Latitude));
 					}

@@ -185,7 +185,8 @@ namespace Unit.Common.Tools.Map
             var p2 = new NetTopologySuite.Geometries.Coordinate(segment.Point2.Latitude, segment.Point2.Longitude);
 
             var p3 = new NetTopologySuite.Geometries.LineSegment(p1, p2).ClosestPoint(p);
-            return Coordinates.MapCoordinatesHelper.GetKmDistanceFromWgs84(new Model.Map.Shapes.UnitPoint(p.X, p.Y), new Model.Map.Shapes.UnitPoint(p3.X, p3.Y)) * 1000;
+            // These coordinates hold the latitude in X, so Y goes back in as the longitude.
+            return Coordinates.MapCoordinatesHelper.GetKmDistanceFromWgs84(new Model.Map.Shapes.UnitPoint(p.Y, p.X), new Model.Map.Shapes.UnitPoint(p3.Y, p3.X)) * 1000;
         }
 
         /// <summary>

@@ -214,7 +214,7 @@ namespace Unit.Common.Tools.Map.Coordinates
                 total += 2 * Math.Atan2(t * Math.Sin(deltaLongitude), 1 + t * Math.Cos(deltaLongitude));
                 previous = current;
             }
-            return -total * EarthRadiusKm * EarthRadiusKm;
+            return total * EarthRadiusKm * EarthRadiusKm;
         }
 
         private static double Deg2Rad(double deg)
