@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Unit.Common.Model.Map.MapElements;
 using Unit.Common.Model.Map;
 using Unit.Common.Services.Interfaces;
-using Xamarin.Forms.Maps;
 using System;
 
 namespace Unit.Common.Services

@@ -70,9 +70,13 @@ namespace Unit.Client.Common.Map
             }
         }
 
+        /// <summary>
+        /// A multi-polygon is drawn one polygon at a time, so MultiPoly is handled as
+        /// DrawingPolygon here.
+        /// </summary>
         public MapInteractionMode InteractionMode
         {
-            get => _crossMap.InteractionMode;
+            get => _crossMap.InteractionMode == MapInteractionMode.MultiPoly ? MapInteractionMode.DrawingPolygon : _crossMap.InteractionMode;
             set => _crossMap.InteractionMode = value;
         }
 
@@ -264,6 +268,7 @@ namespace Unit.Client.Common.Map
             {
                 MapInteractionMode.DrawingPolyline => new UnitPolyline(),
                 MapInteractionMode.DrawingPolygon => new UnitPolyline(),
+                MapInteractionMode.MultiPoly => new UnitPolyline(),
                 _ => null
             };
         }
