@@ -679,8 +679,8 @@ namespace LanraVel.Common.Model.FormData
                 // own setting.
                 if (Values != null)
                 {
-                    foreach (ListItemValueModel field in Values)
-                        field.TrackChanges = value;
+                    foreach (ListItemValueModel @field in Values)
+                        @field.TrackChanges = value;
                 }
             }
         }

@@ -1,4 +1,3 @@
-using LanraVel.Common.Framework.Tools;
 using LanraVel.Common.Model.Enums;
 using LanraVel.Common.Model.FormData.Metadata;
 using LanraVel.Common.Model.FormDefinition;
@@ -40,22 +39,22 @@ namespace LanraVel.Common.Model.FormData
 
         public static string MediaDirectoryPath { get; set; }
 
-        [JsonIgnore]
+        [System.Text.Json.Serialization.JsonIgnore]
         [Newtonsoft.Json.JsonIgnore]
         public override bool EnablePropertyChanged { get; set; }
 
         public Guid FormDefinitionId { get; set; }
 
-        [JsonIgnore]
+        [System.Text.Json.Serialization.JsonIgnore]
         [Newtonsoft.Json.JsonIgnore]
         public FormDefinitionModel FormDefinition { get; set; }
         public event EventHandler UsageDisposed;
 
-        [JsonIgnore]
+        [System.Text.Json.Serialization.JsonIgnore]
         [Newtonsoft.Json.JsonIgnore]
         public bool IsUsagePrepared { get; set; }
 
-        [JsonIgnore]
+        [System.Text.Json.Serialization.JsonIgnore]
         [Newtonsoft.Json.JsonIgnore]
         public bool IsFormulaInitialized { get; set; }
         public string Number { get; set; }
@@ -146,7 +145,7 @@ namespace LanraVel.Common.Model.FormData
 
         public List<SelvedexObjectFieldHistoryModel> History { get; set; } = new List<SelvedexObjectFieldHistoryModel>();
 
-        [JsonIgnore]
+        [System.Text.Json.Serialization.JsonIgnore]
         [Newtonsoft.Json.JsonIgnore]
         public override bool HasChanged
         {
