@@ -41,4 +41,17 @@ namespace LanraVel.Common.Model.Common
             return JsonHelper.DeserializeObjectOrDefault<T>(ResultJson, out ex);
         }
     }
+
+    /// <summary>
+    /// Success reply that carries the serialized payload and its type.
+    /// </summary>
+    public class ApiResponse<T> : ApiResponse
+    {
+        public ApiResponse(T tObj)
+        {
+            ResultJson = JsonSerializer.Serialize(tObj);
+            ResultType = typeof(T);
+            Succeed = true;
+        }
+    }
 }
