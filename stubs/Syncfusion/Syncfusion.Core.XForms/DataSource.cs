@@ -1,0 +1,16 @@
+// Stands in for Syncfusion's DataSource namespaces: 001 imports Syncfusion.DataSource and
+// Syncfusion.DataSource.Extensions but uses nothing from them, so each holds only an internal
+// placeholder that shadows no name (no extension methods that could hide LINQ).
+namespace Syncfusion.DataSource
+{
+    internal static class DataSourcePlaceholder
+    {
+    }
+}
+
+namespace Syncfusion.DataSource.Extensions
+{
+    internal static class DataSourceExtensionsPlaceholder
+    {
+    }
+}
