@@ -20,19 +20,6 @@ namespace Xamarin.Forms.Maps
         public double LongitudeDegrees { get; }
 
         /// <summary>
-        /// Half the shorter side of the span.
-        /// </summary>
-        public Distance Radius
-        {
-            get
-            {
-                double height = LatitudeDegrees * MetersPerLatitudeDegree;
-                double width = LongitudeDegrees * MetersPerLatitudeDegree * Math.Cos(Center.Latitude * Math.PI / 180);
-                return Distance.FromMeters(Math.Min(height, width) / 2);
-            }
-        }
-
-        /// <summary>
         /// A span reaching the radius from the centre in each of the four directions.
         /// </summary>
         public static MapSpan FromCenterAndRadius(Position center, Distance radius)
