@@ -53,7 +53,7 @@ namespace LanraVel.Client.Common.Repositories
             #endregion
 
             #region GET OBJECT SUMMARIES IN LIST VIEW
-            public async Task<List<SelvedexObjectSummary>> GetObjectSummaries(string containFilter, List<Guid> formsFilter, OrderBy orderBy, UnitPoint position)
+            public async Task<List<SelvedexObjectSummary>> GetObjectSummaries(string containFilter, List<Guid> formsFilter, OrderBy orderBy, UnitPoint position = null)
             {
                 return await GetSummaries(position, orderBy, containFilter, false, false, formsFilter);
             }
@@ -168,6 +168,9 @@ namespace LanraVel.Client.Common.Repositories
                             break;
                         case OrderBy.CreateDate:
                             orderByStr = "ORDER BY CreateDateOffset DESC, Number DESC";
+                            break;
+                        case OrderBy.Title:
+                            orderByStr = "ORDER BY Name ASC";
                             break;
                         default:
                             // Any other value leaves the order to SQLite.

@@ -150,7 +150,7 @@ namespace LanraVel.Client.Common.Services
             return DeviceDisplay.MainDisplayInfo.Density;
         }
         
-        public User.DeviceInfo GetDeviceInfo()
+        public LanraVel.Common.Model.User.DeviceInfo GetDeviceInfo()
         {
             var dd = DeviceDisplay.MainDisplayInfo;
 
@@ -164,7 +164,7 @@ namespace LanraVel.Client.Common.Services
 
             
             
-            var deviceInfo = new User.DeviceInfo
+            var deviceInfo = new LanraVel.Common.Model.User.DeviceInfo
                              {
                                  DeviceUid       = GetDeviceUniqueIdentifier(), 
                                  UserAppBuild    = GetApplicationVersion(),

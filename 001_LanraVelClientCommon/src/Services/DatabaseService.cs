@@ -5,7 +5,6 @@ using LanraVel.Client.Common.Services.Interfaces;
 using LanraVel.Common;
 using LanraVel.Common.Framework;
 using LanraVel.Common.Framework.Manager;
-using LanraVel.Common.Model.ObservationApp;
 using SQLite;
 using System;
 using System.Collections.Generic;

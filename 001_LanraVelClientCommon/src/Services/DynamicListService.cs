@@ -1,12 +1,9 @@
 using LanraVel.Common.WebApi;
 using LanraVel.Client.Common.Services.Interfaces;
 using LanraVel.Client.Common.Tools.Helpers;
-using LanraVel.Client.Common.Services.RestObjects;
-using LanraVel.Client.Common.Services.RestObjects.ListObjects;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
-using Unit.Client.Common.Tools.Services;
 using LanraVel.Common.Framework.Manager;
 using LanraVel.Client.Common.Services.RestObjects.Waessernetz;
 using LanraVel.Common.Model.FormDefinition.List;

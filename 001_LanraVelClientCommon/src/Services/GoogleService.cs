@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using LanraVel.Client.Common.Services.Interfaces;
 using LanraVel.Client.Common.Services.RestObjects.GoogleResults;
 using LanraVel.Client.Common.Tools.Helpers;
-using LanraVel.Common.Constants;
+using static LanraVel.Common.Constants;
 using LanraVel.Common.Framework.Manager;
 
 namespace LanraVel.Client.Common.Services

@@ -2,8 +2,8 @@ using System.Threading.Tasks;
 using GalaSoft.MvvmLight;
 using LanraVel.Client.Common.Domain.Manager;
 using LanraVel.Client.Common.Tools.Helpers;
-using LanraVel.Client.Common.Tools.Messages.Message;
-using LanraVel.Client.Common.Tools.Messages.MessageHelper;
+using static LanraVel.Client.Common.Tools.Messages.Message;
+using static LanraVel.Client.Common.Tools.Messages.MessageHelper;
 using LanraVel.Common.Model.User;
 using System;
 

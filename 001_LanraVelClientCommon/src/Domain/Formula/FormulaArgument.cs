@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using LanraVel.Common.Model.FormData;
 using System.Linq;
 using System.Collections.ObjectModel;
-using LanraVel.Client.Common.Domain.Modules.Forms;
 
 namespace LanraVel.Client.Common.Domain.Formula
 {
@@ -25,6 +24,7 @@ namespace LanraVel.Client.Common.Domain.Formula
             ConstantGuid,
             ConstantBoolean,
             Formula,
+            Field = ObservationField,
         }
 
         /// <summary>

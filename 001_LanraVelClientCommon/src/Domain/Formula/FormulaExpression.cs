@@ -1,8 +1,5 @@
-using LanraVel.Client.Common.Data.RemoteData;
-using LanraVel.Client.Common.Data.UserData;
 using LanraVel.Common.Model.Enums;
 using LanraVel.Common.Model.FormData;
-using LanraVel.Common.Model.FormDefinition.Field;
 using LanraVel.Common.Model.FormDefinition.List;
 using System;
 using System.Collections.Generic;
@@ -32,7 +29,7 @@ namespace LanraVel.Client.Common.Domain.Formula
 
         public LanraVel.Common.Model.Enums.FormulaFunctions Function { get; private set; }
 
-        public FormulaExpression(SelvedexObjectFieldModel fieldModel, string languageCode, bool isVisibilityFormula) : this(fieldModel, isVisibilityFormula ? fieldModel.FormFieldDefinition.VisibilityFormulaDefinition : fieldModel.FormFieldDefinition.FormulaDefinition,
+        public FormulaExpression(SelvedexObjectFieldModel fieldModel, string languageCode, bool isVisibilityFormula = false) : this(fieldModel, isVisibilityFormula ? fieldModel.FormFieldDefinition.VisibilityFormulaDefinition : fieldModel.FormFieldDefinition.FormulaDefinition,
             isVisibilityFormula ? fieldModel.FormFieldDefinition.VisibilityFormulaValues : fieldModel.FormFieldDefinition.FormulaValues, languageCode)
         {
         }

@@ -5,18 +5,15 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
-using LanraVel.Client.Common.Domain.Data.DataStore;
 using LanraVel.Client.Common.Domain.Manager;
 using LanraVel.Client.Common.Tools.Helpers;
-using LanraVel.Client.Common.Tools.Messages.Message;
-using LanraVel.Client.Common.Tools.Messages.MessageHelper;
+using static LanraVel.Client.Common.Tools.Messages.Message;
+using static LanraVel.Client.Common.Tools.Messages.MessageHelper;
 using LanraVel.Client.Common.Views.Form.Coordinator;
-using LanraVel.Client.Common.Views.Form.FieldRenderer;
 using LanraVel.Common.Framework.Manager;
 using LanraVel.Common.Model.Enums;
 using LanraVel.Common.Model.FormData;
 using LanraVel.Common.Model.FormDefinition;
-using LanraVel.Common.Tools.Extensions;
 
 namespace LanraVel.Client.Common.Domain.Formula
 {

@@ -5,17 +5,12 @@ using System.Linq;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Helpers;
 using LanraVel.Client.Common.Domain.Manager;
-using LanraVel.Client.Common.Resources.Translations;
 using LanraVel.Client.Common.Tools.Extensions;
 using LanraVel.Client.Common.Tools.Helpers;
 using LanraVel.Common.Framework.Manager;
-using LanraVel.Common.Helpers.Extensions;
 using LanraVel.Common.Model.FormData;
 using LanraVel.Common.Model.FormDefinition;
-using LanraVel.Common.Model.Formula;
 using SkiaSharp;
-using Unit.Common.Model.FormulaDefinition;
-using Unit.Common.Model.Interface.Log;
 using FormulaFunctions = LanraVel.Common.Model.Enums.FormulaFunctions;
 
 namespace LanraVel.Client.Common.Domain.Formula
@@ -30,7 +25,7 @@ namespace LanraVel.Client.Common.Domain.Formula
     /// This FormulaRegistryManager allows to Evaluate the formula of the object fields if the IsVisible property depends on it
     /// Evaluate is needed when IsVisible property changes, when the field has no value nor an error, and all its arguments' fields are initialized.
     /// </summary>
-    public class FormulaVisibilityManager : SingletonBase<FormulaVisibilityManager>
+    public class FormulaVisibilityManager : SingletonBase<FormulaVisibilityManager>, ISingletonManageable
     {
         /// <summary>
         /// Contains by SelvedexObject every field Formula

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 using LanraVel.Common.Framework.Manager;
-using LanraVel.Common.Framework.Service;
 
 namespace LanraVel.Client.Common.Domain.Manager
 {
@@ -37,7 +36,7 @@ namespace LanraVel.Client.Common.Domain.Manager
         /// async void: callers cannot await it, and an exception thrown in here is not returned to
         /// the caller.
         /// </summary>
-        public async void Report(Exception ex, string message, [CallerMemberName] string callerMethod = null)
+        public async void Report(Exception ex, string message = null, [CallerMemberName] string callerMethod = null)
         {
             var tags = new Dictionary<string, string>
             {

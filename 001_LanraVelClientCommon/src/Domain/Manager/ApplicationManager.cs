@@ -12,7 +12,6 @@ using LanraVel.Client.Common.ViewModels;
 using LanraVel.Client.Common.Views.Form.Factory;
 using LanraVel.Common;
 using LanraVel.Common.Framework.Manager;
-using LanraVel.Common.Framework.Manager.DataAccess;
 using LanraVel.Common.Model.Common;
 using LanraVel.Common.Model.DataImport;
 using LanraVel.Common.Model.Enums;
@@ -29,7 +28,7 @@ namespace LanraVel.Client.Common.Domain.Manager
     /// Coordinates connectivity checks, the startup sync, user metadata import and the full local
     /// reset; reached through the SingletonBase instance.
     /// </summary>
-    public class ApplicationManager : SingletonBase<ApplicationManager>
+    public class ApplicationManager : SingletonBase<ApplicationManager>, ISingletonManageable
     {
 
         bool _isStartingSyncing = false;

@@ -1,7 +1,7 @@
 using System;
 using LanraVel.Client.Common.Resources;
 using LanraVel.Client.Common.Tools.Helpers;
-using LanraVel.Client.Common.Tools.Messages.Message;
+using static LanraVel.Client.Common.Tools.Messages.Message;
 using Xamarin.Forms;
 using LanraVel.Client.Common.Tools.Messages;
 using LanraVel.Common.Framework.Manager;
@@ -11,7 +11,7 @@ namespace LanraVel.Client.Common.Domain.Manager
     /// <summary>
     /// Shows alert dialogs for notification and error messages sent through MessageHelper.
     /// </summary>
-    public class DialogMessageListener : SingletonBase<DialogMessageListener>
+    public class DialogMessageListener : SingletonBase<DialogMessageListener>, ISingletonManageable
     {
 
 

@@ -1,7 +1,6 @@
 using LanraVel.Client.Common.Tools.Helpers;
 using LanraVel.Client.Common.Views.Map;
 using LanraVel.Client.Common.ViewModels;
-using LanraVel.Client.Common.Views.Menu;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,7 +15,6 @@ using LanraVel.Client.Common.Views.Form;
 using LanraVel.Client.Common.Views.Form.Factory;
 using LanraVel.Client.Common.Domain.Manager.Data;
 using LanraVel.Common.Framework.Manager;
-using LanraVel.Client.Common.Enums;
 using LanraVel.Client.Common.Views.Form.Coordinator;
 
 namespace LanraVel.Client.Common.Domain.Manager
@@ -181,6 +179,17 @@ namespace LanraVel.Client.Common.Domain.Manager
 
                 FormCoordinator.Instance.Dispose(pageToRemove.ViewModel.Source.Id);
             }
+        }
+
+        public static async Task RemoveFromNavigationStack(Type pageType)
+        {
+            // Matches are collected first, as in RemoveFormPage.
+            var pagesToRemove = ((NavigableElement)Shell).Navigation.NavigationStack.Where(p => p != null && p.GetType() == pageType).ToList();
+            foreach (var page in pagesToRemove)
+            {
+                ((NavigableElement)Shell).Navigation.RemovePage(page);
+            }
+            await Task.CompletedTask;
         }
 
         #endregion

@@ -1,9 +1,8 @@
 using LanraVel.Client.Common.Domain.Manager.Data;
-using LanraVel.Client.Common.Services.ApiService;
+using LanraVel.Client.Common.Services;
 using LanraVel.Client.Common.ViewModels;
 using Microsoft.AspNetCore.SignalR.Client;
 using LanraVel.Common.Framework.Manager;
-using LanraVel.Common.Framework.Tools;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -108,7 +107,7 @@ namespace LanraVel.Client.Common.Domain.Manager
             }
             catch (Exception ex)
             {
-                AppCenterManager.Instance.Report(ex, extras: "Disconnect");
+                AppCenterManager.Instance.Report(ex, callerMethod: "Disconnect");
             }
         }
         

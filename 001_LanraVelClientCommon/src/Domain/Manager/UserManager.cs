@@ -2,7 +2,7 @@ using LanraVel.Client.Common.Framework.Helper;
 using LanraVel.Client.Common.Services;
 using LanraVel.Client.Common.Services.Interfaces;
 using LanraVel.Client.Common.Tools.Helpers;
-using LanraVel.Common.Constants;
+using static LanraVel.Common.Constants;
 using LanraVel.Common.Framework.Manager;
 using LanraVel.Common.Framework.Model;
 using LanraVel.Common.Manager;
@@ -25,7 +25,7 @@ namespace LanraVel.Client.Common.Domain.Manager
     /// Singleton that keeps this device's registration and user state, persisted under the local
     /// store key "MyDevice".
     /// </summary>
-    public class UserManager : SingletonBase<UserManager>, IAppUserManager
+    public class UserManager : SingletonBase<UserManager>, ISingletonManageable, IAppUserManager
     {
         /// <summary>
         /// Set while UpdateMapMaterial edits map download state; ordinary saves wait for it to

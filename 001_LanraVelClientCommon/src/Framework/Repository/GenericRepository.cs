@@ -1,4 +1,3 @@
-using LanraVel.Common.Model.API;
 using LanraVel.Client.Common.Services.Interfaces;
 using System;
 using System.Collections.Generic;

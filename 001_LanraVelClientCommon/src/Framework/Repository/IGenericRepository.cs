@@ -5,6 +5,13 @@ using System.Threading.Tasks;
 namespace LanraVel.Client.Common.Framework.Repository
 {
     /// <summary>
+    /// Any repository, whatever its model type.
+    /// </summary>
+    public interface IGenericRepository
+    {
+    }
+
+    /// <summary>
     /// Typed async CRUD contract. TryGetByIdAsync is presumably the variant that returns null for a
     /// missing id instead of failing.
     /// </summary>

@@ -24,7 +24,7 @@ namespace LanraVel.Client.Common.Repositories.Interfaces
         /// Filters by text and form ids, then sorts by orderBy; position is needed when sorting by
         /// Distance.
         /// </summary>
-        Task<List<SelvedexObjectSummary>> GetObjectSummaries(string containFilter, List<Guid> formsFilter, OrderBy orderBy, UnitPoint position);
+        Task<List<SelvedexObjectSummary>> GetObjectSummaries(string containFilter, List<Guid> formsFilter, OrderBy orderBy, UnitPoint position = null);
 
         Task<List<SelvedexObjectSummary>> GetByPackageId(Guid id);
 

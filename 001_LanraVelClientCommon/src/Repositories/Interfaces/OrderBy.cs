@@ -8,6 +8,8 @@ namespace LanraVel.Client.Common.Repositories.Interfaces
         None,
         Distance,
         Number,
-        CreateDate
+        CreateDate,
+        Title,
+        CentricDistance = Distance
     }
 }

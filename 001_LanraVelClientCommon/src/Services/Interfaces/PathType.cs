@@ -1,4 +1,3 @@
-using LanraVel.Common.Framework.Helpers;
 
 namespace LanraVel.Client.Common.Services.Interfaces
 {

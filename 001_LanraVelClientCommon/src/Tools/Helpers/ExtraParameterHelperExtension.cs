@@ -19,7 +19,7 @@ namespace LanraVel.Client.Common.Tools.Helpers
         /// </summary>
         /// <param name="parameters"></param>
         /// <param name="parameterName"></param>
-        public static Thickness? GetParameterThicknessValue(string parameters, string parameterName)
+        public static Thickness? GetParameterThicknessValue(this string parameters, string parameterName)
         {
             // Null or empty input yields null, the same as a missing parameter.
             if (string.IsNullOrEmpty(parameters)) return null;

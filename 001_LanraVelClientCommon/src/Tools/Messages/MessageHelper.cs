@@ -6,6 +6,7 @@ using LanraVel.Common.Model.DataImport;
 using LanraVel.Common.Model.FormData;
 using Unit.Common.Model.Map.Shapes;
 using static LanraVel.Client.Common.Tools.Messages.Message;
+using NotificationMessage = LanraVel.Client.Common.Tools.Messages.Message.NotificationMessage;
 
 namespace LanraVel.Client.Common.Tools.Messages
 {
@@ -436,7 +437,7 @@ namespace LanraVel.Client.Common.Tools.Messages
             /// <summary>
             /// The callback receives the dialog outcome after it is hidden.
             /// </summary>
-            public NotificationMessage(string message, string title, string confirmText, string cancelText, Action<bool> afterHideCallback)
+            public NotificationMessage(string message, string title, string confirmText, string cancelText = null, Action<bool> afterHideCallback = null)
             {
                 Message = message;
                 Title = title;
@@ -501,7 +502,7 @@ namespace LanraVel.Client.Common.Tools.Messages
             public double? ImportProgress { get; }
             public string ProgressionMessage { get; }
 
-            public ImportPackageMessage(ImportPackageModel package, double? importProgress, string progressionMessage = null)
+            public ImportPackageMessage(ImportPackageModel package, double? importProgress = null, string progressionMessage = null)
             {
                 Package = package;
                 ImportProgress = importProgress;

@@ -8,8 +8,8 @@ using LanraVel.Client.Common.Resources;
 using LanraVel.Client.Common.Services.Interfaces;
 using LanraVel.Client.Common.Tools.Helpers;
 using LanraVel.Client.Common.Tools.Messages;
-using LanraVel.Client.Common.Tools.Messages.Message;
-using LanraVel.Common.Constants;
+using static LanraVel.Client.Common.Tools.Messages.Message;
+using static LanraVel.Common.Constants;
 using LanraVel.Common.Framework.Manager;
 using LanraVel.Common.Model.Authentication;
 using LanraVel.Common.Model.Enums;
@@ -187,7 +187,7 @@ namespace LanraVel.Client.Common.ViewModels.About {
         /// registrationResult may then still be null. An invalid activation code only shows the
         /// error and changes nothing else.
         /// </summary>
-        public async Task RegisterOrUpdate(bool comingFromActivationCode) {
+        public async Task RegisterOrUpdate(bool comingFromActivationCode = false) {
             using (await HudHelper.Instance.GetBusyHud()) {
                 if (!await CheckAndUpdateCurrentUser()) {
                     return;

@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using LanraVel.Client.Common.Tools.Controls;
 using LanraVel.Client.Common.Views.Form;
 using LanraVel.Client.Common.Domain.Manager;
 

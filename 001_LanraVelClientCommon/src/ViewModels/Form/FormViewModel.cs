@@ -33,7 +33,7 @@ using Unit.Common.Enum;
 using System.IO;
 using System.Globalization;
 using LanraVel.Client.Common.Tools.Messages;
-using LanraVel.Client.Common.Tools.Messages.Message;
+using static LanraVel.Client.Common.Tools.Messages.Message;
 using LanraVel.Client.Common.Tools.Helpers;
 using Unit.Common.Tools;
 
@@ -555,8 +555,8 @@ namespace LanraVel.Client.Common.ViewModels.Form
 
                 Source.HasChanged = true;
 
-                // Only this object is saved here; syncEverything is false.
-                await FormDataManager.Instance.Update(Source, syncEverything: false);
+                // Only this object is saved here; waitSyncCompletion is false.
+                await FormDataManager.Instance.Update(Source, waitSyncCompletion: false);
             }
         }
 
@@ -641,7 +641,7 @@ namespace LanraVel.Client.Common.ViewModels.Form
                         using var nestedForm = await FormDataManager.Instance.GetSelvedexObject(nestedId, false, false);
                         if (nestedForm != null)
                         {
-                            await FormDataManager.Instance.Update(nestedForm, syncEverything: false);
+                            await FormDataManager.Instance.Update(nestedForm, waitSyncCompletion: false);
                         }
                     }
                 }) != null)
@@ -767,7 +767,7 @@ namespace LanraVel.Client.Common.ViewModels.Form
             // LockSave suppresses saving entirely; after a save the object is marked unchanged.
             if (LockSave || Source == null) return;
 
-            await FormDataManager.Instance.Update(Source, syncEverything: false);
+            await FormDataManager.Instance.Update(Source, waitSyncCompletion: false);
             Source?.MarkAsUnchanged();
         }
 
@@ -842,7 +842,7 @@ namespace LanraVel.Client.Common.ViewModels.Form
 
                 _fileAccessService.DeleteMediaFileAsync(formField.FormDefinitionId, formField.Id, fileName);
 
-                await RunSafeNet(async () => await FormDataManager.Instance.Update(Source, syncEverything: false), true, false);
+                await RunSafeNet(async () => await FormDataManager.Instance.Update(Source, waitSyncCompletion: false), true, false);
             }
         }
 
@@ -993,10 +993,10 @@ namespace LanraVel.Client.Common.ViewModels.Form
                 {
                     await UploadTask.Instance.AddToQueue(photoItem, source.SelvedexObjectId);
 
-                    await FormDataManager.Instance.Update(Source, syncEverything: false);
+                    await FormDataManager.Instance.Update(Source, waitSyncCompletion: false);
                 }
 
-            }, showError: false);
+            }, notifyOnError: false);
         }
 
         public async Task ReplacePhoto(ListItemValueModel liValue, Stream photoStream)
@@ -1034,7 +1034,7 @@ namespace LanraVel.Client.Common.ViewModels.Form
             MessageHelper.FormDataMessageHelper.SendMediaChanged(Source.Id, liValue.Id);
 
             await UploadTask.Instance.AddToQueue(liValue, Source.Id);
-            await FormDataManager.Instance.Update(Source, syncEverything: false);
+            await FormDataManager.Instance.Update(Source, waitSyncCompletion: false);
         }
 
         private void CheckDefaultPhoto(SelvedexObjectFieldModel field)

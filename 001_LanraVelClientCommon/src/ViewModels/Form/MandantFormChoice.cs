@@ -1,5 +1,4 @@
 using LanraVel.Common.Model.FormDefinition;
-using LanraVel.Common.Model.Language;
 using LanraVel.Common.Model.User;
 using System.Collections.Generic;
 using System.Linq;

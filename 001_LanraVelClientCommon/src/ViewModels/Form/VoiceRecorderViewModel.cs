@@ -1,7 +1,6 @@
 using LanraVel.Client.Common.Domain.Manager;
 using LanraVel.Client.Common.Services.Interfaces;
 using LanraVel.Client.Common.Tools.Helpers;
-using LanraVel.Client.Common.ViewModels.Pages;
 using LanraVel.Common.Framework.Manager;
 using LanraVel.Common.Model.Enums;
 using LanraVel.Common.Model.FormData;
@@ -157,7 +156,7 @@ namespace LanraVel.Client.Common.ViewModels.Form
             }
             catch (Exception ex)
             {
-                AppCenterManager.Instance.Report(ex, context: nameof(StartPlaying));
+                AppCenterManager.Instance.Report(ex, callerMethod: nameof(StartPlaying));
             }
         }
 
@@ -182,7 +181,9 @@ namespace LanraVel.Client.Common.ViewModels.Form
         public enum RecorderMode
         {
             Recording,
-            Playing
+            Playing,
+            // A new recording is in recording mode.
+            New = Recording
         }
     }
 }

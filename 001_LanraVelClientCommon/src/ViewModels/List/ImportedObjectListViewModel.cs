@@ -1,4 +1,3 @@
-using LanraVel.Client.Common.Conf;
 using LanraVel.Client.Common.Domain;
 using LanraVel.Client.Common.Domain.Manager.FormDefinition;
 using LanraVel.Client.Common.Repositories.Interfaces;

@@ -1,15 +1,12 @@
 using LanraVel.Client.Common.Domain;
 using LanraVel.Client.Common.Domain.Manager.Data;
 using LanraVel.Client.Common.Domain.Manager.FormDefinition;
-using LanraVel.Client.Common.Domain.Mapper;
 using LanraVel.Client.Common.Repositories.Interfaces;
-using LanraVel.Client.Common.Repositories.Repositories;
 using LanraVel.Client.Common.Resources;
 using LanraVel.Client.Common.Services;
 using LanraVel.Client.Common.Tools.Helpers;
 using LanraVel.Client.Common.Tools.Messages;
-using LanraVel.Client.Common.Tools.Messages.Message;
-using LanraVel.Common.DAL;
+using static LanraVel.Client.Common.Tools.Messages.Message;
 using LanraVel.Common.Framework.Manager;
 using LanraVel.Common.Model.DataImport;
 using LanraVel.Common.Model.Enums;

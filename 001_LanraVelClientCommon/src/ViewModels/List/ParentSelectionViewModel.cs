@@ -1,6 +1,5 @@
 using LanraVel.Client.Common.Domain;
 using LanraVel.Client.Common.Domain.Context;
-using LanraVel.Client.Common.Domain.Mapper;
 using LanraVel.Client.Common.Services.Interfaces;
 using LanraVel.Common.Framework.Manager;
 using System.Collections.ObjectModel;

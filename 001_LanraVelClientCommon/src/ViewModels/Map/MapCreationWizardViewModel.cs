@@ -1,8 +1,8 @@
 using LanraVel.Client.Common.Domain.Manager;
 using LanraVel.Client.Common.Tools.Helpers;
 using LanraVel.Client.Common.Tools.Messages;
-using LanraVel.Client.Common.Tools.Messages.Message;
-using LanraVel.Client.Common.Tools.Messages.MessageHelper;
+using static LanraVel.Client.Common.Tools.Messages.Message;
+using static LanraVel.Client.Common.Tools.Messages.MessageHelper;
 using LanraVel.Client.Common.ViewModels.Form;
 using LanraVel.Client.Common.Views.Form.Factory;
 using LanraVel.Common.Framework.Manager;
@@ -15,7 +15,6 @@ using Unit.Common.Tools.Map;
 using Xamarin.Forms;
 using WktConverter = Unit.Common.Tools.Map.WktConverter;
 using MapElement = Unit.Common.Model.Map.Shapes.IShape;
-using LanraVel.Client.Common.ViewModels.Map.Edition;
 using LanraVel.Client.Common.ViewModels.Map.Placement;
 using Unit.Common.Tools.Map.Coordinates;
 using LanraVel.Client.Common.Domain.Manager.Data;

@@ -1,15 +1,12 @@
 using LanraVel.Client.Common.Domain;
 using LanraVel.Client.Common.Domain.Manager;
 using LanraVel.Client.Common.Domain.Manager.Data;
-using LanraVel.Client.Common.Helpers;
 using LanraVel.Client.Common.Repositories.Interfaces;
 using LanraVel.Client.Common.Resources;
 using LanraVel.Client.Common.Tools.Helpers;
 using LanraVel.Client.Common.Tools.Messages;
-using LanraVel.Client.Common.Tools.Messages.MessageHelper;
-using LanraVel.Client.Common.ViewModels.Map.Edition;
-using LanraVel.Common.Constants;
-using LanraVel.Common.Exceptions;
+using static LanraVel.Client.Common.Tools.Messages.MessageHelper;
+using static LanraVel.Client.Common.Tools.Messages.Message;
 using LanraVel.Common.Framework.Manager;
 using LanraVel.Common.Model.FormData;
 using SkiaSharp;
@@ -17,8 +14,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Unit.Client.Common.Control.Map;
-using Unit.Client.Common.Tools.Messages;
 using Unit.Common.Framework;
 using Unit.Common.Model.Map;
 using Unit.Common.Model.Map.Shapes;
@@ -28,9 +23,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using MapElement = Unit.Common.Model.Map.Shapes.IShape;
 using Unit.Client.Common.Map.Control;
-using LanraVel.Client.Common.Helper;
 using LanraVel.Client.Common.Models.Map.WktEdition;
-using LanraVel.Client.Common.ViewModels.Map.Measurement;
 
 namespace LanraVel.Client.Common.ViewModels.Map
 {
@@ -136,7 +129,7 @@ namespace LanraVel.Client.Common.ViewModels.Map
 
                 await RunSafe(async () =>
                 {
-                    await UserManager.Instance.SaveUserAndDevice(propagateToServer: false);
+                    await UserManager.Instance.SaveUserAndDevice(nolock: false);
                 });
             }
 

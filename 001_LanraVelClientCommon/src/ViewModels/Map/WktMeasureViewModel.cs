@@ -1,11 +1,8 @@
-using LanraVel.Client.Common.Tools.Map;
 using LanraVel.Common.Model.Enums.Map;
-using LanraVel.Common.Model.Map.Shapes;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Unit.Client.Common.Controls.MenuBar;
 using Unit.Client.Common.Map.Control;
 using Unit.Common.Framework.Graph;
 using Unit.Common.Model.Map.MapElements;
@@ -320,8 +317,8 @@ namespace LanraVel.Client.Common.ViewModels.Map
 
         public async void OnMapClicked()
         {
-            // A map click replays the current mode's switch action with onlyActiveView false.
-            await MenuActionExecute(InteractionModeToActionMenu(_mapViewModel.MapInteractionMode), onlyActiveView: false, dring: true);
+            // A map click replays the current mode's switch action with silency false.
+            await MenuActionExecute(InteractionModeToActionMenu(_mapViewModel.MapInteractionMode), silency: false, force: true);
         }
 
         void UpdateMeasurementMessage(List<UnitPoint> geopath)
@@ -401,7 +398,7 @@ namespace LanraVel.Client.Common.ViewModels.Map
         async void CreateFirstShape()
         {
             WktMeasureAction measuringMenuAction = InteractionModeToActionMenu(_mapViewModel.MapInteractionMode);
-            await MenuActionExecute(measuringMenuAction, onlyActiveView: true, dring: true);
+            await MenuActionExecute(measuringMenuAction, silency: true, force: true);
             await MenuActionExecute(WktMeasureAction.Start);
         }
 

@@ -4,7 +4,6 @@ using System;
 using LanraVel.Client.Common.Domain.Manager.FormDefinition;
 using LanraVel.Client.Common.Domain.Manager;
 using GalaSoft.MvvmLight.Command;
-using LanraVel.Client.Common.Views.Menu;
 using System.Linq;
 using LanraVel.Client.Common.Resources;
 
@@ -19,6 +18,7 @@ namespace LanraVel.Client.Common.ViewModels.Menu
         public string AllImportedObjectsRoute { get; set; } = $"///{NavigationPages.ImportedObjectsListPage}?FormIds=&PageTitle={ResStrings.Objects_Ttl}";
         public string DefaultUserGuideRoute { get; set; } = $"///{NavigationPages.UserGuidePage}?FormIds=&PageTitle={ResStrings.Objects_Ttl}";
         public string ApplicationVersion { get; }
+        public string AppVersionDesc => $"v{ApplicationVersion}";
         public string Logo { get; }
 
         public List<MainMenuItem> MainCategoryExtraMenuItems { get; } = new List<MainMenuItem>();

@@ -5,9 +5,10 @@ namespace LanraVel.Client.Common.ViewModels.UserProfil
     using LanraVel.Client.Common.Services.Interfaces;
     using LanraVel.Client.Common.Tools.Helpers;
     using LanraVel.Client.Common.Tools.Messages;
-    using LanraVel.Client.Common.Tools.Messages.Message;
+    using static LanraVel.Client.Common.Tools.Messages.Message;
     using LanraVel.Common.Framework.Manager;
     using LanraVel.Common.Model.DataImport;
+    using LanraVel.Common.Model.Enums;
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;
@@ -213,7 +214,7 @@ namespace LanraVel.Client.Common.ViewModels.UserProfil
             /// <value>
             ///   <c>true</c> if this instance is up to date; otherwise, <c>false</c>.
             /// </value>
-            public bool IsUpToDate => Package.State == ImportPackageState.UpToDate;
+            public bool IsUpToDate => Package.State == ImportPackageStatus.UpToDate;
 
             /// <summary>
             /// Gets a value indicating whether this instance is download visible.
@@ -221,7 +222,7 @@ namespace LanraVel.Client.Common.ViewModels.UserProfil
             /// <value>
             ///   <c>true</c> if this instance is download visible; otherwise, <c>false</c>.
             /// </value>
-            public bool IsDownloadVisible => !(Package.IsProcessing || Package.IsInError || Package.State == ImportPackageState.UpToDate);
+            public bool IsDownloadVisible => !(Package.IsProcessing || Package.IsInError || Package.State == ImportPackageStatus.UpToDate);
 
             /// <summary>
             /// Gets a value indicating whether this instance is progress bar visible.

@@ -3,16 +3,13 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using System.Threading.Tasks;
 using Unit.Common.Services;
-using LanraVel.Common.Framework.Framework.Manager;
 using LanraVel.Client.Common.Resources;
 using System.Linq;
 using GalaSoft.MvvmLight.Command;
 using LanraVel.Client.Common.Services;
 using LanraVel.Common.Framework.Manager;
 using LanraVel.Client.Common.Services.Interfaces;
-using LanraVel.Client.Common.Services.LoggingServices;
 using LanraVel.Client.Common.Domain.Manager;
-using LanraVel.Common.Config.Config;
 using LanraVel.Client.Common.Tools.Helpers;
 using LanraVel.Common.Model.Common;
 
@@ -83,6 +80,7 @@ namespace LanraVel.Client.Common.ViewModels.UserProfil
 
         public Command ResetUserCommand { get; }
         public Command DeleteUserCommand { get; }
+        public Command SetDevEnvVisibleCommand { get; }
 
         public UnitAdminViewModel(IDatabaseService databaseService)
         {
@@ -92,6 +90,7 @@ namespace LanraVel.Client.Common.ViewModels.UserProfil
             CloseCommand = new Command(OnCloseExecuted);
             ResetUserCommand = new Command(ResetUserExecuted);
             DeleteUserCommand = new Command(DeleteUserCommandExecuted);
+            SetDevEnvVisibleCommand = new Command(() => IsDevCommandVisible = !IsDevCommandVisible);
         }
 
         public async Task InitAsync()

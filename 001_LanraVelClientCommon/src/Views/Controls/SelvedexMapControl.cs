@@ -4,14 +4,12 @@ using LanraVel.Client.Common.Domain.Manager.FormDefinition;
 using LanraVel.Client.Common.Tools.Helpers;
 using LanraVel.Client.Common.Tools.Messages;
 using LanraVel.Client.Common.ViewModels.Map;
-using LanraVel.Common.Domain.Tools.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Unit.Client.Common.Map;
 using Unit.Client.Common.Map.Control;
-using Unit.Client.Common.Map.Control.EventArg;
 using Unit.Common.Framework;
 using Unit.Common.Model.Map;
 using Unit.Common.Model.Map.MapElements;
@@ -270,7 +268,7 @@ namespace LanraVel.Client.Common.Views.Controls
                 {
                     // Errors are reported rather than rethrown because nothing on the UI thread
                     // would catch them.
-                    AppCenterManager.Instance.Report(ex, methodName: nameof(OnSelvedexObjectsCollectionChanged));
+                    AppCenterManager.Instance.Report(ex, callerMethod: nameof(OnSelvedexObjectsCollectionChanged));
                 }
 
             });

@@ -1,7 +1,5 @@
 using System;
 using System.Globalization;
-using LanraVel.Common.Model.Index.Filter;
-using LanraVel.Common.Model.Index.Sort;
 using Xamarin.Forms;
 
 namespace LanraVel.Client.Common.Views.Converters

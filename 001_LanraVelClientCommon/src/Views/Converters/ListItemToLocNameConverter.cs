@@ -241,7 +241,7 @@ namespace LanraVel.Client.Common.Views.Converters
 	    {
 		    var status = value as LanraVel.Common.Model.Enums.ImportPackageStatus?;
 		    // Null or another type gives null instead of a text.
-		    return status == null ? null : Common.Models.ImportPackageStatusHelper.GetStatusResString(status);
+		    return status == null ? null : LanraVel.Client.Common.Models.ImportPackageStatusHelper.GetStatusResString(status);
 	    }
 
 	    public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
@@ -261,19 +261,19 @@ namespace LanraVel.Client.Common.Views.Converters
 		    switch (status)
 		    {
 			    case LanraVel.Common.Model.Enums.OfflineMapDownloadStatus.ReadyToDownloadFromServer:
-				    return Common.Resources.ResStrings.ReadyForDownload;
+				    return LanraVel.Client.Common.Resources.ResStrings.ReadyForDownload;
 			    case LanraVel.Common.Model.Enums.OfflineMapDownloadStatus.DownloadingZipFromServer:
-				    return Common.Resources.ResStrings.DownloadingZipFile;
+				    return LanraVel.Client.Common.Resources.ResStrings.DownloadingZipFile;
 			    case LanraVel.Common.Model.Enums.OfflineMapDownloadStatus.UnzippingFile:
-				    return Common.Resources.ResStrings.OfflineMaps_Unzipping;
+				    return LanraVel.Client.Common.Resources.ResStrings.OfflineMaps_Unzipping;
 			    case LanraVel.Common.Model.Enums.OfflineMapDownloadStatus.Ready:
-				    return Common.Resources.ResStrings.PackageUpToDate;
+				    return LanraVel.Client.Common.Resources.ResStrings.PackageUpToDate;
 			    case LanraVel.Common.Model.Enums.OfflineMapDownloadStatus.ClientVersionOutdated:
-				    return Common.Resources.ResStrings.NewVersionAvailableOnServer;
+				    return LanraVel.Client.Common.Resources.ResStrings.NewVersionAvailableOnServer;
 			    case LanraVel.Common.Model.Enums.OfflineMapDownloadStatus.ErrorDownloadingFile:
-				    return Common.Resources.ResStrings.DownloadingFailed;
+				    return LanraVel.Client.Common.Resources.ResStrings.DownloadingFailed;
 			    case LanraVel.Common.Model.Enums.OfflineMapDownloadStatus.ErrorUnzippingFile:
-				    return Common.Resources.ResStrings.UnzippingFailed;
+				    return LanraVel.Client.Common.Resources.ResStrings.UnzippingFailed;
 			    default:
 				    // An unlisted status throws, so a new enum member needs a case here.
 				    throw new ArgumentOutOfRangeException();

@@ -4,7 +4,7 @@ using System.IO;
 using LanraVel.Client.Common.Resources;
 using LanraVel.Client.Common.Services.Interfaces;
 using LanraVel.Client.Common.Tools.Messages;
-using LanraVel.Client.Common.Tools.Messages.Message;
+using static LanraVel.Client.Common.Tools.Messages.Message;
 using LanraVel.Client.Common.ViewModels.Form;
 using LanraVel.Common.Framework.Manager;
 using LanraVel.Common.Framework.Model;

@@ -1,7 +1,7 @@
 using System;
 using LanraVel.Client.Common.Resources;
-using LanraVel.Client.Common.Tools.Messages.Message;
-using LanraVel.Client.Common.Tools.Messages.MessageHelper;
+using static LanraVel.Client.Common.Tools.Messages.Message;
+using static LanraVel.Client.Common.Tools.Messages.MessageHelper;
 using LanraVel.Client.Common.ViewModels;
 using LanraVel.Client.Common.ViewModels.Form;
 using LanraVel.Common.Model.FormData;
@@ -66,7 +66,7 @@ namespace LanraVel.Client.Common.Views.Form
         /// </summary>
         private async void OnCancelClicked(object sender, EventArgs e)
         {
-            if (ViewModel.Mode == RecorderMode.New)
+            if (ViewModel.Mode == VoiceRecorderViewModel.RecorderMode.New)
             {
                 ViewModel.CancelRecord();
                 await Navigation.PopModalAsync();

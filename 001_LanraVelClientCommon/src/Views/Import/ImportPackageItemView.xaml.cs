@@ -1,8 +1,8 @@
 using LanraVel.Client.Common.Resources;
 using LanraVel.Client.Common.Tools.Messages;
-using LanraVel.Client.Common.Tools.Messages.Message;
+using static LanraVel.Client.Common.Tools.Messages.Message;
 using LanraVel.Client.Common.ViewModels;
-using LanraVel.Client.Common.ViewModels.UserProfil.ImportObjectsViewModel;
+using static LanraVel.Client.Common.ViewModels.UserProfil.ImportObjectsViewModel;
 using System;
 using System.Threading;
 using System.Threading.Tasks;

@@ -102,7 +102,7 @@ namespace LanraVel.Client.Common.Views.Import
 
         private async void ContactUsClicked(object sender, EventArgs e)
         {
-            await NavigationManager.GoToAsync("//" + NavigationPages.ContactPage, animate: true);
+            await NavigationManager.GoToAsync("//" + NavigationPages.ContactPage, animated: true);
         }
     }
 }

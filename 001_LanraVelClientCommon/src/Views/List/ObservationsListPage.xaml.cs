@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using LanraVel.Client.Common.Domain;
-using LanraVel.Client.Common.Domain.Interfaces;
 using LanraVel.Client.Common.Domain.Manager;
 using LanraVel.Client.Common.Tools.Helpers;
 using LanraVel.Client.Common.ViewModels;

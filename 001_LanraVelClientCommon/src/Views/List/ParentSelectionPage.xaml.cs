@@ -40,7 +40,7 @@ namespace LanraVel.Client.Common.Views.List
             await ViewModel.Initialize ( );
             Lst.ItemsSource = ViewModel.FilteredObjectList;
             CreateNewObjectLbl.Text
-                    = string.Format ( Resources.ResStrings.CreateNewObjectOfType_Msg,
+                    = string.Format ( LanraVel.Client.Common.Resources.ResStrings.CreateNewObjectOfType_Msg,
                                       ViewModel.FormDefinitionName );
         }
 

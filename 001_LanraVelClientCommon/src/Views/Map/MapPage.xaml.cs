@@ -12,24 +12,15 @@ using Xamarin.Forms.Xaml;
 using MVVM = GalaSoft.MvvmLight.Messaging;
 using LanraVel.Client.Common.Resources;
 using LanraVel.Client.Common.Tools.Messages;
-using LanraVel.Client.Common.Tools.Messages.MessageHelper;
-using LanraVel.Client.Common.Tools.Messages.Message;
+using static LanraVel.Client.Common.Tools.Messages.MessageHelper;
 using LanraVel.Client.Common.ViewModels;
 using LanraVel.Client.Common.ViewModels.Map;
-using LanraVel.Client.Common.ViewModels.Observation;
-using LanraVel.Client.Common.ViewModels.SelvedexList;
 using LanraVel.Client.Common.Views.Controls;
-using LanraVel.Client.Common.Views.Observation.ObservationFiles.ObservationDetail;
-using LanraVel.Client.Common.Views.SelvedexList;
 using LanraVel.Common.Framework.Model;
 using LanraVel.Common.Model.Map;
-using LanraVel.Common.Services.Client.Map;
-using Unit.Client.Common.Resources;
-using Unit.Common.Framework.Dto;
 using Unit.Common.Model.Map.Layers.Tile;
 using LanraVel.Client.Common.Domain;
 using Unit.Common.Model.Map;
-using File = LanraVel.Common.Model.File;
 using Unit.Common.Model.Map.MapElements;
 
 namespace LanraVel.Client.Common.Views.Map
@@ -467,7 +458,7 @@ namespace LanraVel.Client.Common.Views.Map
             if (!open && !keepObjectSelected) ViewModel.SelectedObject = null;
         }
 
-        private void OnSelectedObjectUpdated(Guid? mapObjectId)
+        private void OnSelectedObjectUpdated(Guid? mapObjectId = null)
         {
             //Ferme le menu si l'objet n'existe plus.
             if (mapObjectId == null) { OnCloseClicked(this, null); return; }

@@ -3,10 +3,10 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using LanraVel.Client.Common.Tools.Messages.Message;
-using LanraVel.Client.Common.Tools.Messages.MessageHelper;
+using static LanraVel.Client.Common.Tools.Messages.MessageHelper;
 using LanraVel.Client.Common.ViewModels;
 using LanraVel.Client.Common.ViewModels.Map;
+using LanraVel.Client.Common.ViewModels.Map.Placement;
 using LanraVel.Client.Common.Tools.Messages;
 using Unit.Common.Model.Map.Layers.Tile;
 using LanraVel.Common.Model.Map;

@@ -1,6 +1,6 @@
 using LanraVel.Client.Common.Domain.Manager;
 using LanraVel.Client.Common.Tools.Messages;
-using LanraVel.Client.Common.Tools.Messages.Message;
+using static LanraVel.Client.Common.Tools.Messages.Message;
 using LanraVel.Client.Common.ViewModels.Map;
 using LanraVel.Client.Common.ViewModels;
 using LanraVel.Common.Model.Map;

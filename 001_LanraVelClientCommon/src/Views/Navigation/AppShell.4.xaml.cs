@@ -1,6 +1,5 @@
 using LanraVel.Client.Common.Domain.Manager;
 using LanraVel.Client.Common.Views.About;
-using LanraVel.Client.Common.Views.Contacts;
 using LanraVel.Client.Common.Views.Import;
 using LanraVel.Client.Common.Views.List;
 using LanraVel.Client.Common.Views.Map;

@@ -4,14 +4,8 @@ using Xamarin.Forms.Xaml;
 
 namespace LanraVel.Client.Common.Views.Navigation
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AppShell : Shell
     {
-        public AppShell()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Each call of the template builds a fresh header through CreateHeaderView, so every
         /// header gets its own label and tap handler.

@@ -1,16 +1,11 @@
 using System;
 using System.Linq;
 using LanraVel.Client.Common.Domain.Manager;
-using LanraVel.Client.Common.Resources.Colors;
-using LanraVel.Client.Common.Services.File;
 using LanraVel.Client.Common.Tools.Helpers;
 using LanraVel.Client.Common.ViewModels;
 using LanraVel.Client.Common.ViewModels.Menu;
-using LanraVel.Client.Common.ViewModels.Settings;
-using LanraVel.Client.Common.ViewModels.Sidebar;
 using LanraVel.Client.Common.Views.Form.Coordinator;
-using LanraVel.Client.Common.Views.Settings;
-using LanraVel.Common.Domain.Transfer.Prototype.Metadata;
+using LanraVel.Client.Common.Views.Navigation.Templates;
 using LanraVel.Common.Framework.Manager;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -24,6 +19,11 @@ namespace LanraVel.Client.Common.Views.Navigation
         public AppShell()
         {
             InitializeComponent();
+
+            // The flyout header (brand block and sync glyph) and the flyout item rows (icon glyph
+            // and title) are built in code.
+            FlyoutHeaderTemplate = CreateHeaderTemplate();
+            ((FlyoutItemTemplateSelector)Resources["FlyoutTemplateSelector"]).NavigationItemTemplate = new DataTemplate(LoadDataTemplate);
 
             ObsShell.CurrentItem = MapPageShellContent;
             // The view model comes from the locator before its events are hooked up, so it must

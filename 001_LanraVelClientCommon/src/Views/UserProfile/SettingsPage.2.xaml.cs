@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace LanraVel.Client.Common.Views.UserProfile
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class SettingsPage : SelvedexBasePage
 	{
 		private Label MaxWidthLabel;
@@ -19,12 +18,6 @@ namespace LanraVel.Client.Common.Views.UserProfile
 		private Switch SwtProd;
 		private Switch SwtTraining;
 		private Switch SwtTesting;
-
-		public SettingsPage()
-		{
-			InitializeComponent();
-			Title = ResStrings.SettingsPage_Ttl;
-		}
 
 		private void InitializeComponent()
 		{

@@ -1,8 +1,6 @@
 using LanraVel.Client.Common.ViewModels;
 using LanraVel.Client.Common.ViewModels.UserProfil;
 using LanraVel.Client.Common.Views.Navigation;
-using LanraVel.Common.Domain.Loging;
-using LanraVel.Common.Domain.Logging;
 using Syncfusion.SfNumericTextBox.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -3,7 +3,6 @@ namespace LanraVel.Client.Common.Views.UserProfile;
 using LanraVel.Client.Common.ViewModels;
 using LanraVel.Client.Common.ViewModels.UserProfil;
 using LanraVel.Common;
-using LanraVel.Common.DataContracts;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -177,7 +177,7 @@ namespace LanraVel.Client.Common.Domain.Manager.Data
                 }
                 catch (Exception e)
                 {
-                    SingletonBase<AppCenterManager>.Instance.Report(e, source: nameof(UpdateFormData));
+                    SingletonBase<AppCenterManager>.Instance.Report(e, callerMethod: nameof(UpdateFormData));
 
                     await SingletonBase<HudHelper>.Instance.Toast($"Import user data failed with: {e}");
                 }
@@ -252,7 +252,7 @@ namespace LanraVel.Client.Common.Domain.Manager.Data
                             if (serverFormData.DeleteDate != null)
                                 continue;
 
-                            if (serverFormData.FormDefinition.Type == FormDefinitionType.Popup)
+                            if (serverFormData.FormDefinition.Type == FormType.Popup)
                             {
                                 // A popup is marked new if its change date falls within the last
                                 // seven days of local time.
@@ -382,7 +382,7 @@ namespace LanraVel.Client.Common.Domain.Manager.Data
                 }
                 catch (Exception e)
                 {
-                    SingletonBase<AppCenterManager>.Instance.Report(e, source: nameof(StartPackageImport));
+                    SingletonBase<AppCenterManager>.Instance.Report(e, callerMethod: nameof(StartPackageImport));
                     package.ErrorMessage = e.Message;
 
                     await SetErrorState(package);

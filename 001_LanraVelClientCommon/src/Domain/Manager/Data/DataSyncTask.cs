@@ -2,12 +2,10 @@ using GalaSoft.MvvmLight.Messaging;
 using LanraVel.Client.Common.Domain.Manager.Files;
 using LanraVel.Client.Common.Services;
 using LanraVel.Client.Common.Tools.Messages;
-using LanraVel.Client.Common.Tools.Messages.Q;
 using LanraVel.Common.Framework.Manager;
 using LanraVel.Common.Framework.Model;
 using LanraVel.Common.Model.FormData;
 using LanraVel.Common.Tools;
-using LanraVel.Common.Tools.Serialization;
 using LanraVel.Common.WebApi;
 using System;
 using System.Collections;
@@ -17,7 +15,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using System.Text.Json;
-using LanraVel.Common.Tools.Framework;
 
 namespace LanraVel.Client.Common.Domain.Manager.Data
 {
@@ -219,7 +216,7 @@ namespace LanraVel.Client.Common.Domain.Manager.Data
                         }
 
                         var wrappingException = new Exception($"ProcessSync failed for selvedex id {queuedItem}", ex);
-                        AppCenterManager.Instance.Report(wrappingException, extraTags: "ProcessSync");
+                        AppCenterManager.Instance.Report(wrappingException, callerMethod: "ProcessSync");
                     }
                     finally
                     {

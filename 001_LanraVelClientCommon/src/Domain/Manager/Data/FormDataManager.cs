@@ -1,7 +1,6 @@
 #region Using
 
 using Newtonsoft.Json;
-using LanraVel.Client.Common.Constants;
 using LanraVel.Client.Common.Domain;
 using LanraVel.Client.Common.Domain.Context;
 using LanraVel.Client.Common.Domain.Formula;
@@ -12,11 +11,11 @@ using LanraVel.Client.Common.Resources;
 using LanraVel.Client.Common.Services;
 using LanraVel.Client.Common.Tools.Helpers;
 using LanraVel.Client.Common.Tools.Messages;
-using LanraVel.Client.Common.Tools.Messages.Message;
+using static LanraVel.Client.Common.Tools.Messages.Message;
 using LanraVel.Client.Common.ViewModels;
 using LanraVel.Client.Common.ViewModels.Form;
 using LanraVel.Client.Common.Views.Form.Coordinator;
-using LanraVel.Common.Constants;
+using static LanraVel.Common.Constants;
 using LanraVel.Common.Framework.Manager;
 using LanraVel.Common.Framework.Model;
 using LanraVel.Common.Model.Enums;
@@ -579,7 +578,7 @@ namespace LanraVel.Client.Common.Domain.Manager.Data
             return new ParentSelectionContext(sourceObject, possibleParentForms.FirstOrDefault());
         }
 
-        public async Task<SelvedexObjectModel> GetSelvedexObject(Guid id, bool initFormulas, bool throwExIfNotFound = true)
+        public async Task<SelvedexObjectModel> GetSelvedexObject(Guid id, bool initFormulas = false, bool throwExIfNotFound = true)
         {
             try
             {
@@ -788,8 +787,8 @@ namespace LanraVel.Client.Common.Domain.Manager.Data
 
         public async Task AddChildObject(SelvedexObjectFieldModel parentChildrenField, SelvedexObjectModel childObject)
         {
-            if (parentChildrenField.FormFieldDefinition.FieldType != FieldType.SubForm
-                && parentChildrenField.FormFieldDefinition.FieldType != FieldType.SubFormBezugspunkt)
+            if (parentChildrenField.FormFieldDefinition.FieldType != FormFieldType.SubForm
+                && parentChildrenField.FormFieldDefinition.FieldType != FormFieldType.SubFormBezugspunkt)
             {
                 throw new NotSupportedException($"{nameof(AddChildObject)} must be called with fields of type 'SubForm'");
             }
@@ -862,7 +861,7 @@ namespace LanraVel.Client.Common.Domain.Manager.Data
         public async Task SetParentObject(SelvedexObjectModel childObject, SelvedexObjectModel parentObject)
         {
             var parentSubFormFields = parentObject.FormDefinition.Fields.Where(o =>
-                o.FieldType == FieldType.SubForm || o.FieldType == FieldType.SubFormBezugspunkt).ToList();
+                o.FieldType == FormFieldType.SubForm || o.FieldType == FormFieldType.SubFormBezugspunkt).ToList();
 
             var parentSubFormField =
                 parentSubFormFields.FirstOrDefault(f => f.SubFormLinks.Any(l => l.SubFormId == childObject.FormDefinitionId));
@@ -968,7 +967,7 @@ namespace LanraVel.Client.Common.Domain.Manager.Data
             {
                 var updateParentList = false;
                 var parentDynamicFields = _cache[parentId.Value].Fields
-                    .Where(f => f.FormFieldDefinition.FieldType == FieldType.SubForm)
+                    .Where(f => f.FormFieldDefinition.FieldType == FormFieldType.SubForm)
                     .ToList();
                 foreach (var fDef in parentDynamicFields)
                 {
@@ -998,7 +997,7 @@ namespace LanraVel.Client.Common.Domain.Manager.Data
         /// Nothing happens when the object is neither changed nor pending sync. A pending but
         /// unchanged object is only queued again, not stored again.
         /// </summary>
-        public async Task Update(SelvedexObjectModel selvedexObject, bool queueSync, bool waitSyncCompletion)
+        public async Task Update(SelvedexObjectModel selvedexObject, bool queueSync = true, bool waitSyncCompletion = false)
         {
             if (!selvedexObject.HasChanged && !selvedexObject.ToSync)
             {
@@ -1306,7 +1305,7 @@ namespace LanraVel.Client.Common.Domain.Manager.Data
         /// <summary>
         /// Reads all items of the hierarchy of 'selvedexObject'.
         /// </summary>
-        public async Task<List<SelvedexObjectModel>> GetNestedObjects(SelvedexObjectModel selvedexObject, bool initFormulas)
+        public async Task<List<SelvedexObjectModel>> GetNestedObjects(SelvedexObjectModel selvedexObject, bool initFormulas = false)
         {
             // Only summaries in both the root's hierarchy and the object's nested ids are loaded.
             var nestedSummaries = await _selvedexObjectSummaryRepository.GetByRootIdAsync(selvedexObject.RootId);

@@ -8,7 +8,6 @@ using LanraVel.Client.Common.Tools.Messages;
 using LanraVel.Client.Common.Views.Form.Coordinator;
 using LanraVel.Common.Framework.Manager;
 using LanraVel.Common.Framework.Model;
-using LanraVel.Common.Internal;
 using LanraVel.Common.Model.FormData;
 using LanraVel.Common.Model.FormData.History;
 using LanraVel.Common.Model.Media;
@@ -25,7 +24,7 @@ using Xamarin.Forms;
 
 namespace LanraVel.Client.Common.Domain.Manager.Files
 {
-    public class DownloadTask : SingletonBase<DownloadTask>
+    public class DownloadTask : SingletonBase<DownloadTask>, ISingletonManageable
     {
         public class DownloadQueueItem
         {

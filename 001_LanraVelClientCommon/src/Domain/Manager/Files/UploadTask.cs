@@ -11,7 +11,6 @@ using LanraVel.Client.Common.Services;
 using LanraVel.Client.Common.Services.Interfaces;
 using LanraVel.Client.Common.Tools.Helpers;
 using LanraVel.Common.Framework.Manager;
-using LanraVel.Common.Framework.Web;
 using LanraVel.Common.Model.Enums;
 using LanraVel.Common.Model.FormData;
 using LanraVel.Common.Tools;

@@ -21,7 +21,7 @@ namespace LanraVel.Client.Common.Domain.Manager.FormDefinition
     /// <summary>
     /// In-memory cache of form definitions and choice lists, filled from the local store.
     /// </summary>
-    public class FormDefinitionCacheManager : SingletonBase<FormDefinitionCacheManager>
+    public class FormDefinitionCacheManager : SingletonBase<FormDefinitionCacheManager>, ISingletonManageable
     {
         public ConcurrentDictionary<Guid, FormDefinitionModel> _formDefinitionCache;
 

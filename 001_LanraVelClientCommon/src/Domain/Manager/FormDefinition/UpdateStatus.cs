@@ -23,6 +23,11 @@ namespace LanraVel.Client.Common.Domain.Manager.FormDefinition
         /// <summary>
         /// An error occurred while synchronising
         /// </summary>
-        UpdateFailed
+        UpdateFailed,
+
+        /// <summary>
+        /// The synchronisation is over
+        /// </summary>
+        Done
     }
 }

@@ -1,10 +1,9 @@
 using LanraVel.Client.Common.Domain.Manager;
-using LanraVel.Client.Common.Helpers;
 using LanraVel.Client.Common.Repositories.Interfaces;
 using LanraVel.Client.Common.Resources;
 using LanraVel.Client.Common.Tools.Messages;
-using LanraVel.Client.Common.Tools.Messages.Message;
-using LanraVel.Client.Common.Tools.Messages.MessageHelper;
+using static LanraVel.Client.Common.Tools.Messages.Message;
+using static LanraVel.Client.Common.Tools.Messages.MessageHelper;
 using System;
 using System.Collections.Generic;
 using Unit.Common.Model.Map.Shapes;

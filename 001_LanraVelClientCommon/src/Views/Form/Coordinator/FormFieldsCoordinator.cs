@@ -19,7 +19,7 @@ namespace LanraVel.Client.Common.Views.Form.Coordinator
     /// One registry per selvedex object, keyed by its id; each entry holds the checkbox radio groups
     /// and the Bezugspunkt controls of that object's form.
     /// </summary>
-    public class FormFieldsCoordinator : SingletonBase<FormFieldsCoordinator>
+    public class FormFieldsCoordinator : SingletonBase<FormFieldsCoordinator>, ISingletonManageable
     {
         private Dictionary<Guid, FormFieldContainer> _globalRegistry = new Dictionary<Guid, FormFieldContainer>();
         private bool _isProcessingValues;

@@ -382,7 +382,7 @@ namespace LanraVel.Client.Common.Views.Form.Factory
         {
             // Property change notifications on the field are held back while the control is built
             // and are not dispatched afterwards, so construction does not trigger change handlers.
-            using (new PropertyChangedLocker(observationField, dispatchAtEnd: false))
+            using (new PropertyChangedLocker(observationField, blockOnlyChangeState: false))
             {
                 IFormFieldControl formFieldControl = null;
 

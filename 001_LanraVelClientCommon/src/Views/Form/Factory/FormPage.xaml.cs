@@ -2,7 +2,6 @@ using LanraVel.Client.Common.Resources;
 using LanraVel.Client.Common.Tools.Helpers;
 using LanraVel.Client.Common.ViewModels.Form;
 using LanraVel.Client.Common.Views.Form.FormFields.Base;
-using LanraVel.Client.Common.Views.Form.FormFields.Interfaces;
 using LanraVel.Common.Model.FormData;
 using Sharpnado.Tabs;
 using Syncfusion.SfRadialMenu.XForms;

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Linq;
 using LanraVel.Client.Common.Models.Map.WktEdition;
 using LanraVel.Client.Common.Resources;
-using LanraVel.Client.Common.Tools.Messages.Message;
+using static LanraVel.Client.Common.Tools.Messages.Message;
 using LanraVel.Client.Common.ViewModels;
 using LanraVel.Client.Common.ViewModels.Form;
 using LanraVel.Client.Common.Views.Form.FormFields.Base;

@@ -4,6 +4,7 @@ using LanraVel.Client.Common.Tools.Extensions;
 using LanraVel.Client.Common.ViewModels.Form;
 using LanraVel.Client.Common.Views.Form.FormFields.Base;
 using LanraVel.Client.Common.Views.Form.FormFields.Interfaces;
+using LanraVel.Common.Model.FormData;
 using LanraVel.Common.Tools;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -19,6 +20,9 @@ namespace LanraVel.Client.Common.Views.Form.FormFields
 
         public override Grid GridContainer => _gridContainer;
 
+        public const double GRID_COLUMN_SPACING = 5;
+        public const double GRID_ROW_SPACING = 5;
+
         public UnitGroup()
         {
             _gridContainer = new Grid
@@ -27,6 +31,26 @@ namespace LanraVel.Client.Common.Views.Form.FormFields
                 RowSpacing = GRID_ROW_SPACING,
                 Margin = new Thickness(GRID_COLUMN_SPACING, GRID_ROW_SPACING)
             };
+        }
+
+        public UnitGroup(FormViewModel viewModel, SelvedexObjectFieldModel field) : this()
+        {
+            ViewModel = viewModel;
+            InitializeComponent();
+            Source = field;
+            BindingContext = Source;
+            Lbl.Text = Source.FormFieldDefinition.GetName(viewModel.CodeLanguage);
+            LoadExtraParams(Source.FormFieldDefinition.ExtraParameter);
+        }
+
+        public UnitGroup(FormViewModel viewModel, DynamicFieldModel fieldModel) : this()
+        {
+            ViewModel = viewModel;
+            BindingContext = fieldModel;
+            InitializeComponent();
+            if (fieldModel.FieldDefinition.List != null)
+                Lbl.Text = fieldModel.ListItem.GetName(viewModel.CodeLanguage);
+            LoadExtraParams(fieldModel.FieldDefinition.ExtraParameter);
         }
 
         void LoadExtraParams(string extraParam)

@@ -1,15 +1,11 @@
 using LanraVel.Client.Common.ViewModels.Form;
-using LanraVel.Common.Util;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using LanraVel.Common.Enums;
-using LanraVel.Common.Model.Definition;
 using LanraVel.Client.Common.Views.Form.FormFields.Base;
 using LanraVel.Common.Model.FormData;
 using LanraVel.Common.Tools;
-using LanraVel.Common.Extensions;
-using LanraVel.Common.Constants;
+using static LanraVel.Common.Constants;
 using static LanraVel.Client.Common.Resources.ResStrings;
 
 namespace LanraVel.Client.Common.Views.Form.FormFields

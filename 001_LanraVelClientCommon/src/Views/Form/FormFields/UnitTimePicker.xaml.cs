@@ -1,4 +1,3 @@
-using LanraVel.Client.Common.ClientModels;
 using LanraVel.Client.Common.ViewModels.Form;
 using LanraVel.Common.Model.FormData;
 using LanraVel.Common.Tools;

@@ -1,5 +1,4 @@
 using LanraVel.Client.Common.ViewModels.Form;
-using LanraVel.Common.Enums;
 using LanraVel.Common.Model.FormData;
 using System;
 using Xamarin.Forms;

@@ -20,7 +20,7 @@ using LanraVel.Client.Common.Models.Map.WktEdition;
 using LanraVel.Client.Common.Resources;
 using LanraVel.Client.Common.Tools.Helpers;
 using LanraVel.Client.Common.Tools.Messages;
-using LanraVel.Client.Common.Tools.Messages.Message;
+using static LanraVel.Client.Common.Tools.Messages.Message;
 using LanraVel.Client.Common.ViewModels;
 using LanraVel.Client.Common.ViewModels.Form;
 using LanraVel.Client.Common.ViewModels.Map;

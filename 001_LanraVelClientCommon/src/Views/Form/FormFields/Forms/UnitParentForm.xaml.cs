@@ -6,16 +6,14 @@ using LanraVel.Client.Common.Views.List;
 using LanraVel.Client.Common.ViewModels.Form;
 using LanraVel.Common.Framework.Manager;
 using LanraVel.Common.Model.FormData;
-using LanraVel.Common.Tools.Extensions;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using LanraVel.Client.Common.Domain.Manager;
 using LanraVel.Client.Common.Domain.Manager.Data;
-using LanraVel.Client.Common.Tools.DependencyInjection;
 using LanraVel.Client.Common.Tools.Messages;
-using LanraVel.Client.Common.Tools.Messages.Message;
+using static LanraVel.Client.Common.Tools.Messages.Message;
 
 namespace LanraVel.Client.Common.Views.Form.FormFields.Forms
 {

@@ -6,7 +6,7 @@ using System.Linq;
 using LanraVel.Client.Common.Resources;
 using LanraVel.Client.Common.ViewModels.Form;
 using LanraVel.Client.Common.Views.Form.FormFields.Base;
-using LanraVel.Common.Constants;
+using static LanraVel.Common.Constants;
 using LanraVel.Common.Model.FormData;
 using LanraVel.Common.Model.FormDefinition.List;
 using LanraVel.Common.Tools;
@@ -153,7 +153,7 @@ namespace LanraVel.Client.Common.Views.Form.FormFields.List
             _isInitializing = false;
         }
 
-        private void ComboBox_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void ComboBox_OnSelectionChanged(object sender, Syncfusion.XForms.ComboBox.SelectionChangedEventArgs e)
         {
             if (_isInitializing)
                 return;

@@ -10,14 +10,13 @@ using Microsoft.AppCenter.Analytics;
 using Newtonsoft.Json;
 using LanraVel.Client.Common.Resources;
 using LanraVel.Client.Common.ViewModels.Form;
-using LanraVel.Common.Constants;
+using static LanraVel.Common.Constants;
 using LanraVel.Common.Framework.Extensions;
 using LanraVel.Common.Framework.Model;
 using LanraVel.Common.Model.Enums;
 using LanraVel.Common.Model.FormData;
 using LanraVel.Common.Model.FormDefinition.List;
 using Syncfusion.XForms.TextInputLayout;
-using Unit.Client.Common.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

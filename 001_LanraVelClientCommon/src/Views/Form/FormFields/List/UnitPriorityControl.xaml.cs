@@ -2,12 +2,10 @@ using System.Collections.Generic;
 using System.Linq;
 using LanraVel.Client.Common.Resources;
 using LanraVel.Client.Common.ViewModels.Form;
-using LanraVel.Common.Extension;
 using LanraVel.Common.Model.FormData;
 using LanraVel.Common.Model.FormDefinition.List;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Lang = LanraVel.Client.Common.Resources.Lang;
 
 namespace LanraVel.Client.Common.Views.Form.FormFields.List
 {

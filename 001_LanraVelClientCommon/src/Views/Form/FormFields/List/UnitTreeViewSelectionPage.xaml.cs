@@ -1,4 +1,5 @@
 using LanraVel.Client.Common.Models.TreeView;
+using LanraVel.Client.Common.Tools.Extensions;
 using LanraVel.Common.Model.FormData;
 using LanraVel.Common.Model.FormDefinition.List;
 using Syncfusion.TreeView.Engine;

@@ -7,7 +7,7 @@ using System.Reflection;
 using LanraVel.Client.Common.Resources;
 using LanraVel.Client.Common.ViewModels.Form;
 using LanraVel.Client.Common.Views.Form.FormFields.Base;
-using LanraVel.Common.Constants;
+using static LanraVel.Common.Constants;
 using LanraVel.Common.Framework.Model;
 using LanraVel.Common.Model.FormData;
 using LanraVel.Common.Model.FormDefinition.List;

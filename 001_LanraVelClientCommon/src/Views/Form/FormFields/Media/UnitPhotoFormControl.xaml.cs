@@ -393,7 +393,7 @@ namespace LanraVel.Client.Common.Views.Form.FormFields.Media
                 {
                     // A failure on one thumbnail is reported and the loop continues with the next
                     // one.
-                    SingletonBase<AppCenterManager>.Instance.Report(e, callerName: nameof(RefreshCommentSymbol));
+                    SingletonBase<AppCenterManager>.Instance.Report(e, callerMethod: nameof(RefreshCommentSymbol));
                 }
             }
         }

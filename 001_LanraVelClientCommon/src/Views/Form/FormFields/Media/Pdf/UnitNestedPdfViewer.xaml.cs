@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using LanraVel.Client.Common.Domain.Helpers;
 using LanraVel.Client.Common.Domain.Manager;
 using LanraVel.Client.Common.Resources;
 using LanraVel.Client.Common.ViewModels.Form;
