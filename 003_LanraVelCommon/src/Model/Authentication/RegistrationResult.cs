@@ -22,7 +22,13 @@ namespace LanraVel.Common.Model.Authentication
     {
         NotDefined,
         Denied,
+        Invalid = Denied,
         ApprovalInProgress,
-        Approved
+        // a validation code was sent to the user's mail
+        NotifiedUserMail = ApprovalInProgress,
+        Approved,
+        Valid = Approved,
+        // the code was accepted before
+        Used
     }
 }

@@ -3,9 +3,16 @@ namespace LanraVel.Common.Model.Enums
     public enum AuthorizationStatus
     {
         Undefined,
+        NotDefined = Undefined,
+        // a device created locally, not yet known to the server
+        New = Undefined,
         WaitingForUserApproval,
         Authorized,
-        Blocked
+        Authenticated = Authorized,
+        Blocked,
+        // the server knows the user but not this device
+        NewDevice,
+        NotLinked
     }
 
     /// <summary>
@@ -21,7 +28,10 @@ namespace LanraVel.Common.Model.Enums
         Obsolete,
         ToDelete,
         Deleted,
-        Conflict
+        Conflict,
+        Update = Updated,
+        Delete = Deleted,
+        Remove = Deleted
     }
 
     public enum AppLogLevel

@@ -40,6 +40,57 @@ namespace LanraVel.Common.Model.Enums
         ParentForm = 301,
         NestedForm = 302,
         Composite = 400,
-        Formula = 1000
+        Formula = 1000,
+
+        // Other names of the types above, as the form and formula code use them
+        Text = TextField,
+        Picker = List,
+        SingleListField = List,
+        ListChoice = List,
+        Checkbox = CheckBox,
+        BooleanField = CheckBox,
+        DateTime = Time,
+        DateAndTimeField = Time,
+        DateField = Date,
+        NumericField = Numeric,
+        HeaderLabel = Label,
+        NoteField = Label,
+        HeaderLabel2 = LabelNumeric,
+        NUM = LabelNumeric,
+        NumericWithoutUnitField = LabelNumeric,
+        Expander = ExpanderControl,
+        UnitExpander = ExpanderControl,
+        UnitGroup = Group,
+        AxisPicker = Axis,
+        MapCoordinates = Coordinates,
+        Coordinate = Coordinates,
+        LocationMap = Coordinates,
+        MapWKT = MapWkt,
+        MapField = MapWkt,
+        ChildrenForm = SubForm,
+        NestedPdf = NestedPdfViewer,
+        Pdf = PdfViewer,
+        Segment = SegmentedControl,
+        SingleSelectableListField = ComboBox,
+        PriorityControl = Priority,
+        Workflow = WorkflowBar,
+        ParentControl = ParentForm,
+        HyperLinkField = Hyperlink,
+        // a field that only carries a formula run for its side effects
+        RefreshView = Formula,
+
+        TreeViewCheckbox = 32,
+        Dynamic = 33,
+        SubFormBezugspunkt = 303,
+
+        // Formula field kinds without a counterpart above
+        BooleanAndCommentField = 501,
+        Switch = 502,
+        MultiListField = 503,
+        TickListField = 504,
+        CascadedListChoice = 505,
+        ColoredListChoice = 506,
+        BluetoothListChoice = 507,
+        DrawField = 508
     }
 }

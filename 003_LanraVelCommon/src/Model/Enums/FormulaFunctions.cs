@@ -277,6 +277,70 @@ namespace LanraVel.Common.Model.Enums
         ENDS_WITH = 64,
 
         [FormulaDescription("")]
-        CONTAINS = 65
+        CONTAINS = 65,
+        [FormulaDescription("")]
+        EQUALS_TO = 66,
+        [FormulaDescription("")]
+        NOT_EQUALS_TO = 67,
+        [FormulaDescription("")]
+        EQUALS_LIST_VALUE = 68,
+        [FormulaDescription("")]
+        NOT_EQUALS_TO_LIST_VALUE = 69,
+        [FormulaDescription("")]
+        BOOL_AND = 70,
+        [FormulaDescription("")]
+        BOOL_OR = 71,
+        [FormulaDescription("")]
+        MODULES_AND = 72,
+        [FormulaDescription("")]
+        MODULES_OR = 73,
+        [FormulaDescription("")]
+        IF_SHOW_FIELD = 74,
+        [FormulaDescription("")]
+        IF_SHOW_FIELD_VP = 75,
+        [FormulaDescription("")]
+        IF_HIDE_FIELD = 76,
+        [FormulaDescription("")]
+        IF_HIDE_FIELD_VP = 77,
+        [FormulaDescription("")]
+        IF_SHOW_TAB = 78,
+        [FormulaDescription("")]
+        IF_SHOW_TAB_VP = 79,
+        [FormulaDescription("")]
+        IF_HIDE_TAB = 80,
+        [FormulaDescription("")]
+        CLEAN_ON_TAB = 81,
+        [FormulaDescription("")]
+        RULE_ON_TAB = 82,
+        [FormulaDescription("")]
+        IS_ACTIVE_ON_TAB = 83,
+        [FormulaDescription("")]
+        IS_VISIBLE_ON_TAB = 84,
+        [FormulaDescription("")]
+        SetEnabledTab = 85,
+        [FormulaDescription("")]
+        SetVisibleTab = 86,
+        [FormulaDescription("")]
+        SetEnableVisibleTab = 87,
+        [FormulaDescription("")]
+        GET_GROUP = 88,
+        [FormulaDescription("")]
+        GET_HERITAGE_ID = 89,
+        [FormulaDescription("")]
+        GET_OBSERVATION_NAME = 90,
+        [FormulaDescription("")]
+        GET_OBSERVATION_NUMBER = 91,
+        [FormulaDescription("")]
+        GET_USER_MAIL = 92,
+        [FormulaDescription("")]
+        GET_Y_COORDINATE = 93,
+        [FormulaDescription("")]
+        GetCh1903Coords = 94,
+        [FormulaDescription("")]
+        GetLambert93Coords = 95,
+        [FormulaDescription("")]
+        GetLv95Coords = 96,
+        [FormulaDescription("")]
+        SET_VALUE_FROM_PARENT = 97
     }
 }

@@ -4,6 +4,7 @@ namespace LanraVel.Common.Model.Enums
     {
         // Static, from database
         Static = 0,
+        Local = Static,
 
         WassernetzUri = 1,
 
@@ -11,6 +12,7 @@ namespace LanraVel.Common.Model.Enums
         Hierachical = 10,
 
         External = 20,
+        Customized = External,
         UserGroup = 30,
         User = 31,
         Wfs = 32

@@ -10,12 +10,15 @@ namespace LanraVel.Common.Model.Enums.Map
 
         // Id for "Pin" menu entry
         Pin,
+        EditorModeNone = Pin,
 
         // Id for "Polyline" menu entry
         Polyline,
+        EditorModeMultiPoly = Polyline,
 
         // Id for "Polygon" menu entry
         Polygon,
+        EditorModePoly = Polygon,
 
         // Id for "Validate" menu entry
         Validate,
@@ -23,35 +26,45 @@ namespace LanraVel.Common.Model.Enums.Map
 
         // Id for "Delete" menu entry
         Delete,
+        DeleteShape = Delete,
 
         // Id for "Delete" element menu entry
         DeleteEl,
+        DeletePosition = DeleteEl,
 
         // Id for "Validate" element menu entry
         ValidateEl,
+        ValidatePosition = ValidateEl,
 
         // Id for "Edit" element menu entry
         EditEl,
+        ModifyPosition = EditEl,
 
 
         // Id for "Add" point menu entry
         Add,
+        Place = Add,
 
         // Id for "Undo" entry menu
         Undo,
+        UndoLastPlaced = Undo,
 
         // Id for "Back" entry menu
         Back,
+        Quit = Back,
 
         // Id for "FirstPoint" entry menu
         FirstPoint,
+        CreateShape = FirstPoint,
 
 
         // Id for "SelectPoint" entry menu
         SelectPoint,
+        PositionSelected = SelectPoint,
 
         // Id for "SelectSegment" entry menu
         SelectSegment,
+        SegmentSelected = SelectSegment,
 
         // Id for "SplitSegment" entry menu
         SplitSegment,
@@ -59,6 +72,7 @@ namespace LanraVel.Common.Model.Enums.Map
         /// <summary>
         /// Id for "ExtendPolyline" entry menu
         /// </summary>
-        ExtendPolyline
+        ExtendPolyline,
+        PolygonExtension = ExtendPolyline
     }
 }

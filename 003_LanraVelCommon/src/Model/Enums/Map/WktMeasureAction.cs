@@ -12,28 +12,36 @@ namespace LanraVel.Common.Model.Enums.Map
         /// Id for "Reset" menu entry
         /// </summary>
         Reset,
+        ResetMeasurement = Reset,
         ///<summary>
         ///  Id for "Quit" menu entry
         ///</summary>
         Quit,
+        Cancel = Quit,
 
         /// <summary>
         /// Id for "Validate" element menu entry
         /// </summary>
         ValidateEl,
+        Backup = ValidateEl,
 
         // Id for "Add" point menu entry
         Add,
+        Ok = Add,
 
         // Id for "Undo" entry menu
         Undo,
+        Back = Undo,
         /// <summary>
         /// Menu entry ids of the measuring tool; Polyline and Polygon choose what is measured,
         /// FirstPoint starts it.
         /// </summary>
         FirstPoint,
+        Start = FirstPoint,
         Polyline,
-        Polygon
+        SwitchMeasureMode = Polyline,
+        Polygon,
+        SwitchSurfaceMode = Polygon
 
     }
 }

@@ -12,9 +12,17 @@ namespace LanraVel.Common.Model.Enums.Map
         MenuLvl0,
 
         MenuLvl1Polyline,
+        Initial = MenuLvl1Polyline,
+        MeasurePolyline = MenuLvl1Polyline,
         MenuLvl2PolylineCreation,
+        WktMeasure = MenuLvl2PolylineCreation,
+        MeasurePolylineStarted = MenuLvl2PolylineCreation,
 
         MenuLvl1Polygon,
-        MenuLvl2PolygonCreation
+        WktPolygon = MenuLvl1Polygon,
+        MeasurePolygon = MenuLvl1Polygon,
+        MenuLvl2PolygonCreation,
+        WktPolygoneDrawing = MenuLvl2PolygonCreation,
+        MeasurePolygonStarted = MenuLvl2PolygonCreation
     }
 }
