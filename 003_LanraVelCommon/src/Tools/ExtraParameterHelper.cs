@@ -30,7 +30,7 @@ namespace LanraVel.Common.Tools
         /// <param name="parameters">The string that contains all the parameters and it's values</param>
         /// <param name="parameterName">The name of the parameter that we are trying to find</param>
         /// <returns>The value of the specified parameter</returns>
-        public static string GetParameterStringValue(string parameters, string parameterName)
+        public static string GetParameterStringValue(this string parameters, string parameterName)
         {
             if (string.IsNullOrEmpty(parameters)) return null;
 
@@ -93,7 +93,7 @@ namespace LanraVel.Common.Tools
         /// </summary>
         /// <param name="parameters">The string that contains the height value</param>
         /// <returns>The height of the element used to adjust it's height in the UI</returns>
-        public static int? GetHeight(string parameters)
+        public static int? GetHeight(this string parameters)
         {
             if (string.IsNullOrEmpty(parameters)) return null;
 
@@ -127,7 +127,7 @@ namespace LanraVel.Common.Tools
         /// Any parse failure gives null instead of throwing. Contrast GetParameterIntValue, which
         /// throws on bad input.
         /// </summary>
-        public static bool? GetParameterBoolValue(string parameters, string parameterName)
+        public static bool? GetParameterBoolValue(this string parameters, string parameterName)
         {
             try
             {
@@ -147,7 +147,7 @@ namespace LanraVel.Common.Tools
             }
         }
 
-        public static int? GetParameterIntValue(string parameters, string parameterName)
+        public static int? GetParameterIntValue(this string parameters, string parameterName)
         {
             if (string.IsNullOrEmpty(parameters)) return null;
 

@@ -33,10 +33,10 @@ namespace LanraVel.Common.Model.Common
             AppVersion = appVersion;
         }
 
-        public MobileTokenRequest(Guid userId, string uniqueDeviceIdentifier, string cultureName, string appVersion, bool isFirstLaunchForCurrentVersion) 
-            : this(userId, uniqueDeviceIdentifier, cultureName, appVersion)
+        public MobileTokenRequest(Guid id, string deviceUid, string culture, string appVersion, bool firstApp) 
+            : this(id, deviceUid, culture, appVersion)
         {
-            IsFirstLaunchForCurrentVersion = isFirstLaunchForCurrentVersion;
+            IsFirstLaunchForCurrentVersion = firstApp;
         }
     }
 }

@@ -12,7 +12,7 @@ namespace LanraVel.Common.Model.Map
     /// <summary>
     /// Tile layer with its offline packages. It maps a tile x, y and zoom to a file on the device.
     /// </summary>
-    public class MapLayerModel : NotifyPropertyChangedBaseModel, ITileWmsLayer
+    public class MapLayerModel : NotifyPropertyChangedBaseModel, ITileWmsLayer, ITileOfflineLayer
     {
         private bool _isSelected;
 
