@@ -1,0 +1,174 @@
+// Stands in for Mono.Android's Android.OS: Bundle, Build.VERSION of the stand-in device, and the main
+// thread's Looper and Handler (a queue of work that Looper.Loop runs on the main thread until Quit).
+using System;
+using System.Collections.Generic;
+using System.Threading;
+
+namespace Android.OS
+{
+    public class Bundle : Java.Lang.Object
+    {
+        private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
+
+        public void PutString(string key, string value) => _values[key] = value;
+        public string GetString(string key) => _values.TryGetValue(key, out var v) ? v as string : null;
+        public bool ContainsKey(string key) => _values.ContainsKey(key);
+    }
+
+    public enum BuildVersionCodes
+    {
+        Lollipop = 21,
+        M = 23,
+        N = 24,
+        O = 26,
+        P = 28,
+        Q = 29,
+    }
+
+    public static class Build
+    {
+        public static string Model => "Selvedex stand-in";
+        public static string Manufacturer => "Selvedex";
+
+        public static class VERSION
+        {
+            public static BuildVersionCodes SdkInt => BuildVersionCodes.Q;
+            public static string Release => "10";
+        }
+    }
+
+    public interface IBinder : Android.Runtime.IJavaObject
+    {
+    }
+
+    public class Binder : Java.Lang.Object, IBinder
+    {
+    }
+
+    public sealed class Looper
+    {
+        private readonly Queue<(DateTime due, Action action)> _queue = new Queue<(DateTime, Action)>();
+        private readonly List<(DateTime due, Action action)> _delayed = new List<(DateTime, Action)>();
+        private Thread _thread;
+        private bool _quit;
+
+        public static Looper MainLooper { get; } = new Looper();
+
+        public Thread Thread => _thread;
+
+        public bool IsCurrentThread => _thread == Thread.CurrentThread;
+
+        public static Looper MyLooper() => MainLooper.IsCurrentThread ? MainLooper : null;
+
+        public static void PrepareMainLooper()
+        {
+            MainLooper._thread = Thread.CurrentThread;
+        }
+
+        /// <summary>Runs the main queue on the calling thread, which becomes the main thread, until Quit.</summary>
+        public static void Loop()
+        {
+            var looper = MainLooper;
+            looper._thread = Thread.CurrentThread;
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(Android.App.Application.SynchronizationContext);
+            try
+            {
+                while (true)
+                {
+                    Action next;
+                    lock (looper._queue)
+                    {
+                        var now = DateTime.UtcNow;
+                        for (var i = 0; i < looper._delayed.Count; i++)
+                        {
+                            if (looper._delayed[i].due <= now)
+                            {
+                                looper._queue.Enqueue(looper._delayed[i]);
+                                looper._delayed.RemoveAt(i--);
+                            }
+                        }
+
+                        if (looper._queue.Count == 0)
+                        {
+                            if (looper._quit)
+                            {
+                                looper._quit = false;
+                                return;
+                            }
+
+                            var wait = 200;
+                            foreach (var d in looper._delayed)
+                            {
+                                wait = Math.Min(wait, Math.Max(1, (int)(d.due - now).TotalMilliseconds));
+                            }
+
+                            Monitor.Wait(looper._queue, wait);
+                            continue;
+                        }
+
+                        next = looper._queue.Dequeue().action;
+                    }
+
+                    next();
+                }
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+        }
+
+        /// <summary>Lets Loop return once the work already queued has run.</summary>
+        public void Quit()
+        {
+            lock (_queue)
+            {
+                _quit = true;
+                Monitor.PulseAll(_queue);
+            }
+        }
+
+        internal void Enqueue(Action action, long delayMillis)
+        {
+            lock (_queue)
+            {
+                var due = DateTime.UtcNow.AddMilliseconds(delayMillis);
+                if (delayMillis <= 0)
+                {
+                    _queue.Enqueue((due, action));
+                }
+                else
+                {
+                    _delayed.Add((due, action));
+                }
+
+                Monitor.PulseAll(_queue);
+            }
+        }
+    }
+
+    public class Handler : Java.Lang.Object
+    {
+        private readonly Looper _looper;
+
+        public Handler(Looper looper)
+        {
+            _looper = looper;
+        }
+
+        public Looper Looper => _looper;
+
+        public bool Post(Action action)
+        {
+            _looper.Enqueue(action, 0);
+            return true;
+        }
+
+        public bool PostDelayed(Action action, long delayMillis)
+        {
+            _looper.Enqueue(action, delayMillis);
+            return true;
+        }
+    }
+}

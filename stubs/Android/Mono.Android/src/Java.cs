@@ -1,0 +1,70 @@
+// Stands in for Mono.Android's Java.Lang, Java.Net and Java.Interop types: the base of every bound
+// Java object (its Handle stays non-zero until the object is disposed), Java exceptions and URL.
+using System;
+using System.Threading;
+
+namespace Java.Lang
+{
+    public class Object : IDisposable, Android.Runtime.IJavaObject
+    {
+        static long _lastHandle;
+
+        public Object()
+        {
+            Handle = new IntPtr(Interlocked.Increment(ref _lastHandle));
+        }
+
+        public IntPtr Handle { get; private set; }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            Handle = IntPtr.Zero;
+        }
+    }
+
+    public class Throwable : System.Exception
+    {
+        public Throwable() { }
+        public Throwable(string message) : base(message) { }
+        public Throwable(string message, System.Exception inner) : base(message, inner) { }
+    }
+
+    public class Exception : Throwable
+    {
+        public Exception() { }
+        public Exception(string message) : base(message) { }
+        public Exception(string message, System.Exception inner) : base(message, inner) { }
+    }
+}
+
+namespace Java.Net
+{
+    public class URL : Java.Lang.Object
+    {
+        private readonly Uri _uri;
+
+        public URL(string spec)
+        {
+            _uri = new Uri(spec);
+        }
+
+        public override string ToString() => _uri.ToString();
+    }
+}
+
+namespace Java.Interop
+{
+    public static class JavaObjectExtensions
+    {
+        public static TResult JavaCast<TResult>(this Android.Runtime.IJavaObject instance) where TResult : class, Android.Runtime.IJavaObject
+        {
+            return (TResult)instance;
+        }
+    }
+}
