@@ -37,9 +37,9 @@ namespace Selvedex.Server
     {
         /// <summary>
         /// The status of every registered device: an activation request waiting for an
-        /// administrator. Nothing here ever sets another one.
+        /// administrator (the app shows "request sent" for it). Nothing here sets an approved one.
         /// </summary>
-        public const AuthorizationStatus Pending = AuthorizationStatus.WaitingForUserApproval;
+        public const AuthorizationStatus Pending = AuthorizationStatus.NotDefined;
 
         public static readonly JsonSerializerOptions Json = CreateJsonOptions();
 
@@ -304,7 +304,7 @@ namespace Selvedex.Server
                 if (!_devices.TryGetValue(caller.DeviceUid, out var device) || device.UserId == Guid.Empty)
                     return false;
                 device.UserId = Guid.Empty;
-                device.Status = AuthorizationStatus.Undefined;
+                device.Status = AuthorizationStatus.NotLinked;
                 device.ChangeDateOffset = DateTimeOffset.UtcNow;
                 SaveDevicesAndUsers();
                 return true;
@@ -323,7 +323,7 @@ namespace Selvedex.Server
                 foreach (var uid in devices)
                 {
                     _devices[uid].UserId = Guid.Empty;
-                    _devices[uid].Status = AuthorizationStatus.Undefined;
+                    _devices[uid].Status = AuthorizationStatus.NotLinked;
                 }
                 _users.Remove(userId);
                 SaveDevicesAndUsers();
@@ -478,6 +478,7 @@ namespace Selvedex.Server
                     .Union(record.ServerDeletedFields ?? new List<Guid>())
                     .Union(record.ClientDeletedFields ?? new List<Guid>()).ToList();
                 record.ServerChangeDateOffset = stamp;
+                record.ToSync = false;
                 Save(record);
                 return record;
             }
@@ -518,7 +519,8 @@ namespace Selvedex.Server
         {
             lock (_lock)
             {
-                var record = GetRecord(recordId);
+                // A copy, as the stored one may be being sent at the same time.
+                var record = GetRecord(recordId) is SelvedexObjectModel stored ? Copy(stored) : null;
                 var status = record == null ? null : GetForm(record.FormDefinitionId)?.Workflow?.Items?.FirstOrDefault(s => s.Id == statusId);
                 if (status == null || record.DeleteDate != null)
                     return null;
