@@ -4,6 +4,11 @@ using Xunit;
 
 namespace Selvedex.Tests.LanraVelCommon
 {
+    /// <summary>
+    /// Changes the process-wide SELVEDEX_SERVER_URL, so it runs apart from the other tests.
+    /// </summary>
+    [CollectionDefinition(nameof(ConstantsTests), DisableParallelization = true)]
+    [Collection(nameof(ConstantsTests))]
     public class ConstantsTests
     {
         [Fact]
