@@ -2,7 +2,8 @@
 // messaging hub that tells devices of server-side changes (MobileHub) and the outside services the
 // app calls by URL (Outside). Start: dotnet run --project stubs/Server -- --urls http://127.0.0.1:5080
 // Settings: --urls (default http://127.0.0.1:5080); SELVEDEX_SERVER_DATA, the data folder (default:
-// the folder "data" beside the binary).
+// the folder "data" beside the binary); SELVEDEX_SERVER_STORE, where what the app sends is kept
+// (default: "store" in the data folder).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -22,7 +23,9 @@ if (string.IsNullOrEmpty(builder.Configuration["urls"]))
     builder.WebHost.UseUrls("http://127.0.0.1:5080");
 
 var dataDir = Environment.GetEnvironmentVariable("SELVEDEX_SERVER_DATA");
-var store = new Store(string.IsNullOrWhiteSpace(dataDir) ? Path.Combine(AppContext.BaseDirectory, "data") : dataDir);
+var storeDir = Environment.GetEnvironmentVariable("SELVEDEX_SERVER_STORE");
+var store = new Store(string.IsNullOrWhiteSpace(dataDir) ? Path.Combine(AppContext.BaseDirectory, "data") : dataDir,
+                      string.IsNullOrWhiteSpace(storeDir) ? null : storeDir);
 
 builder.Services.ConfigureHttpJsonOptions(o => Store.CreateJsonOptions(o.SerializerOptions));
 builder.Services.AddSignalR();

@@ -1,7 +1,8 @@
 // Stands in for the backend server's storage: what it serves is read from the data folder (forms,
 // lists, form media, packages, offline map zips, axes, list features, elevation grid), and what
 // the app sends (devices, users, records, files, messages, report requests) is kept in memory and
-// written under <data folder>/store. The README gives the folder's layout.
+// written to the store folder (<data folder>/store unless SELVEDEX_SERVER_STORE names another).
+// The README gives the layout.
 using System;
 using System.Buffers.Text;
 using System.Collections.Generic;
@@ -70,10 +71,10 @@ namespace Selvedex.Server
             return options;
         }
 
-        public Store(string dataDir)
+        public Store(string dataDir, string storeDir = null)
         {
             DataDir = Path.GetFullPath(dataDir);
-            _storeDir = Path.Combine(DataDir, "store");
+            _storeDir = Path.GetFullPath(storeDir ?? Path.Combine(DataDir, "store"));
             Directory.CreateDirectory(_storeDir);
 
             var keyFile = Path.Combine(_storeDir, "token.key");
