@@ -18,7 +18,6 @@ using LanraVel.Common.Model.Metadata;
 using LanraVel.Common.Tools.Files;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
-using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Routing;
 using Microsoft.AspNetCore.SignalR;
 
@@ -110,7 +109,7 @@ namespace Selvedex.Server
             api.MapDelete("/FormData/DeleteAllForUserAndForm", (HttpContext c, Guid formId) =>
             {
                 var userId = store.TokenUser(Who(c).DeviceUid, Who(c).UserId);
-                return Deleted(hub, c, store.Delete(store.GetRecords(r => r.FormDefinitionId == formId && r.CreateUserId == userId).Select(r => r.Id)));
+                return Deleted(hub, c, store.Delete(store.GetRecords(r => userId != Guid.Empty && r.FormDefinitionId == formId && r.CreateUserId == userId).Select(r => r.Id)));
             });
             api.MapPost("/FormData/UpdateWorkflowStatus", (HttpContext c, Guid objectId, Guid statusId) =>
             {
@@ -153,7 +152,7 @@ namespace Selvedex.Server
             {
                 var userId = store.TokenUser(Who(c).DeviceUid, Who(c).UserId);
                 var missing = new List<MediaFile>();
-                foreach (var record in store.GetRecords(r => r.DeleteDate == null && (r.CreateUserId == userId || r.ChangeUserId == userId)))
+                foreach (var record in store.GetRecords(r => userId != Guid.Empty && r.DeleteDate == null && (r.CreateUserId == userId || r.ChangeUserId == userId)))
                 {
                     foreach (var item in MediaValues(store, record).Where(m => store.ReadMedia(m.FormDataFieldId.Value, record.Id, m.FormFieldDefinitionId, m.FileName) == null))
                     {
