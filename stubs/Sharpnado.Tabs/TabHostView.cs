@@ -48,18 +48,22 @@ namespace Sharpnado.Tabs
                 ? new ScrollView { Orientation = ScrollOrientation.Horizontal, HorizontalScrollBarVisibility = ScrollBarVisibility.Never, Content = _strip }
                 : (View)_strip;
             foreach (var tab in Tabs)
-                tab.HorizontalOptions = TabType == TabType.Fixed ? LayoutOptions.FillAndExpand : LayoutOptions.Start;
+                tab.HorizontalOptions = TabOptions;
         }
+
+        LayoutOptions TabOptions => TabType == TabType.Fixed ? LayoutOptions.FillAndExpand : LayoutOptions.Start;
 
         void OnTabsChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             foreach (TabItem tab in e.NewItems ?? Array.Empty<TabItem>())
+            {
+                tab.HorizontalOptions = TabOptions;
                 tab.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => SelectedIndex = Tabs.IndexOf(tab)) });
+            }
 
             _strip.Children.Clear();
             foreach (var tab in Tabs)
                 _strip.Children.Add(tab);
-            BuildStrip();
             UpdateSelection();
         }
 
