@@ -48,7 +48,7 @@ namespace Syncfusion.TreeView.Engine
         public string ChildPropertyName { get; set; }
     }
 
-    public class HierarchyPropertyDescriptors : Collection<HierarchyPropertyDescriptor>
+    public class HierarchyPropertyDescriptors : ObservableCollection<HierarchyPropertyDescriptor>
     {
     }
 }

@@ -65,6 +65,7 @@ namespace Syncfusion.XForms.TreeView
 
         private readonly StackLayout _rows = new StackLayout { Spacing = 0 };
         private Page _page;
+        private Element _watched;
         private bool _isLoaded;
 
         public event EventHandler<TreeViewLoadedEventArgs> Loaded;
@@ -74,6 +75,8 @@ namespace Syncfusion.XForms.TreeView
         public SfTreeView()
         {
             Content = new ScrollView { Content = _rows };
+            // XAML may set the descriptors after ItemsSource: the nodes are built again with them.
+            HierarchyPropertyDescriptors.CollectionChanged += (sender, e) => BuildNodes();
         }
 
         public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
@@ -102,22 +105,46 @@ namespace Syncfusion.XForms.TreeView
         protected override void OnParentSet()
         {
             base.OnParentSet();
-            if (_isLoaded)
-                return;
+            FindPage();
+        }
+
+        /// <summary>
+        /// Watches for the page that holds the tree. While the tree's top ancestor is not yet in a
+        /// page (XAML adds the page content last), that ancestor is watched for getting a parent.
+        /// </summary>
+        private void FindPage()
+        {
+            if (_watched != null)
+                _watched.PropertyChanged -= OnWatchedPropertyChanged;
             if (_page != null)
                 _page.Appearing -= OnPageAppearing;
-            Element parent = Parent;
-            while (parent != null && parent is not Page)
-                parent = parent.Parent;
-            _page = parent as Page;
+            _watched = null;
+            _page = null;
+            if (_isLoaded)
+                return;
+            Element element = this;
+            while (element.Parent != null && element is not Page)
+                element = element.Parent;
+            _page = element as Page;
             if (_page != null)
+            {
                 _page.Appearing += OnPageAppearing;
+                return;
+            }
+            _watched = element;
+            _watched.PropertyChanged += OnWatchedPropertyChanged;
+        }
+
+        private void OnWatchedPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(Parent))
+                FindPage();
         }
 
         private void OnPageAppearing(object sender, EventArgs e)
         {
-            _page.Appearing -= OnPageAppearing;
             _isLoaded = true;
+            FindPage();
             Loaded?.Invoke(this, new TreeViewLoadedEventArgs());
         }
 
