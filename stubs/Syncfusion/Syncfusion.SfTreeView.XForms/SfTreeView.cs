@@ -61,7 +61,8 @@ namespace Syncfusion.XForms.TreeView
         public static readonly BindableProperty SelectionModeProperty = Create(nameof(SelectionMode), typeof(TreeViewSelectionMode), TreeViewSelectionMode.Single);
         public static readonly BindableProperty SelectionBackgroundColorProperty = Create(nameof(SelectionBackgroundColor), typeof(Color), Color.LightGray);
         public static readonly BindableProperty IsAnimationEnabledProperty = BindableProperty.Create(nameof(IsAnimationEnabled), typeof(bool), typeof(SfTreeView), false);
-        public static readonly BindableProperty AutoExpandModeProperty = BindableProperty.Create(nameof(AutoExpandMode), typeof(AutoExpandMode), typeof(SfTreeView), AutoExpandMode.None);
+        public static readonly BindableProperty AutoExpandModeProperty = BindableProperty.Create(nameof(AutoExpandMode), typeof(AutoExpandMode), typeof(SfTreeView), AutoExpandMode.None,
+            propertyChanged: (bindable, oldValue, newValue) => ((SfTreeView)bindable).BuildNodes());
 
         private readonly StackLayout _rows = new StackLayout { Spacing = 0 };
         private Page _page;
@@ -88,7 +89,7 @@ namespace Syncfusion.XForms.TreeView
         public TreeViewSelectionMode SelectionMode { get => (TreeViewSelectionMode)GetValue(SelectionModeProperty); set => SetValue(SelectionModeProperty, value); }
         public Color SelectionBackgroundColor { get => (Color)GetValue(SelectionBackgroundColorProperty); set => SetValue(SelectionBackgroundColorProperty, value); }
         public bool IsAnimationEnabled { get => (bool)GetValue(IsAnimationEnabledProperty); set => SetValue(IsAnimationEnabledProperty, value); }
-        /// <summary>Applies to the nodes built from the next ItemsSource.</summary>
+        /// <summary>Setting it builds the nodes again, expanded or not.</summary>
         public AutoExpandMode AutoExpandMode { get => (AutoExpandMode)GetValue(AutoExpandModeProperty); set => SetValue(AutoExpandModeProperty, value); }
 
         public HierarchyPropertyDescriptors HierarchyPropertyDescriptors { get; } = new HierarchyPropertyDescriptors();
