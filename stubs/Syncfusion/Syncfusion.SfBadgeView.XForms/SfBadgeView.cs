@@ -27,6 +27,7 @@ namespace Syncfusion.XForms.BadgeView
         public static readonly BindableProperty FontSizeProperty = Create(nameof(FontSize), typeof(double), 12d);
 
         public BadgeType BadgeType { get => (BadgeType)GetValue(BadgeTypeProperty); set => SetValue(BadgeTypeProperty, value); }
+        /// <summary>Kept as set: the badge is not animated.</summary>
         public BadgeAnimation BadgeAnimation { get => (BadgeAnimation)GetValue(BadgeAnimationProperty); set => SetValue(BadgeAnimationProperty, value); }
         public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
 

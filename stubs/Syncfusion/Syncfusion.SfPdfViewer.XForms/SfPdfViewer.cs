@@ -70,6 +70,7 @@ namespace Syncfusion.SfPdfViewer.XForms
         }
 
         public bool IsToolbarVisible { get => (bool)GetValue(IsToolbarVisibleProperty); set => SetValue(IsToolbarVisibleProperty, value); }
+        /// <summary>Kept as set, like PageViewMode: the stand-in shows no pages or bookmarks.</summary>
         public bool BookmarkPaneVisible { get => (bool)GetValue(BookmarkPaneVisibleProperty); set => SetValue(BookmarkPaneVisibleProperty, value); }
         public PageViewMode PageViewMode { get => (PageViewMode)GetValue(PageViewModeProperty); set => SetValue(PageViewModeProperty, value); }
         /// <summary>Setting a stream loads it as the document.</summary>

@@ -26,6 +26,7 @@ namespace Syncfusion.XForms.PopupLayout
         public string HeaderTitle { get => (string)GetValue(HeaderTitleProperty); set => SetValue(HeaderTitleProperty, value); }
         public string AcceptButtonText { get => (string)GetValue(AcceptButtonTextProperty); set => SetValue(AcceptButtonTextProperty, value); }
         public bool ShowFooter { get => (bool)GetValue(ShowFooterProperty); set => SetValue(ShowFooterProperty, value); }
+        /// <summary>Kept as set: the stand-in opens the popup without animation.</summary>
         public AnimationMode AnimationMode { get => (AnimationMode)GetValue(AnimationModeProperty); set => SetValue(AnimationModeProperty, value); }
 
         /// <summary>Builds a fresh header, content and footer; each opening starts from the template again.</summary>
