@@ -174,6 +174,9 @@ namespace Android.App
 
         public virtual ScreenOrientation RequestedOrientation { get; set; } = ScreenOrientation.Unspecified;
 
+        public Android.Views.Window Window => _window ??= new Android.Views.Window(this);
+        private Android.Views.Window _window;
+
         public bool IsFinishing { get; private set; }
 
         protected virtual void OnCreate(Bundle savedInstanceState)

@@ -17,6 +17,11 @@ namespace Android.Content
         public abstract ComponentName StartService(Intent service);
         public abstract ComponentName StartForegroundService(Intent service);
         public abstract bool StopService(Intent service);
+        public ContentResolver ContentResolver { get; } = new ContentResolver();
+    }
+
+    public class ContentResolver : Java.Lang.Object
+    {
     }
 
     public class ContextWrapper : Context

@@ -1,5 +1,6 @@
-// Stands in for Mono.Android's Android.OS: Bundle, Build.VERSION of the stand-in device, and the main
-// thread's Looper and Handler (a queue of work that Looper.Loop runs on the main thread until Quit).
+// Stands in for Mono.Android's Android.OS: Bundle, Build of the stand-in device, its storage (under the
+// device folder), and the main thread's Looper and Handler (a queue of work that Looper.Loop runs on
+// the main thread until Quit).
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -29,11 +30,32 @@ namespace Android.OS
     {
         public static string Model => "Selvedex stand-in";
         public static string Manufacturer => "Selvedex";
+        public static string Fingerprint => "selvedex/standin/standin:10/QP1A/1:user/release-keys";
 
         public static class VERSION
         {
             public static BuildVersionCodes SdkInt => BuildVersionCodes.Q;
             public static string Release => "10";
+        }
+    }
+
+    /// <summary>The stand-in device's storage: the folder SELVEDEX_DEVICE_DIR names (by default ~/.selvedex/device).</summary>
+    public static class Environment
+    {
+        public const string DirectoryPictures = "Pictures";
+
+        internal static string DeviceDirectory
+        {
+            get
+            {
+                var dir = System.Environment.GetEnvironmentVariable("SELVEDEX_DEVICE_DIR");
+                return string.IsNullOrEmpty(dir) ? System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile), ".selvedex", "device") : dir;
+            }
+        }
+
+        public static Java.IO.File GetExternalStoragePublicDirectory(string type)
+        {
+            return new Java.IO.File(System.IO.Path.Combine(DeviceDirectory, "storage", type));
         }
     }
 

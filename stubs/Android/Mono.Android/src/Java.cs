@@ -1,5 +1,5 @@
-// Stands in for Mono.Android's Java.Lang, Java.Net and Java.Interop types: the base of every bound
-// Java object (its Handle stays non-zero until the object is disposed), Java exceptions and URL.
+// Stands in for Mono.Android's Java.Lang, Java.IO, Java.Net and Java.Interop types: the base of every
+// bound Java object (its Handle stays non-zero until the object is disposed), exceptions, File, URL.
 using System;
 using System.Threading;
 
@@ -40,6 +40,24 @@ namespace Java.Lang
         public Exception() { }
         public Exception(string message) : base(message) { }
         public Exception(string message, System.Exception inner) : base(message, inner) { }
+    }
+}
+
+namespace Java.IO
+{
+    public class File : Java.Lang.Object
+    {
+        public File(string pathname)
+        {
+            AbsolutePath = System.IO.Path.GetFullPath(pathname);
+        }
+
+        public string AbsolutePath { get; }
+    }
+
+    public class IOException : Java.Lang.Exception
+    {
+        public IOException(string message) : base(message) { }
     }
 }
 

@@ -141,8 +141,8 @@ namespace Xamarin.Forms
 
             protected override void EnableTimer()
             {
-                var start = Environment.TickCount64;
-                _timer = new Timer(_ => _handler.Post(() => SendSignals(Environment.TickCount64 - start)), null, 0, 16);
+                var start = System.Environment.TickCount64;
+                _timer = new Timer(_ => _handler.Post(() => SendSignals(System.Environment.TickCount64 - start)), null, 0, 16);
             }
 
             protected override void DisableTimer()
@@ -155,8 +155,8 @@ namespace Xamarin.Forms
         private sealed class AndroidDeviceInfo : DeviceInfo
         {
             public override Size PixelScreenSize => new Size(1080, 1920);
-            public override Size ScaledScreenSize => new Size(360, 640);
-            public override double ScalingFactor => 3;
+            public override Size ScaledScreenSize => new Size(1080 / ScalingFactor, 1920 / ScalingFactor);
+            public override double ScalingFactor => 2.625;
         }
 
         /// <summary>The app's files folder under the stand-in device's folder (SELVEDEX_DEVICE_DIR, by default ~/.selvedex/device).</summary>
@@ -166,8 +166,8 @@ namespace Xamarin.Forms
             {
                 get
                 {
-                    var deviceDir = Environment.GetEnvironmentVariable("SELVEDEX_DEVICE_DIR");
-                    var root = Path.Combine(string.IsNullOrEmpty(deviceDir) ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".selvedex", "device") : deviceDir, "files");
+                    var deviceDir = System.Environment.GetEnvironmentVariable("SELVEDEX_DEVICE_DIR");
+                    var root = Path.Combine(string.IsNullOrEmpty(deviceDir) ? Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile), ".selvedex", "device") : deviceDir, "files");
                     Directory.CreateDirectory(root);
                     return root;
                 }

@@ -1,0 +1,24 @@
+using System.Threading.Tasks;
+using Android.App;
+using LanraVel.Client.Common.Domain.Manager.Data;
+using LanraVel.Client.Common.Resources;
+
+namespace LanraVel.Client.Droid.BackgroundServices
+{
+    /// <summary>
+    /// Started by the StartDataSync message: works through DataSyncTask's queue in the foreground.
+    /// </summary>
+    [Service(Name = "lanravel.client.droid.backgroundservices.DataSyncService", Exported = false)]
+    public class DataSyncService : ForegroundTaskService
+    {
+        protected override int NotificationId => 1001;
+
+        protected override string NotificationMessage => ResStrings.NotificationSyncData_Msg;
+
+        protected override async Task RunTask()
+        {
+            DataSyncTask.Instance.WakeUpProcessingTasks();
+            await DataSyncTask.Instance.WaitTasksCompletion();
+        }
+    }
+}
