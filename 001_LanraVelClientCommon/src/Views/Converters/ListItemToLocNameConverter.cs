@@ -261,6 +261,8 @@ namespace LanraVel.Client.Common.Views.Converters
 		    switch (status)
 		    {
 			    case LanraVel.Common.Model.Enums.OfflineMapDownloadStatus.ReadyToDownloadFromServer:
+			    // A transfer cut off by a restart has to be downloaded again.
+			    case LanraVel.Common.Model.Enums.OfflineMapDownloadStatus.DownloadMandatory:
 				    return LanraVel.Client.Common.Resources.ResStrings.ReadyForDownload;
 			    case LanraVel.Common.Model.Enums.OfflineMapDownloadStatus.DownloadingZipFromServer:
 				    return LanraVel.Client.Common.Resources.ResStrings.DownloadingZipFile;
