@@ -101,6 +101,7 @@ namespace Xamarin.Forms.Platform.Android
                 return;
             }
 
+            Console.WriteLine($"[page] {page.GetType().Name}");
             foreach (var element in new Element[] { page }.Concat(page.Descendants()).OfType<VisualElement>())
             {
                 if (NearestPage(element) == page)
@@ -111,6 +112,14 @@ namespace Xamarin.Forms.Platform.Android
 
             if (page is Shell shell)
             {
+                // Shell raises Navigated only once the new content has appeared, so its state is followed.
+                shell.PropertyChanged += (s, e) =>
+                {
+                    if (e.PropertyName == nameof(Shell.CurrentState) && _shown.Contains(shell))
+                    {
+                        ShowCurrent(shell, ShellCurrentPage(shell));
+                    }
+                };
                 shell.Navigated += (s, e) => ShowCurrent(shell, ShellCurrentPage(shell));
                 ShowCurrent(shell, ShellCurrentPage(shell));
             }
@@ -126,7 +135,6 @@ namespace Xamarin.Forms.Platform.Android
                 ShowCurrent(page, container.CurrentPage);
             }
 
-            Console.WriteLine($"[page] {page.GetType().Name}");
             page.SendAppearing();
         }
 

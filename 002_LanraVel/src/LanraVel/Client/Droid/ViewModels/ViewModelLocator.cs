@@ -18,8 +18,8 @@ namespace LanraVel.Client.Droid.ViewModels
             IoCHelper.Instance.Register<IDeviceService, DeviceService_Droid>(false);
             IoCHelper.Instance.Register<IDialogService, DialogService_Droid>(false);
             IoCHelper.Instance.Register<IHudService, HudService_Droid>(false);
-            IoCHelper.Instance.Register<ISoundPlayerService, SoundService_Droid>(false);
-            IoCHelper.Instance.Register<ISoundRecorderService, SoundService_Droid>(false);
+            IoCHelper.Instance.Register<ISoundPlayerService, SoundPlayerService_Droid>(false);
+            IoCHelper.Instance.Register<ISoundRecorderService, SoundRecorderService_Droid>(false);
             IoCHelper.Instance.Register<IPushNotificationService, PushNotificationService_Droid>(false);
         }
     }

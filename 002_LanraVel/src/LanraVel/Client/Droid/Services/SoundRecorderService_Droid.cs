@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Threading.Tasks;
 using Android.Media;
@@ -7,10 +6,10 @@ using LanraVel.Client.Common.Services.Interfaces;
 namespace LanraVel.Client.Droid.Services
 {
     /// <summary>
-    /// Records the microphone as 16-bit mono PCM into a WAV file (the header is written once the
-    /// length is known) and plays records back with MediaPlayer.
+    /// Records the microphone as 16-bit mono PCM into a WAV file; the header is written once the
+    /// length is known.
     /// </summary>
-    public class SoundService_Droid : ISoundPlayerService, ISoundRecorderService
+    public class SoundRecorderService_Droid : ISoundRecorderService
     {
         private const int SampleRate = 44100;
         private const int WavHeaderLength = 44;
@@ -18,22 +17,14 @@ namespace LanraVel.Client.Droid.Services
         private AudioRecord _audioRecord;
         private Task _recordingTask;
         private volatile bool _isRecording;
-        private MediaPlayer _mediaPlayer;
-
-        public EventHandler FinishedPlaying { get; set; }
 
         public void StartNewRecord(string audioFilename)
-        {
-            StartRecording(audioFilename);
-        }
-
-        public void StartRecording(string filePath)
         {
             var bufferSize = AudioRecord.GetMinBufferSize(SampleRate, ChannelIn.Mono, Encoding.Pcm16bit);
             _audioRecord = new AudioRecord(AudioSource.Mic, SampleRate, ChannelIn.Mono, Encoding.Pcm16bit, bufferSize);
             _audioRecord.StartRecording();
             _isRecording = true;
-            _recordingTask = Task.Run(() => WriteWavFile(filePath, bufferSize));
+            _recordingTask = Task.Run(() => WriteWavFile(audioFilename, bufferSize));
         }
 
         public void StopRecording()
@@ -48,39 +39,6 @@ namespace LanraVel.Client.Droid.Services
             _audioRecord.Stop();
             _audioRecord.Release();
             _audioRecord = null;
-        }
-
-        public void PlayRecord(string audioFileName)
-        {
-            StopPlayingRecord();
-
-            _mediaPlayer = new MediaPlayer();
-            _mediaPlayer.Completion += (s, e) => FinishedPlaying?.Invoke(this, EventArgs.Empty);
-            _mediaPlayer.SetDataSource(audioFileName);
-            _mediaPlayer.Prepare();
-            _mediaPlayer.Start();
-        }
-
-        public void StopPlayingRecord()
-        {
-            if (_mediaPlayer == null)
-            {
-                return;
-            }
-
-            _mediaPlayer.Stop();
-            _mediaPlayer.Release();
-            _mediaPlayer = null;
-        }
-
-        public void PausePlayingRecord()
-        {
-            _mediaPlayer?.Pause();
-        }
-
-        public void ResumePlayingRecord()
-        {
-            _mediaPlayer?.Start();
         }
 
         private void WriteWavFile(string filePath, int bufferSize)
