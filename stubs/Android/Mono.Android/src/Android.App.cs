@@ -87,23 +87,6 @@ namespace Android.App
 
         public override ComponentName StartForegroundService(Intent service) => StartService(service);
 
-        public override bool StopService(Intent service)
-        {
-            Service instance;
-            lock (_services)
-            {
-                _services.TryGetValue(service.ComponentType, out instance);
-            }
-
-            if (instance == null)
-            {
-                return false;
-            }
-
-            Stop(instance);
-            return true;
-        }
-
         internal void Stop(Service instance)
         {
             new Handler(Looper.MainLooper).Post(() =>
@@ -170,14 +153,10 @@ namespace Android.App
     {
         public Application Application => (Application)ApplicationContext;
 
-        public Intent Intent { get; set; }
-
         public virtual ScreenOrientation RequestedOrientation { get; set; } = ScreenOrientation.Unspecified;
 
         public Android.Views.Window Window => _window ??= new Android.Views.Window(this);
         private Android.Views.Window _window;
-
-        public bool IsFinishing { get; private set; }
 
         protected virtual void OnCreate(Bundle savedInstanceState)
         {
@@ -220,11 +199,6 @@ namespace Android.App
             }
 
             new Handler(Looper.MainLooper).Post(action);
-        }
-
-        public virtual void Finish()
-        {
-            IsFinishing = true;
         }
 
         internal void PerformCreate(Bundle bundle) => OnCreate(bundle);

@@ -2,7 +2,6 @@
 // (a ContextWrapper hands everything to the application context, which is the stand-in device's
 // system side), Intent and ComponentName, and the enums the activity attribute and code name.
 using System;
-using System.Collections.Generic;
 
 namespace Android.Content
 {
@@ -16,7 +15,6 @@ namespace Android.Content
         public abstract Java.Lang.Object GetSystemService(string name);
         public abstract ComponentName StartService(Intent service);
         public abstract ComponentName StartForegroundService(Intent service);
-        public abstract bool StopService(Intent service);
         public ContentResolver ContentResolver { get; } = new ContentResolver();
     }
 
@@ -42,7 +40,6 @@ namespace Android.Content
         public override Java.Lang.Object GetSystemService(string name) => BaseContext.GetSystemService(name);
         public override ComponentName StartService(Intent service) => BaseContext.StartService(service);
         public override ComponentName StartForegroundService(Intent service) => BaseContext.StartForegroundService(service);
-        public override bool StopService(Intent service) => BaseContext.StopService(service);
     }
 
     public class ComponentName : Java.Lang.Object
@@ -59,8 +56,6 @@ namespace Android.Content
 
     public class Intent : Java.Lang.Object
     {
-        private readonly Dictionary<string, string> _extras = new Dictionary<string, string>();
-
         public Intent(Context packageContext, Type type)
         {
             Component = new ComponentName(packageContext.PackageName, type.FullName);
@@ -70,14 +65,6 @@ namespace Android.Content
         public ComponentName Component { get; }
 
         internal Type ComponentType { get; }
-
-        public Intent PutExtra(string name, string value)
-        {
-            _extras[name] = value;
-            return this;
-        }
-
-        public string GetStringExtra(string name) => _extras.TryGetValue(name, out var v) ? v : null;
     }
 }
 

@@ -15,8 +15,6 @@ namespace Android.Graphics
         }
 
         public static Color Black => new Color(unchecked((int)0xFF000000));
-        public static Color White => new Color(unchecked((int)0xFFFFFFFF));
-        public static Color Transparent => new Color(0);
 
         public byte A => (byte)(_argb >> 24);
         public byte R => (byte)(_argb >> 16);

@@ -9,33 +9,22 @@ namespace Android.OS
 {
     public class Bundle : Java.Lang.Object
     {
-        private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
-
-        public void PutString(string key, string value) => _values[key] = value;
-        public string GetString(string key) => _values.TryGetValue(key, out var v) ? v as string : null;
-        public bool ContainsKey(string key) => _values.ContainsKey(key);
     }
 
     public enum BuildVersionCodes
     {
-        Lollipop = 21,
-        M = 23,
-        N = 24,
         O = 26,
-        P = 28,
         Q = 29,
     }
 
     public static class Build
     {
         public static string Model => "Selvedex stand-in";
-        public static string Manufacturer => "Selvedex";
         public static string Fingerprint => "selvedex/standin/standin:10/QP1A/1:user/release-keys";
 
         public static class VERSION
         {
             public static BuildVersionCodes SdkInt => BuildVersionCodes.Q;
-            public static string Release => "10";
         }
     }
 

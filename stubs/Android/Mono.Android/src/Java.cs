@@ -28,18 +28,9 @@ namespace Java.Lang
         }
     }
 
-    public class Throwable : System.Exception
+    public class Exception : System.Exception
     {
-        public Throwable() { }
-        public Throwable(string message) : base(message) { }
-        public Throwable(string message, System.Exception inner) : base(message, inner) { }
-    }
-
-    public class Exception : Throwable
-    {
-        public Exception() { }
         public Exception(string message) : base(message) { }
-        public Exception(string message, System.Exception inner) : base(message, inner) { }
     }
 }
 

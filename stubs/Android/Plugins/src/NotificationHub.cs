@@ -42,10 +42,6 @@ namespace WindowsAzure.Messaging.NotificationHubs
         private static IInstallationSavedListener _savedListener;
         private static IInstallationSaveFailureListener _failureListener;
 
-        public static bool IsStarted { get; private set; }
-
-        public static string InstallationId => Current.InstallationId;
-
         public static void SetListener(INotificationListener listener) => _listener = listener;
 
         public static void SetInstallationSavedListener(IInstallationSavedListener listener) => _savedListener = listener;
@@ -54,7 +50,6 @@ namespace WindowsAzure.Messaging.NotificationHubs
 
         public static void Start(Android.App.Application application, string hubName, string connectionString)
         {
-            IsStarted = true;
         }
 
         public static void SetUserId(string userId) => Current.UserId = userId;
@@ -71,7 +66,5 @@ namespace WindowsAzure.Messaging.NotificationHubs
         }
 
         public static void ClearTags() => Current.Tags.Clear();
-
-        public static IEnumerable<string> GetTags() => Current.Tags;
     }
 }

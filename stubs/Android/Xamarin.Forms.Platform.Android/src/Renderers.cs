@@ -38,8 +38,6 @@ namespace Xamarin.Forms.Platform.Android
 
         VisualElement IVisualElementRenderer.Element => Element;
 
-        public event EventHandler<ElementChangedEventArgs<TElement>> ElementChanged;
-
         void IVisualElementRenderer.SetElement(VisualElement element) => SetElement((TElement)element);
 
         public void SetElement(TElement element)
@@ -62,7 +60,6 @@ namespace Xamarin.Forms.Platform.Android
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e)
         {
-            ElementChanged?.Invoke(this, e);
         }
 
         protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -44,13 +44,10 @@ namespace Android.Gms.Maps.Model
         public const float HueRed = 0f;
         public const float HueOrange = 30f;
         public const float HueYellow = 60f;
-        public const float HueGreen = 120f;
         public const float HueAzure = 210f;
-        public const float HueBlue = 240f;
 
         public static BitmapDescriptor DefaultMarker() => DefaultMarker(HueRed);
         public static BitmapDescriptor DefaultMarker(float hue) => new BitmapDescriptor("default:" + hue);
-        public static BitmapDescriptor FromPath(string absolutePath) => new BitmapDescriptor("path:" + absolutePath);
         public static BitmapDescriptor FromBitmap(Android.Graphics.Bitmap image) => new BitmapDescriptor($"bitmap:{image.Width}x{image.Height}");
     }
 
@@ -127,10 +124,8 @@ namespace Android.Gms.Maps.Model
     public sealed class TileOverlayOptions : Java.Lang.Object
     {
         internal ITileProvider TileProvider;
-        internal float ZIndex;
 
         public TileOverlayOptions InvokeTileProvider(ITileProvider tileProvider) { TileProvider = tileProvider; return this; }
-        public TileOverlayOptions InvokeZIndex(float zIndex) { ZIndex = zIndex; return this; }
     }
 
     /// <summary>What every map element shares: the id the map gave it, and Remove, which takes it off the map.</summary>
@@ -146,7 +141,6 @@ namespace Android.Gms.Maps.Model
 
         public string Id { get; }
         public float ZIndex { get; set; }
-        public bool Visible { get; set; } = true;
 
         public void Remove() => _remove((T)this);
     }
@@ -213,14 +207,9 @@ namespace Android.Gms.Maps.Model
         internal TileOverlay(string id, TileOverlayOptions o, Action<TileOverlay> remove) : base(id, remove)
         {
             TileProvider = o.TileProvider;
-            ZIndex = o.ZIndex;
         }
 
         internal ITileProvider TileProvider { get; }
-
-        public void ClearTileCache()
-        {
-        }
     }
 
     public sealed class Tile : Java.Lang.Object
