@@ -1,7 +1,7 @@
 // Stands in for Android itself, for the app head: finds the activity marked MainLauncher in the app's
 // assembly, creates it and takes it through OnCreate, OnStart and OnResume on the main thread, runs
 // the main thread's queue until Ctrl+C or SIGTERM, then pauses and stops the activity (the app's
-// sleep) and lets the queue run out.
+// sleep) and runs the queue a few seconds more while the app goes to sleep.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -13,6 +13,8 @@ namespace AndroidHost
 {
     public static class Program
     {
+        private const long SleepGraceMillis = 3000;
+
         public static void Main()
         {
             Looper.PrepareMainLooper();
@@ -31,15 +33,24 @@ namespace AndroidHost
                 instrumentation.CallActivityOnResume(activity);
             });
 
+            var stopping = false;
             void Stop(PosixSignalContext context)
             {
                 context.Cancel = true;
+                if (stopping)
+                {
+                    return;
+                }
+
+                stopping = true;
                 mainThread.Post(() =>
                 {
                     Console.WriteLine("[host] stopping");
                     instrumentation.CallActivityOnPause(activity);
                     instrumentation.CallActivityOnStop(activity);
-                    Looper.MainLooper.Quit();
+                    // The app's sleep saves its forms and closes its store asynchronously: it gets
+                    // a few seconds of main thread before the process ends.
+                    mainThread.PostDelayed(Looper.MainLooper.Quit, SleepGraceMillis);
                 });
             }
 
