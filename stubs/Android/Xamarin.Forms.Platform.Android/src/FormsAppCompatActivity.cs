@@ -60,6 +60,7 @@ namespace Xamarin.Forms.Platform.Android
         private readonly Activity _activity;
         private readonly HashSet<Page> _shown = new HashSet<Page>();
         private readonly Dictionary<Page, Page> _currentOf = new Dictionary<Page, Page>();
+        private readonly HashSet<Page> _watched = new HashSet<Page>();
 
         public PagePresenter(Activity activity, Application application)
         {
@@ -113,25 +114,32 @@ namespace Xamarin.Forms.Platform.Android
             if (page is Shell shell)
             {
                 // Shell raises Navigated only once the new content has appeared, so its state is followed.
-                shell.PropertyChanged += (s, e) =>
+                if (_watched.Add(shell))
                 {
-                    if (e.PropertyName == nameof(Shell.CurrentState) && _shown.Contains(shell))
+                    shell.PropertyChanged += (s, e) =>
                     {
-                        ShowCurrent(shell, ShellCurrentPage(shell));
-                    }
-                };
-                shell.Navigated += (s, e) => ShowCurrent(shell, ShellCurrentPage(shell));
+                        if (e.PropertyName == nameof(Shell.CurrentState) && _shown.Contains(shell))
+                        {
+                            ShowCurrent(shell, ShellCurrentPage(shell));
+                        }
+                    };
+                }
+
                 ShowCurrent(shell, ShellCurrentPage(shell));
             }
             else if (page is IPageContainer<Page> container)
             {
-                page.PropertyChanged += (s, e) =>
+                if (_watched.Add(page))
                 {
-                    if (e.PropertyName == nameof(IPageContainer<Page>.CurrentPage) && _shown.Contains(page))
+                    page.PropertyChanged += (s, e) =>
                     {
-                        ShowCurrent(page, container.CurrentPage);
-                    }
-                };
+                        if (e.PropertyName == nameof(IPageContainer<Page>.CurrentPage) && _shown.Contains(page))
+                        {
+                            ShowCurrent(page, container.CurrentPage);
+                        }
+                    };
+                }
+
                 ShowCurrent(page, container.CurrentPage);
             }
 
