@@ -96,7 +96,7 @@ namespace LanraVel.Client.Common.Domain.Manager
 
         public async Task StartSync(bool notifyOnOffline = false)
         {
-
+            var startedHere = false;
             try
             {
 
@@ -104,7 +104,7 @@ namespace LanraVel.Client.Common.Domain.Manager
                 // re-entry on the same flow, not truly concurrent callers.
                 if (App.IsRemoteReachable && !_isStartingSyncing)
                 {
-                    _isStartingSyncing = true;
+                    _isStartingSyncing = startedHere = true;
 
                     await TaskHelper.RunSafeNet(async () =>
                     {
@@ -142,7 +142,9 @@ namespace LanraVel.Client.Common.Domain.Manager
                     await NavigationManager.GoToAsync($"//{NavigationPages.RegisterPage}");
                 }
 
-                _isStartingSyncing = false;
+                // Only the call that set the guard clears it, so a skipped call leaves it held.
+                if (startedHere)
+                    _isStartingSyncing = false;
             }
 
         }
