@@ -17,8 +17,13 @@ namespace LanraVel.Client.Droid.BackgroundServices
 
         protected override async Task RunTask()
         {
-            DataSyncTask.Instance.WakeUpProcessingTasks();
-            await DataSyncTask.Instance.WaitTasksCompletion();
+            // A worker ends when it puts a child back behind its parent; another pass runs while
+            // items are left and the server is reachable.
+            do
+            {
+                DataSyncTask.Instance.WakeUpProcessingTasks();
+            }
+            while (await DataSyncTask.Instance.WaitTasksCompletion() > 0);
         }
     }
 }
