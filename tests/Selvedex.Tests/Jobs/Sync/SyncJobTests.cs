@@ -1,0 +1,333 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using LanraVel.Client.Common;
+using LanraVel.Client.Common.Domain;
+using LanraVel.Client.Common.Domain.Manager;
+using LanraVel.Client.Common.Domain.Manager.Data;
+using LanraVel.Client.Common.Domain.Manager.Files;
+using LanraVel.Client.Common.Domain.Manager.FormDefinition;
+using LanraVel.Client.Common.Services;
+using LanraVel.Client.Common.Tools.Messages;
+using LanraVel.Common.Model.FormData;
+using LanraVel.Common.Model.FormDefinition;
+using LanraVel.Common.Model.Metadata;
+using LanraVel.Common.Tools.Files;
+using LanraVel.Common.WebApi;
+using Selvedex.Tests.Support;
+using SkiaSharp;
+using Xunit;
+
+namespace Selvedex.Tests.Jobs.Sync
+{
+    /// <summary>
+    /// The synchronisation jobs (A3, A5 to A9, A11) against the server stand-in, each started from
+    /// behind the licence: the test's setup stores an approved device and the form, then calls the
+    /// job's own entry.
+    /// </summary>
+    [Collection(AppCollection.Name)]
+    public class SyncJobTests
+    {
+        private readonly AppFixture _app;
+
+        public SyncJobTests(AppFixture app) => _app = app;
+
+        private Task<bool> Summary(Guid id, Func<SelvedexObjectSummary, bool> condition, double seconds = 20) =>
+            _app.WaitUntil(async () => condition(await FormDataManager.Instance.LoadObjectSummaryById(id)), seconds);
+
+        [Fact]
+        public async Task StartSync_runs_one_at_a_time_and_stops_at_the_servers_word_on_the_licence()
+        {
+            await SyncSetup.Start(_app);
+            var unsent = await SyncSetup.NewRecord(_app, "Lime 3");
+            var guard = typeof(ApplicationManager).GetField("_isStartingSyncing", BindingFlags.Instance | BindingFlags.NonPublic);
+
+            var heldWhileRunning = await _app.OnMain(async () =>
+            {
+                var first = ApplicationManager.Instance.StartSync();
+                await ApplicationManager.Instance.StartSync();
+                var held = (bool)guard.GetValue(ApplicationManager.Instance);
+                await first;
+                return held;
+            });
+
+            Assert.True(heldWhileRunning, "a skipped second StartSync cleared the guard of the running one");
+            // The metadata brought the server's record of this device, which no one approved: the
+            // sync stops before sending anything and the register page shows.
+            Assert.False(UserManager.Instance.IsAuthenticated);
+            Assert.True(await _app.WaitUntil(() => _app.CurrentPage?.GetType().Name == "RegisterPage"));
+            Assert.Null(await SyncSetup.OnServer(_app, unsent.Id));
+            Assert.True((await FormDataManager.Instance.LoadObjectSummaryById(unsent.Id)).ToSync);
+            await _app.GoTo("///MapPage", "MapPage");
+        }
+
+        [Fact]
+        public async Task Form_definition_update_stores_changed_forms_and_icons_rebuilds_summaries_and_drops_unlisted_forms()
+        {
+            await SyncSetup.Start(_app);
+            var record = await SyncSetup.NewRecord(_app, "Ash 7");
+            var retired = new FormDefinitionModel { NameEn = "Retired form", Version = 3 };
+            await LocalStoreHandler.Instance.PutObject(retired);
+            var changed = 0;
+            MessageHelper.FormDefinitionMessageHelper.RegisterFormDefinitionChanged(this, _ => changed++);
+
+            try
+            {
+                SyncSetup.WriteForm(_app, 2, "tree-v2.png");
+                var metadata = await SyncSetup.Metadata();
+                Assert.Equal(UpdateStatus.Updated, await _app.OnMain(() => FormDefinitionUpdater.Instance.CheckFormDefinitionUpToDate(metadata.FormMetadataList)));
+
+                Assert.Equal(2, (await FormDefinitionCacheManager.Instance.GetById(SyncSetup.FormId)).Version);
+                Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(SyncSetup.MediaDir(SyncSetup.PhotoId)), "tree-v2.png")));
+                Assert.Equal("tree-v2.png", (await FormDataManager.Instance.LoadObjectSummaryById(record.Id)).IconName);
+                Assert.Null(await LocalStoreHandler.Instance.GetObject<FormDefinitionModel>(retired.Id));
+                Assert.Equal(1, changed);
+
+                // The same metadata again finds everything in place.
+                Assert.Equal(UpdateStatus.AlreadyUpToDate, await _app.OnMain(() => FormDefinitionUpdater.Instance.CheckFormDefinitionUpToDate(metadata.FormMetadataList)));
+                Assert.Equal(1, changed);
+            }
+            finally
+            {
+                MessageHelper.Unregister(this);
+            }
+        }
+
+        [Fact]
+        public async Task Server_object_import_adds_changed_records_and_removes_those_deleted_on_the_server()
+        {
+            await SyncSetup.Start(_app);
+            var other = SyncSetup.OtherDevice<IFormDataApi>(_app);
+            await _app.OnMain(() => SignalRManager.Instance.Disconnect());
+            try
+            {
+                var gone = await other.UpdateObject(SyncSetup.ServerRecord("Elm 2"));
+                await _app.OnMain(() => DataImportManager.Instance.ImportObjects(new List<Guid> { gone.Id }));
+                Assert.NotNull(await FormDataManager.Instance.LoadObjectSummaryById(gone.Id));
+                var since = (await SyncSetup.Metadata()).Timestamp;
+
+                var fresh = await other.UpdateObject(SyncSetup.ServerRecord("Elm 1"));
+                await other.DeleteObject(gone.Id);
+                var metadata = await SyncSetup.Metadata(since);
+                Assert.Equal(new[] { fresh.Id, gone.Id }.OrderBy(i => i), metadata.RoleRelatedObjectIds.OrderBy(i => i));
+
+                await _app.OnMain(() => DataImportManager.Instance.UpdateFormData(metadata));
+
+                Assert.Equal("Elm 1", (await FormDataManager.Instance.LoadObjectSummaryById(fresh.Id))?.Name);
+                Assert.Null(await FormDataManager.Instance.LoadObjectSummaryById(gone.Id));
+                Assert.Equal(metadata.Timestamp, await LocalStoreHandler.Instance.GetObject<DateTimeOffset?>("LastServerSyncDate"));
+                Assert.Contains(fresh.Id, (await LocalStoreHandler.Instance.GetObject<UserMetadata>("UserMetadata")).RoleRelatedObjectIds);
+            }
+            finally
+            {
+                await _app.OnMain(() => SignalRManager.Instance.Connect());
+            }
+        }
+
+        [Fact]
+        public async Task Server_object_import_asks_in_chunks_of_500_up_to_the_last_id()
+        {
+            await SyncSetup.Start(_app);
+            var other = SyncSetup.OtherDevice<IFormDataApi>(_app);
+            await _app.OnMain(() => SignalRManager.Instance.Disconnect());
+            try
+            {
+                var first = await other.UpdateObject(SyncSetup.ServerRecord("Maple 1"));
+                var last = await other.UpdateObject(SyncSetup.ServerRecord("Maple 1001"));
+                var ids = new List<Guid> { first.Id };
+                ids.AddRange(Enumerable.Range(0, 1000).Select(_ => Guid.NewGuid()));
+                ids.Add(last.Id);
+
+                await _app.OnMain(() => DataImportManager.Instance.ImportObjects(ids));
+
+                Assert.Empty(ids);
+                Assert.NotNull(await FormDataManager.Instance.LoadObjectSummaryById(first.Id));
+                Assert.NotNull(await FormDataManager.Instance.LoadObjectSummaryById(last.Id));
+            }
+            finally
+            {
+                await _app.OnMain(() => SignalRManager.Instance.Connect());
+            }
+        }
+
+        [Fact]
+        public async Task Record_upload_sends_the_parent_first_and_merges_the_server_version()
+        {
+            await SyncSetup.Start(_app);
+            var parent = await SyncSetup.NewRecord(_app, "Oak 1");
+            var child = await SyncSetup.NewRecord(_app, "Oak 1, north branch", parent);
+
+            // Only the child is queued; its parent still has unsent changes.
+            await _app.OnMain(() =>
+            {
+                DataSyncTask.Instance.AddToQueue(child.Id);
+                return Task.CompletedTask;
+            });
+
+            Assert.True(await Summary(child.Id, s => !s.ToSync), "the child was not sent");
+            Assert.False((await FormDataManager.Instance.LoadObjectSummaryById(parent.Id)).ToSync);
+            var parentOnServer = await SyncSetup.OnServer(_app, parent.Id);
+            var childOnServer = await SyncSetup.OnServer(_app, child.Id);
+            Assert.True(parentOnServer.ServerChangeDateOffset < childOnServer.ServerChangeDateOffset);
+            Assert.Equal(parent.Id, childOnServer.ParentId);
+            Assert.Equal("Oak 1, north branch", childOnServer.Fields.Single(f => f.FormFieldDefinitionId == SyncSetup.TitleId).ValueStr);
+            var local = await LocalStoreHandler.Instance.GetObject<SelvedexObjectModel>(child.Id);
+            Assert.Equal(childOnServer.ServerChangeDateOffset, local.ServerChangeDateOffset);
+        }
+
+        [Fact]
+        public async Task Record_upload_requeues_a_failing_record_three_times_and_waits_while_the_server_is_unreachable()
+        {
+            await SyncSetup.Start(_app);
+            var record = await SyncSetup.NewRecord(_app, "Pine 5");
+            var failures = $"ProcessSync failed for selvedex id ObjectId: {record.Id}";
+
+            _app.StopServer();
+            try
+            {
+                // The app still takes the server for reachable: each attempt fails, and the record
+                // is tried four times in all, then dropped from the queue (it stays unsent).
+                await _app.OnMain(() =>
+                {
+                    DataSyncTask.Instance.AddToQueue(record.Id);
+                    return Task.CompletedTask;
+                });
+                Assert.True(await _app.WaitUntil(() => _app.Output.Count(l => l.Contains(failures)) >= 4 && !DataSyncTask.Instance.IsQueuedOrProcessing(record.Id), 30));
+                await Task.Delay(1000);
+                Assert.Equal(4, _app.Output.Count(l => l.Contains(failures)));
+
+                // Once the check finds the server gone, the queue is not worked at all.
+                await _app.OnMain(async () => { _ = ApplicationManager.Instance.CheckConnectivity(); await Task.Delay(10); return true; });
+                Assert.True(await _app.WaitUntil(() => !App.IsRemoteReachable, 10));
+                await _app.OnMain(() =>
+                {
+                    DataSyncTask.Instance.AddToQueue(record.Id);
+                    return Task.CompletedTask;
+                });
+                await Task.Delay(1500);
+                Assert.True(DataSyncTask.Instance.IsQueued(record.Id));
+                Assert.Equal(4, _app.Output.Count(l => l.Contains(failures)));
+            }
+            finally
+            {
+                _app.StartServer();
+            }
+
+            // The next check finds the server; its sync brings the server's word on the device,
+            // so the test approves it again before the queue is woken.
+            Assert.True(await _app.WaitUntil(() => App.IsRemoteReachable && _app.CurrentPage?.GetType().Name == "RegisterPage", 20));
+            await _app.StoreApprovedDevice();
+            await _app.OnMain(() =>
+            {
+                MessageHelper.ApplicationMessageHelper.SendStartDataSync();
+                return Task.CompletedTask;
+            });
+            Assert.True(await Summary(record.Id, s => !s.ToSync), "the record was not sent once the server was back");
+            Assert.NotNull(await SyncSetup.OnServer(_app, record.Id));
+            await _app.GoTo("///MapPage", "MapPage");
+        }
+
+        [Fact]
+        public async Task Media_upload_sends_the_photos_of_a_saved_record_and_drops_a_photo_whose_file_is_gone()
+        {
+            await SyncSetup.Start(_app);
+            var record = await SyncSetup.NewRecord(_app, "Yew 2");
+            var photo = SyncSetup.AddPhoto(record, "yew-2.jpg");
+            var lost = SyncSetup.AddPhoto(record, "yew-2-lost.jpg", withFile: false);
+
+            await _app.OnMain(() => FormDataManager.Instance.Update(record));
+
+            var uploaded = Path.Combine(_app.ServerDataDir, "store", "files", photo.Id.ToString(), "yew-2.jpg");
+            Assert.True(await _app.WaitUntil(async () =>
+                File.Exists(uploaded) && (await LocalStoreHandler.Instance.GetObject<List<UploadTask.UploadQueueItem>>("UploadQueue")).All(q => q.FormDataId != record.Id), 30));
+            using (var image = SKBitmap.Decode(uploaded))
+                Assert.Equal(64, image.Width);
+            Assert.False(Directory.Exists(Path.Combine(_app.ServerDataDir, "store", "files", lost.Id.ToString())));
+            Assert.Contains(_app.Output, l => l.Contains("Local file not found") && l.Contains("yew-2-lost.jpg"));
+            Assert.True(await _app.WaitUntil(async () =>
+            {
+                var stored = await LocalStoreHandler.Instance.GetObject<SelvedexObjectModel>(record.Id);
+                var values = stored.Fields.Single(f => f.FormFieldDefinitionId == SyncSetup.PhotoId).Values;
+                return values.Single(v => v.Id == photo.Id).IsMediaUploaded && !values.Single(v => v.Id == lost.Id).IsMediaUploaded;
+            }, 10));
+        }
+
+        [Fact]
+        public async Task Media_download_writes_each_file_once_and_keeps_a_file_missing_on_the_server_queued()
+        {
+            await SyncSetup.Start(_app);
+            var jpeg = SyncSetup.Photo(32, 24, SKEncodedImageFormat.Jpeg);
+            Guid present = Guid.NewGuid(), missing = Guid.NewGuid();
+            var serverRecord = SyncSetup.ServerRecord("Oak 9", (present, "oak-9.jpg"), (missing, "oak-9-lost.jpg"));
+            await SyncSetup.OtherDevice<IFileApi>(_app).UploadFieldFile(new FileUpload { FileId = present, FormDataId = serverRecord.Id, FileName = "oak-9.jpg", Content = jpeg });
+            await _app.OnMain(() => SignalRManager.Instance.Disconnect());
+            try
+            {
+                await SyncSetup.OtherDevice<IFormDataApi>(_app).UpdateObject(serverRecord);
+
+                // Queued while the server counts as unreachable, twice: the second adds nothing.
+                App.IsRemoteReachable = false;
+                try
+                {
+                    await _app.OnMain(() => DataImportManager.Instance.ImportObjects(new List<Guid> { serverRecord.Id }));
+                    await _app.OnMain(async () =>
+                    {
+                        using var imported = await FormDataManager.Instance.GetSelvedexObject(serverRecord.Id);
+                        await DownloadTask.Instance.AddToQueue(imported);
+                    });
+                    var queued = (await LocalStoreHandler.Instance.GetObject<List<DownloadTask.DownloadQueueItem>>("DownloadQueue")).Where(q => q.FormDataId == serverRecord.Id).ToList();
+                    Assert.Single(queued);
+                    Assert.Equal(new[] { present, missing }.OrderBy(i => i), queued[0].FormDataFieldIds.OrderBy(i => i));
+                }
+                finally
+                {
+                    App.IsRemoteReachable = true;
+                }
+
+                await _app.OnMain(() =>
+                {
+                    MessageHelper.ApplicationMessageHelper.SendStartDownload();
+                    return Task.CompletedTask;
+                });
+                var file = Path.Combine(SyncSetup.MediaDir(SyncSetup.PhotoId), "oak-9.jpg");
+                Assert.True(await _app.WaitUntil(() => File.Exists(file) && new FileInfo(file).Length == jpeg.Length, 20));
+                Assert.Equal(jpeg, File.ReadAllBytes(file));
+
+                // The file the server misses (for less than 24 h) is kept for a later try.
+                Assert.True(await _app.WaitUntil(async () =>
+                    (await LocalStoreHandler.Instance.GetObject<List<DownloadTask.DownloadQueueItem>>("DownloadQueue"))
+                        .Any(q => q.FormDataId == serverRecord.Id && q.FormDataFieldIds.SequenceEqual(new[] { missing })), 10));
+                Assert.False(File.Exists(Path.Combine(SyncSetup.MediaDir(SyncSetup.PhotoId), "oak-9-lost.jpg")));
+            }
+            finally
+            {
+                await _app.OnMain(() => DownloadTask.Instance.RemoveObjectFromQueue(serverRecord.Id));
+                await _app.OnMain(() => SignalRManager.Instance.Connect());
+            }
+        }
+
+        [Fact]
+        public async Task SignalR_messages_from_the_server_import_and_delete_records_and_updates_wait_for_the_licence()
+        {
+            await SyncSetup.Start(_app);
+            await _app.OnMain(() => SignalRManager.Instance.Connect());
+            var other = SyncSetup.OtherDevice<IFormDataApi>(_app);
+
+            var record = await other.UpdateObject(SyncSetup.ServerRecord("Birch 4"));
+            Assert.True(await Summary(record.Id, s => s?.Name == "Birch 4", 15), "FormDataUpdated did not import the record");
+
+            await other.DeleteObject(record.Id);
+            Assert.True(await Summary(record.Id, s => s == null, 15), "FormDataDeleted did not remove the record");
+
+            // The server's word on the device (not approved) is imported: updates are ignored.
+            await _app.OnMain(async () => await UserManager.Instance.ImportServerVersion((await SyncSetup.Metadata()).Device));
+            Assert.False(UserManager.Instance.IsAuthenticated);
+            var unseen = await other.UpdateObject(SyncSetup.ServerRecord("Birch 5"));
+            await Task.Delay(2000);
+            Assert.Null(await FormDataManager.Instance.LoadObjectSummaryById(unseen.Id));
+        }
+    }
+}
