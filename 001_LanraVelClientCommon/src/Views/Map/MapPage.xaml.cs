@@ -22,6 +22,8 @@ using Unit.Common.Model.Map.Layers.Tile;
 using LanraVel.Client.Common.Domain;
 using Unit.Common.Model.Map;
 using Unit.Common.Model.Map.MapElements;
+using Unit.Common.Tools.Map;
+using LanraVel.Client.Common.Models.Map.WktEdition;
 
 namespace LanraVel.Client.Common.Views.Map
 {
@@ -376,6 +378,11 @@ namespace LanraVel.Client.Common.Views.Map
         #endregion
 
         #region Toolbox
+        private void ToolsList_Tapped(object sender, EventArgs e)
+        {
+            ToolsList.IsVisible = !ToolsList.IsVisible;
+        }
+
         private void ToggleToolbox(bool open)
         {
             ViewModel.PopupOpened = open;
@@ -512,8 +519,19 @@ namespace LanraVel.Client.Common.Views.Map
             MapControl.WktEditorViewModel = newEditorVm;
         }
 
-        private void OnWktEditionVMChanged(object sender, WktEditorViewModel newEditorVm)
+        private async void OnWktEditionVMChanged(object sender, WktEditorViewModel newEditorVm)
         {
+            // The selected object's geometry opens in the editor page, whose result comes back to
+            // OnEndWktEditionWizard; closing sends null, which leaves nothing to do here.
+            if (newEditorVm == null || ViewModel.SelectedObject == null) { return; }
+
+            await Navigation.PushModalAsync(new MapWktEditorPage(new WktEditionInput
+            {
+                ObjectId = ViewModel.SelectedObject.Id,
+                Wkt = WktConverter.GetWkt(MapShapeHelper.GetShapes(ViewModel.SelectedObject)),
+                ChangeTrackerPopupTtl = ResStrings.WktEditorCancel_Discard_Ttl,
+                Callback = ViewModel.OnEndWktEditionWizard
+            }));
         }
         #endregion
 

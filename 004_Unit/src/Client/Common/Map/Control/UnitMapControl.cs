@@ -136,6 +136,12 @@ namespace Unit.Client.Common.Map.Control
                 return;
             }
 
+            // What the edition drew leaves the map with it, while the wrapper still listens.
+            if (!activate)
+            {
+                WktEditorExtension.ClearEditionState();
+            }
+
             // Listeners unsubscribe from the extension when edition ends, so it is dropped only
             // afterwards.
             WktEditionActivated?.Invoke(this, activate);

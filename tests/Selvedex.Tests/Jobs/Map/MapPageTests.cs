@@ -1,0 +1,159 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using GalaSoft.MvvmLight.Ioc;
+using LanraVel.Client.Common.Domain;
+using LanraVel.Client.Common.Domain.Manager;
+using LanraVel.Client.Common.Repositories.Interfaces;
+using LanraVel.Client.Common.Resources;
+using LanraVel.Client.Common.Services;
+using LanraVel.Client.Common.ViewModels;
+using LanraVel.Client.Common.Views.Controls;
+using LanraVel.Client.Common.Views.Map;
+using LanraVel.Common.Model.FormDefinition;
+using LanraVel.Common.Model.User;
+using Selvedex.Tests.Support;
+using Unit.Client.Common.Map.Control;
+using Unit.Common.Model.Map;
+using Unit.Common.Model.Map.MapObjects;
+using Unit.Common.Model.Map.Shapes;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Selvedex.Tests.Jobs.Map
+{
+    /// <summary>
+    /// The main map (MapPage): browsing the nearby records (M1), the label and interaction modes
+    /// (M8) and measuring (M7) from its tools list, read on the map control and its Google map.
+    /// </summary>
+    [Collection(AppCollection.Name)]
+    public class MapPageTests
+    {
+        private const string Line = "\uF86C", Area = "\uF5EE", Add = "\uF067", Undo = "\uF0E2", Close = "\uF00C", Quit = "\uF00D";
+
+        private readonly AppFixture _app;
+
+        public MapPageTests(AppFixture app) => _app = app;
+
+        [Fact]
+        public async Task Map_draws_the_records_within_5_km_with_their_labels_and_keeps_the_extent_it_leaves_with()
+        {
+            // The device holds the records' form definition and their summaries, as an import
+            // leaves them.
+            await LocalStoreHandler.Instance.PutObject(Form.Id, Form);
+            var repository = SimpleIoc.Default.GetInstance<ISelvedexObjectSummaryRepository>();
+            var oak = Record("Oak", "17", 9.502, 47.301);
+            var meadow = Record("Meadow", "18", 9.51, 47.305);
+            meadow.Polygons = new List<UnitPolygon> { new UnitPolygon(new List<UnitPoint> { new UnitPoint(9.51, 47.30), new UnitPoint(9.52, 47.30), new UnitPoint(9.52, 47.31) }) };
+            var farAway = Record("Far", "19", 9.6, 47.4);
+            foreach (var record in new[] { oak, meadow, farAway })
+                await repository.InsertOrUpdateAsync(record);
+            try
+            {
+                var (page, map, google) = await OpenMap(new MapExtent(9.49, 47.29, 9.53, 47.32));
+                Assert.True(await _app.WaitUntil(() => map.MapShapes.Count(s => s.Name != null && "Oak Meadow Far".Contains(s.Name)) == 2), "the nearby records are not on the map");
+                Assert.Contains(google.Markers, m => m.Title == "Oak");
+                var polygon = Assert.Single(google.Polygons);
+                Assert.Equal(47.31, polygon.Points.Max(p => p.Latitude));
+                Assert.Equal(new[] { "17 - Oak", "18 - Meadow" }, map.MapLabels.Where(l => l.Id == oak.Id || l.Id == meadow.Id).Select(l => l.Text).OrderBy(t => t));
+                var drawnLabels = google.Markers.Count;
+
+                // M8: the tools list toggles the names off and back, and switches to pins only.
+                await MapDriver.TapView(_app, page.FindByName<View>("ToolsList").Parent.LogicalChildren.OfType<Image>().Single());
+                var tools = page.FindByName<StackLayout>("ToolsList");
+                Assert.True(tools.IsVisible);
+                await MapDriver.Click(_app, Tool(tools, ResStrings.MapLabelDisplayName_Btn));
+                Assert.Equal(MapLabelMode.Number, map.MapLabelMode);
+                Assert.Contains(map.MapLabels, l => l.Id == oak.Id && l.Text == "17");
+                Assert.Equal(MapLabelMode.Number, UserManager.Instance.MyUser.MapLabelMode);
+                await MapDriver.Click(_app, Tool(tools, ResStrings.MapLabelDisplayNumber_Btn));
+                Assert.Equal(MapLabelMode.None, map.MapLabelMode);
+                Assert.Empty(map.MapLabels);
+                Assert.Equal(drawnLabels - 2, google.Markers.Count);
+                await MapDriver.Click(_app, Tool(tools, ResStrings.MapLabelDisplayName_Btn));
+                await MapDriver.Click(_app, Tool(tools, ResStrings.MapLabelDisplayNumber_Btn));
+                Assert.Equal(MapLabelMode.All, map.MapLabelMode);
+                await MapDriver.Click(_app, Tool(tools, ResStrings.Pin_Btn));
+                Assert.Equal(MapInteractionMode.SelectPinOnly, map.InteractionMode);
+                await MapDriver.Click(_app, Tool(tools, ResStrings.TapToSelect_Btn));
+                Assert.Equal(MapInteractionMode.Normal, map.InteractionMode);
+
+                // Leaving the map keeps its extent on the device.
+                var shown = await _app.OnMain(() => map.GetEnvelope());
+                await _app.GoTo("///RegisterPage", "RegisterPage");
+                Assert.True(await _app.WaitUntil(async () =>
+                {
+                    var device = await LocalStoreHandler.Instance.GetObject<DeviceModel>("MyDevice");
+                    return device?.EnvelopeMinX == shown.MinX && device.EnvelopeMaxX == shown.MaxX;
+                }, 10), "the extent is not saved");
+            }
+            finally
+            {
+                foreach (var record in new[] { oak, meadow, farAway })
+                    await repository.DeleteAsync(record);
+            }
+        }
+
+        [Fact]
+        public async Task Measure_from_the_tools_list_gives_a_line_in_m_and_an_area_in_m2_then_closes_to_normal()
+        {
+            var (page, map, google) = await OpenMap(new MapExtent(6.99, 45.99, 7.02, 46.02));
+            var tools = page.FindByName<StackLayout>("ToolsList");
+            var menu = page.FindByName<WktMeasurementMenu>("MeasureMenu");
+            var value = page.FindByName<Label>("MeasureValueLbl");
+
+            await MapDriver.Click(_app, Tool(tools, ResStrings.MeasureDistance_Btn));
+            Assert.Equal(MapInteractionMode.measuringDistance, map.InteractionMode);
+            await MapDriver.MoveTo(_app, map, 7.0, 46.0);
+            await MapDriver.Tap(_app, menu, Add);
+            Assert.False(value.IsVisible);
+            await MapDriver.MoveTo(_app, map, 7.0, 46.01);
+            await MapDriver.Tap(_app, menu, Add);
+            Assert.True(value.IsVisible);
+            Assert.Matches(@"^1\D?11\d m$", value.Text);
+            Assert.Equal(2, Assert.Single(google.Polylines).Points.Count);
+            await MapDriver.Tap(_app, menu, Undo);
+            Assert.False(value.IsVisible);
+
+            await MapDriver.Tap(_app, menu, Area);
+            Assert.Equal(MapInteractionMode.measuringSurface, map.InteractionMode);
+            foreach (var (x, y) in new[] { (7.0, 46.0), (7.01, 46.0), (7.01, 46.01) })
+            {
+                await MapDriver.MoveTo(_app, map, x, y);
+                await MapDriver.Tap(_app, menu, Add);
+            }
+            await MapDriver.Tap(_app, menu, Close);
+            Assert.Matches(@"^4\D?2\d\D?\d{3} m²$", value.Text);
+
+            await MapDriver.Tap(_app, menu, Quit);
+            Assert.Equal(MapInteractionMode.Normal, map.InteractionMode);
+            Assert.False(value.IsVisible);
+            Assert.Null(map.WktMeasureViewModel);
+            Assert.Empty(google.Polygons);
+            Assert.Empty(google.Polylines);
+        }
+
+        private async Task<(MapPage, SelvedexMapControl, Android.Gms.Maps.GoogleMap)> OpenMap(MapExtent extent)
+        {
+            // The map shows the view model's extent when it appears.
+            if (_app.CurrentPage is MapPage)
+                await _app.GoTo("///RegisterPage", "RegisterPage");
+            await _app.OnMain(() => CrossViewModelLocator.Instance.MapViewModel.MapExtent = extent);
+            await _app.GoTo("///MapPage", "MapPage");
+            var page = (MapPage)_app.CurrentPage;
+            var map = page.FindByName<SelvedexMapControl>("MapControl");
+            return (page, map, await MapDriver.NativeMap(_app, map));
+        }
+
+        private static Button Tool(StackLayout tools, string text) => tools.Children.OfType<Button>().Single(b => b.Text == text);
+
+        private static readonly FormDefinitionModel Form = new FormDefinitionModel { Id = Guid.NewGuid(), NameEn = "Tree", NameDe = "Baum", IsGeolocated = true };
+
+        private static SelvedexObjectSummary Record(string name, string number, double longitude, double latitude)
+        {
+            var id = Guid.NewGuid();
+            return new SelvedexObjectSummary { Id = id, RootId = id, FormDefinitionId = Form.Id, Name = name, Number = number, Longitude = longitude, Latitude = latitude };
+        }
+    }
+}
