@@ -285,6 +285,8 @@ public class ApplicationViewModel : BaseViewModel
     {
         // Kept so that a quick resume can skip the connectivity recheck.
         _sleepDate = DateTime.Now;
+        // The map saves its extent on this message, while the store is still open.
+        ApplicationMessageHelper.SendApplicationSleep();
         // Open forms are prepared before the local store shuts down, since saving them may still
         // need the store.
         await FormCoordinator.Instance.PrepareToSleep();   
