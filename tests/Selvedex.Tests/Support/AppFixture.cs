@@ -130,7 +130,9 @@ namespace Selvedex.Tests.Support
 
         public Page CurrentPage => OnMain(() => Shell.Current?.CurrentPage).Result;
 
-        public Task<T> OnMain<T>(Func<T> func) => Device.InvokeOnMainThreadAsync(func);
+        /// <summary>Runs on the main thread (at once when already on it) and hands back the result.</summary>
+        public Task<T> OnMain<T>(Func<T> func) =>
+            Looper.MainLooper.IsCurrentThread ? Task.FromResult(func()) : Device.InvokeOnMainThreadAsync(func);
 
         public Task<T> OnMain<T>(Func<Task<T>> func) => Device.InvokeOnMainThreadAsync(func);
 
