@@ -1,5 +1,6 @@
 // Stand-in for Xamarin.Essentials.MediaPicker and FileResult: picking a photo returns the file named by
-// the SELVEDEX_PICK_PHOTO environment variable; without it (or if the file is missing) the user cancelled.
+// the SELVEDEX_PICK_PHOTO environment variable, and the camera's photo is the file named by
+// SELVEDEX_CAPTURE_PHOTO; without it (or if the file is missing) the user cancelled.
 using System.IO;
 using System.Threading.Tasks;
 
@@ -12,9 +13,13 @@ namespace Xamarin.Essentials
 
     public static class MediaPicker
     {
-        public static Task<FileResult> PickPhotoAsync(MediaPickerOptions options = null)
+        public static Task<FileResult> PickPhotoAsync(MediaPickerOptions options = null) => FromSetting("SELVEDEX_PICK_PHOTO");
+
+        public static Task<FileResult> CapturePhotoAsync(MediaPickerOptions options = null) => FromSetting("SELVEDEX_CAPTURE_PHOTO");
+
+        private static Task<FileResult> FromSetting(string name)
         {
-            var path = System.Environment.GetEnvironmentVariable("SELVEDEX_PICK_PHOTO");
+            var path = System.Environment.GetEnvironmentVariable(name);
             return Task.FromResult(string.IsNullOrEmpty(path) || !File.Exists(path) ? null : new FileResult(path));
         }
     }

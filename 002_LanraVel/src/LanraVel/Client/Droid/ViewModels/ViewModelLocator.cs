@@ -21,6 +21,7 @@ namespace LanraVel.Client.Droid.ViewModels
             IoCHelper.Instance.Register<ISoundPlayerService, SoundPlayerService_Droid>(false);
             IoCHelper.Instance.Register<ISoundRecorderService, SoundRecorderService_Droid>(false);
             IoCHelper.Instance.Register<IPushNotificationService, PushNotificationService_Droid>(false);
+            IoCHelper.Instance.Register<IImageService, ImageService_Droid>(false);
         }
     }
 }
