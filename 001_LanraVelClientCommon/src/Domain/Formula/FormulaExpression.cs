@@ -566,7 +566,7 @@ namespace LanraVel.Client.Common.Domain.Formula
                     return FormulaHelper.Map.GetDistance(arg1.Field.Bezugspunkt, arg2.Field.Bezugspunkt);
 
                 // Uses the field value if set, else retrieves the elevation
-                case LanraVel.Common.Model.Enums.FormulaFunctions.GET_Y_COORDINATE:
+                case LanraVel.Common.Model.Enums.FormulaFunctions.GET_ELEVATION:
                     try
                     {
                         // A value already stored on the source field wins. The elevation lookup
