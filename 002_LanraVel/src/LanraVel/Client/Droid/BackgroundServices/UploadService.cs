@@ -17,8 +17,13 @@ namespace LanraVel.Client.Droid.BackgroundServices
 
         protected override async Task RunTask()
         {
-            await UploadTask.Instance.WakeUpProcessingTasks();
-            await UploadTask.Instance.WaitTasksCompletion();
+            // A worker ends after a backup file, which the saved queue never holds; another pass
+            // runs while items are left and the server is reachable.
+            do
+            {
+                await UploadTask.Instance.WakeUpProcessingTasks();
+            }
+            while (await UploadTask.Instance.WaitTasksCompletion() > 0);
         }
     }
 }
