@@ -310,6 +310,61 @@ namespace Selvedex.Tests.Jobs.Sync
         }
 
         [Fact]
+        public async Task Metadata_check_imports_the_servers_device_record_forms_and_changed_records()
+        {
+            await SyncSetup.Start(_app);
+            var since = (await SyncSetup.Metadata()).Timestamp;
+            await LocalStoreHandler.Instance.PutObject<DateTimeOffset?>("LastServerSyncDate", since);
+            SyncSetup.WriteForm(_app, 4);
+            var changed = await SyncSetup.OtherDevice<IFormDataApi>(_app).UpdateObject(SyncSetup.ServerRecord("Linden 11"));
+            await _app.OnMain(() => SignalRManager.Instance.Disconnect());
+            try
+            {
+                Assert.True(await _app.OnMain(() => ApplicationManager.Instance.CheckUserMetadata(true)));
+            }
+            finally
+            {
+                await _app.OnMain(() => SignalRManager.Instance.Connect());
+            }
+
+            // The server's record of the device is imported (no one approved it: the licence holds),
+            // and the form and the record that changed since the last sync are on the device.
+            Assert.False(UserManager.Instance.IsAuthenticated);
+            Assert.Equal(Guid.Empty, UserManager.Instance.MyDevice.Id);
+            Assert.Equal(4, (await FormDefinitionCacheManager.Instance.GetById(SyncSetup.FormId)).Version);
+            Assert.Equal("Linden 11", (await FormDataManager.Instance.LoadObjectSummaryById(changed.Id))?.Name);
+            Assert.True(await LocalStoreHandler.Instance.GetObject<DateTimeOffset?>("LastServerSyncDate") > since);
+        }
+
+        [Fact]
+        public async Task Server_requested_repair_uploads_files_the_server_lacks_and_the_backup_sends_the_databases()
+        {
+            await SyncSetup.Start(_app);
+            // As after a registration, the token is taken again and names the device's user.
+            ApiService.RefreshToken();
+            var record = await SyncSetup.NewRecord(_app, "Beech 3");
+            var photo = SyncSetup.AddPhoto(record, "beech-3.jpg");
+            photo.IsMediaUploaded = true;
+            await _app.OnMain(() => FormDataManager.Instance.Update(record));
+            Assert.True(await Summary(record.Id, s => !s.ToSync), "the record was not sent");
+            var file = Path.Combine(_app.ServerDataDir, "store", "files", photo.Id.ToString(), "beech-3.jpg");
+            Assert.False(File.Exists(file));
+
+            UserManager.Instance.MyDevice.UploadServerMissingFiles = true;
+            UserManager.Instance.MyDevice.UploadBackup = true;
+            await _app.OnMain(() => UploadTask.Instance.CheckServerMissingMediaFiles());
+            await _app.OnMain(() => UploadTask.Instance.QueueBackupUpload());
+
+            Assert.True(await _app.WaitUntil(() => File.Exists(file), 20), "the file the server lacked was not uploaded again");
+            var backups = Path.Combine(_app.ServerDataDir, "store", "backups");
+            var expected = new[] { "LanraVelDatabase.db3", "SelvedexObjects.json", "userblobs.db" };
+            Assert.True(await _app.WaitUntil(() => Directory.Exists(backups) &&
+                expected.All(name => Directory.GetDirectories(backups).Any(d => File.Exists(Path.Combine(d, name)))), 20), "the backup did not reach the server");
+            var stored = await LocalStoreHandler.Instance.GetObject<LanraVel.Common.Model.User.DeviceModel>("MyDevice");
+            Assert.False(stored.UploadServerMissingFiles || stored.UploadBackup);
+        }
+
+        [Fact]
         public async Task SignalR_messages_from_the_server_import_and_delete_records_and_updates_wait_for_the_licence()
         {
             await SyncSetup.Start(_app);

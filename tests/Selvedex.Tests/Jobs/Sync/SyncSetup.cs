@@ -17,6 +17,8 @@ using LanraVel.Common.Model.Common;
 using LanraVel.Common.Model.Enums;
 using LanraVel.Common.Model.FormData;
 using LanraVel.Common.Model.FormDefinition;
+using LanraVel.Common.Model.FormDefinition.Bericht;
+using LanraVel.Common.Model.FormDefinition.Layout;
 using LanraVel.Common.Model.Metadata;
 using LanraVel.Common.Model.Workflow;
 using LanraVel.Common.WebApi;
@@ -40,6 +42,8 @@ namespace Selvedex.Tests.Jobs.Sync
         public static readonly Guid ChildrenId = Guid.Parse("5e1f0000-0000-4000-8000-000000000004");
         public static readonly Guid OpenId = Guid.Parse("5e1f0000-0000-4000-8000-000000000005");
         public static readonly Guid DoneId = Guid.Parse("5e1f0000-0000-4000-8000-000000000006");
+        public static readonly Guid WorkflowId = Guid.Parse("5e1f0000-0000-4000-8000-000000000008");
+        public static readonly Guid ReportId = Guid.Parse("5e1f0000-0000-4000-8000-000000000007");
 
         private static readonly JsonSerializerOptions Json = SystemTextJsonContentSerializer.GetDefaultJsonSerializerOptions();
 
@@ -71,11 +75,33 @@ namespace Selvedex.Tests.Jobs.Sync
                         Id = ChildrenId, FormDefinitionId = FormId, FieldType = FormFieldType.SubForm, NameEn = "Branches", NameDe = "Äste", DefaultOrder = "3",
                         SubFormLinks = new List<SubFormLinkModel> { new SubFormLinkModel { SubFormId = FormId } },
                     },
+                    new FormFieldDefinitionModel
+                    {
+                        Id = WorkflowId, FormDefinitionId = FormId, FieldType = FormFieldType.WorkflowBar,
+                        NameEn = "Status", DefaultOrder = "4", ExtraParameter = "workflowRequiredFieldId=" + TitleId,
+                    },
                 },
+                Layout = new LayoutFormModel
+                {
+                    FormDefinitionId = FormId,
+                    TabsLayout =
+                    {
+                        new LayoutTabModel
+                        {
+                            Order = 1, NameEn = "Tree", NameDe = "Baum",
+                            FieldsLayout =
+                            {
+                                new LayoutFieldModel { FormFieldDefinitionId = TitleId, Row = 0, RowSpan = 1, ColumnSpan = 1 },
+                                new LayoutFieldModel { FormFieldDefinitionId = WorkflowId, Row = 1, RowSpan = 1, ColumnSpan = 1 },
+                            },
+                        },
+                    },
+                },
+                ReportConfig = { new ReportConfigModel { Variants = { new ReportVariantModel { Id = ReportId, NameEn = "Inspection report" } } } },
                 Workflow = new WorkflowModel(new List<WorkflowStatusModel>
                 {
-                    new WorkflowStatusModel { Id = OpenId, StatusCode = "OPEN", Order = 1 },
-                    new WorkflowStatusModel { Id = DoneId, StatusCode = "DONE", Order = 2, IsEndStatus = true },
+                    new WorkflowStatusModel { Id = OpenId, StatusCode = "OPEN", Order = 1, StatusName = { new LocalizedItem("en", "Open") } },
+                    new WorkflowStatusModel { Id = DoneId, StatusCode = "DONE", Order = 2, IsEndStatus = true, StatusName = { new LocalizedItem("en", "Checked") } },
                 }),
             };
             form.FormMandants.Add(new FormMandantModel { MandantId = UserManager.Instance.MyUser?.Mandants?.FirstOrDefault()?.Id ?? Guid.Empty });
