@@ -63,7 +63,11 @@ namespace Selvedex.Tests.Jobs.Forms
             Assert.InRange(Value(record, 11).ValueNum.Value, 500m, 560m);
             Assert.False(Value(record, 7).IsVisible);
 
-            // Read-only rules: the computed area can't be typed in, the title can.
+            // Read-only rules: the record may be changed, synced and deleted, but the computed
+            // area can't be typed in.
+            Assert.True(await _app.WaitUntil(() => page.ViewModel.RadialMenuCommands.Contains(page.ViewModel.SyncObservationCommand)));
+            Assert.Contains(page.ViewModel.DeleteObservationCommand, page.ViewModel.RadialMenuCommands);
+            Assert.True(page.ViewModel.IsAddChildrenAllowed);
             Assert.False(Control<UnitNumericTextBox>(page, 4).IsEnabled);
             Assert.True(Control<UnitEntry>(page, 1).IsEnabled);
 
@@ -91,6 +95,55 @@ namespace Selvedex.Tests.Jobs.Forms
             var summary = await Summary(Bridge);
             Assert.Equal("Aare bridge north", summary.Name);
             Assert.True(summary.ToSync);
+            await _app.GoTo("///MapPage", "MapPage");
+        }
+
+        [Fact]
+        public async Task A_definition_without_layout_opens_the_rendering_failed_page()
+        {
+            await Load(_app);
+
+            var page = Assert.IsType<FormRenderingFailedPage>(await Open(_app, BrokenRecord));
+
+            Assert.Contains(Descendants(page).OfType<Label>(), l => l.Text?.StartsWith("No layout has been defined") == true);
+            await _app.GoTo("///MapPage", "MapPage");
+        }
+
+        [Fact]
+        public async Task Sleep_saves_the_open_record()
+        {
+            await Load(_app);
+            var page = Assert.IsType<FormPage>(await Open(_app, Bridge));
+            Assert.True(await _app.WaitUntil(() => page.Title == "Bridge survey"));
+            await _app.OnMain(() => Control<UnitEntry>(page, 1).FindByName<Entry>("EntrySingle").Text = "Aare bridge south");
+
+            _app.Sleep();
+            try
+            {
+                Assert.True(await _app.WaitUntil(async () => Value(await Stored(Bridge), 1).ValueStr == "Aare bridge south", 10), "not saved on sleep");
+                Assert.Equal("Aare bridge south", (await Summary(Bridge)).Name);
+            }
+            finally
+            {
+                _app.Resume();
+            }
+            Assert.IsType<FormPage>(_app.CurrentPage);
+            await _app.GoTo("///MapPage", "MapPage");
+        }
+
+        [Theory]
+        [InlineData("7e000000-0000-0000-0000-000000000002")] // at the workflow's end status
+        [InlineData("7e000000-0000-0000-0000-000000000003")] // the user may only read it
+        public async Task A_record_the_user_may_not_change_opens_read_only(string recordId)
+        {
+            await Load(_app);
+            var page = Assert.IsType<FormPage>(await Open(_app, new Guid(recordId)));
+
+            Assert.True(await _app.WaitUntil(() => page.ViewModel.IsReadOnly));
+            Assert.False(page.ViewModel.IsAddChildrenAllowed);
+            Assert.DoesNotContain(page.ViewModel.SyncObservationCommand, page.ViewModel.RadialMenuCommands);
+            Assert.True(await _app.WaitUntil(() => !Control<UnitEntry>(page, 1).IsEnabled && !Control<UnitNumericTextBox>(page, 2).IsEnabled));
+            Assert.True(Control<UnitEntry>(page, 1).FindByName<Entry>("EntrySingle").IsReadOnly);
             await _app.GoTo("///MapPage", "MapPage");
         }
     }
