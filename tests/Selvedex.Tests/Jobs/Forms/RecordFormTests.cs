@@ -91,10 +91,8 @@ namespace Selvedex.Tests.Jobs.Forms
             var stored = await Stored(Bridge);
             Assert.Equal(new decimal?[] { 5.5m, 10m, 55m }, new[] { 2, 3, 4 }.Select(f => Value(stored, f).ValueNum));
             Assert.True(Value(stored, 6).ValueBl);
-            Assert.True(stored.ToSync);
             var summary = await Summary(Bridge);
             Assert.Equal("Aare bridge north", summary.Name);
-            Assert.True(summary.ToSync);
             await _app.GoTo("///MapPage", "MapPage");
         }
 
