@@ -12,7 +12,9 @@ using LanraVel.Client.Common.Domain.Manager.Files;
 using LanraVel.Client.Common.Domain.Manager.FormDefinition;
 using LanraVel.Client.Common.Services;
 using LanraVel.Client.Common.Tools.Messages;
+using LanraVel.Common.Model.Authentication;
 using LanraVel.Common.Model.FormData;
+using LanraVel.Common.Model.User;
 using LanraVel.Common.Model.FormDefinition;
 using LanraVel.Common.Model.Metadata;
 using LanraVel.Common.Tools.Files;
@@ -360,8 +362,40 @@ namespace Selvedex.Tests.Jobs.Sync
             var expected = new[] { "LanraVelDatabase.db3", "SelvedexObjects.json", "userblobs.db" };
             Assert.True(await _app.WaitUntil(() => Directory.Exists(backups) &&
                 expected.All(name => Directory.GetDirectories(backups).Any(d => File.Exists(Path.Combine(d, name)))), 20), "the backup did not reach the server");
-            var stored = await LocalStoreHandler.Instance.GetObject<LanraVel.Common.Model.User.DeviceModel>("MyDevice");
+            var stored = await LocalStoreHandler.Instance.GetObject<DeviceModel>("MyDevice");
             Assert.False(stored.UploadServerMissingFiles || stored.UploadBackup);
+        }
+
+        [Fact]
+        public async Task SignalR_DeviceRegistrationUpdated_starts_a_sync_that_brings_the_servers_record_of_the_device()
+        {
+            await SyncSetup.Start(_app);
+            await _app.GoTo("///MapPage", "MapPage");
+            await _app.OnMain(() => SignalRManager.Instance.Connect());
+            var mail = $"crew.{Guid.NewGuid():N}@example.org";
+            // The app's own call links this device to the mail on the server, as a request that
+            // waits for approval.
+            Assert.True(await _app.OnMain(() => UserManager.Instance.SwitchUserDevice(mail)));
+            try
+            {
+                // A second device registers with the same mail: the server tells this one.
+                await SyncSetup.OtherDevice<IAuthenticationApi>(_app).RegisterOrUpdate(new RegistrationRequest
+                {
+                    Name = "Wetland crew",
+                    Mail = mail,
+                    DeviceInfo = new DeviceInfo { DeviceUid = "second-field-device" },
+                });
+
+                Assert.True(await _app.WaitUntil(() => UserManager.Instance.MyUser?.Mail == mail && _app.CurrentPage?.GetType().Name == "RegisterPage", 15),
+                    "DeviceRegistrationUpdated did not start a sync");
+                Assert.NotEqual(Guid.Empty, UserManager.Instance.MyDevice.Id);
+                Assert.False(UserManager.Instance.IsAuthenticated);
+            }
+            finally
+            {
+                await _app.OnMain(() => UserManager.Instance.DetachDevice());
+                await _app.GoTo("///MapPage", "MapPage");
+            }
         }
 
         [Fact]
