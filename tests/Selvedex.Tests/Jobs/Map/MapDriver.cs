@@ -50,6 +50,26 @@ namespace Selvedex.Tests.Jobs.Map
                 return Task.CompletedTask;
             });
 
+        /// <summary>
+        /// A pan by the user: the Google map reports a camera move started by a gesture, then the
+        /// camera settles on the point.
+        /// </summary>
+        public static Task Pan(AppFixture app, GoogleMap google, Unit.Client.Common.Map.Control.UnitMapControl map, double longitude, double latitude) => app.OnMain(() =>
+        {
+            var started = (EventHandler<GoogleMap.CameraMoveStartedEventArgs>)typeof(GoogleMap).GetField(nameof(GoogleMap.CameraMoveStarted), BindingFlags.Instance | BindingFlags.NonPublic).GetValue(google);
+            started?.Invoke(google, new GoogleMap.CameraMoveStartedEventArgs(GoogleMap.OnCameraMoveStartedListener.ReasonGesture));
+            var span = map.VisibleRegion;
+            map.MoveToRegion(new Xamarin.Forms.Maps.MapSpan(new Xamarin.Forms.Maps.Position(latitude, longitude), span.LatitudeDegrees, span.LongitudeDegrees));
+            return Task.CompletedTask;
+        });
+
+        /// <summary>A tap on the map at a point that no marker or shape takes.</summary>
+        public static Task TapMap(AppFixture app, Unit.Client.Common.Map.Control.UnitMapControl map, double longitude, double latitude) => app.OnMain(() =>
+        {
+            map.SendMapClicked(new Xamarin.Forms.Maps.Position(latitude, longitude));
+            return Task.CompletedTask;
+        });
+
         /// <summary>A tap on a marker, as the Google map hands it to its marker click listener.</summary>
         public static Task TapMarker(AppFixture app, GoogleMap google, Android.Gms.Maps.Model.Marker marker) => app.OnMain(() =>
         {

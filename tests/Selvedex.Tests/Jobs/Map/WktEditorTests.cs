@@ -1,11 +1,17 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using LanraVel.Client.Common.Models.Map.WktEdition;
+using LanraVel.Client.Common.Resources;
 using LanraVel.Client.Common.ViewModels;
 using LanraVel.Client.Common.Views.Controls;
 using LanraVel.Client.Common.Views.Map;
 using Selvedex.Tests.Support;
+using Unit.Common.Model.Map.Shapes;
+using Unit.Common.Tools.Map;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xunit;
 
 namespace Selvedex.Tests.Jobs.Map
@@ -49,14 +55,132 @@ namespace Selvedex.Tests.Jobs.Map
             Assert.Equal(new[] { 46.90, 46.90, 46.92 }, polygon.Points.Take(3).Select(p => p.Latitude));
             await MapDriver.Tap(_app, menu, Validate);
 
-            var result = await output.Task;
+            var result = await Result(output);
             Assert.False(result.DiscardChanges);
             Assert.StartsWith("POLYGON", result.Wkt);
             Assert.True(await _app.WaitUntil(() => _app.CurrentPage.Navigation.ModalStack.Count == 0));
         }
 
+        [Fact]
+        public async Task An_area_is_edited_position_by_position_delete_move_and_split()
+        {
+            var (page, output) = await Open(new WktEditionInput
+            {
+                Wkt = "POLYGON ((7.4 46.9, 7.42 46.9, 7.42 46.92, 7.4 46.92, 7.4 46.9))",
+                CanSaveOnCancelPopup = false,
+                ChangeTrackerPopupTtl = "Discard the changes?",
+            });
+            var map = page.FindByName<SelvedexMapControl>("MapControl");
+            var menu = page.FindByName<WktEditorMenu>("ToolbarMenu");
+            var google = await MapDriver.NativeMap(_app, map);
+            Assert.Equal(4, Assert.Single(google.Polygons).Points.Distinct(new LatLngComparer()).Count());
+
+            await MapDriver.TapMarker(_app, google, google.Markers.Single(m => m.Position.Latitude == 46.92 && m.Position.Longitude == 7.42));
+            await MapDriver.Tap(_app, menu, DeletePosition);
+            Assert.Equal(3, Assert.Single(google.Polygons).Points.Distinct(new LatLngComparer()).Count());
+
+            await MapDriver.TapMarker(_app, google, google.Markers.Single(m => m.Position.Latitude == 46.9 && m.Position.Longitude == 7.4));
+            await MapDriver.Tap(_app, menu, Move);
+            await MapDriver.Pan(_app, google, map, 7.39, 46.89);
+            await MapDriver.Tap(_app, menu, ValidatePosition);
+            Assert.Contains(Assert.Single(google.Polygons).Points, p => p.Latitude == 46.89 && p.Longitude == 7.39);
+
+            await MapDriver.TapMap(_app, map, 7.41, 46.9);
+            await MapDriver.Tap(_app, menu, Split);
+            Assert.Equal(4, Assert.Single(google.Polygons).Points.Distinct(new LatLngComparer()).Count());
+
+            await MapDriver.Tap(_app, menu, Validate);
+            var area = (UnitPolygon)Assert.Single(WktConverter.GetShapes((await Result(output)).Wkt));
+            Assert.Equal(4, area.Geopath.Distinct().Count());
+            Assert.Contains(area.Geopath, p => p.Latitude == 46.89 && p.Longitude == 7.39);
+        }
+
+        [Fact]
+        public async Task Read_only_opens_with_quit_only_and_gives_the_geometry_back_unchanged()
+        {
+            const string wkt = "POLYGON ((7.4 46.9, 7.42 46.9, 7.42 46.92, 7.4 46.9))";
+            var (page, output) = await Open(new WktEditionInput { Wkt = wkt, IsReadOnly = true });
+            var menu = page.FindByName<WktEditorMenu>("ToolbarMenu");
+            Assert.False(page.FindByName<Button>("DeleteBtn").IsVisible);
+
+            await MapDriver.Tap(_app, menu, PointMode);
+            await MapDriver.Tap(_app, menu, Validate);
+            await Task.Delay(200);
+            Assert.False(output.Task.IsCompleted);
+            await MapDriver.Tap(_app, menu, Quit);
+            var result = await Result(output);
+            Assert.False(result.DiscardChanges);
+            Assert.Equal(WktConverter.GetWkt(WktConverter.GetShapes(wkt)), result.Wkt);
+        }
+
+        [Fact]
+        public async Task An_area_of_two_positions_is_not_valid_and_comes_back_discarded()
+        {
+            var (page, output) = await Open(new WktEditionInput());
+            var map = page.FindByName<SelvedexMapControl>("MapControl");
+            var menu = page.FindByName<WktEditorMenu>("ToolbarMenu");
+            await MapDriver.Tap(_app, menu, PolygonMode);
+            foreach (var (x, y) in new[] { (7.40, 46.90), (7.42, 46.90) })
+            {
+                await MapDriver.MoveTo(_app, map, x, y);
+                await MapDriver.Tap(_app, menu, Place);
+            }
+            await MapDriver.Tap(_app, menu, ValidatePosition);
+            await MapDriver.Tap(_app, menu, Validate);
+            var result = await Result(output);
+            Assert.True(result.DiscardChanges);
+            Assert.Null(result.Wkt);
+        }
+
+        [Fact]
+        public async Task A_point_is_taken_under_the_sight_where_the_user_pans_to()
+        {
+            var (page, output) = await Open(new WktEditionInput());
+            var map = page.FindByName<SelvedexMapControl>("MapControl");
+            var menu = page.FindByName<WktEditorMenu>("ToolbarMenu");
+            await MapDriver.Pan(_app, await MapDriver.NativeMap(_app, map), map, 8.1, 47.2);
+            await MapDriver.Tap(_app, menu, ValidatePosition);
+            var point = (UnitPoint)Assert.Single(WktConverter.GetShapes((await Result(output)).Wkt));
+            Assert.Equal((8.1, 47.2), (Math.Round(point.Longitude, 6), Math.Round(point.Latitude, 6)));
+        }
+
+        [Fact]
+        public async Task An_area_drawn_in_multi_polygon_mode_comes_back()
+        {
+            var (page, output) = await Open(new WktEditionInput());
+            var map = page.FindByName<SelvedexMapControl>("MapControl");
+            var menu = page.FindByName<WktEditorMenu>("ToolbarMenu");
+            var google = await MapDriver.NativeMap(_app, map);
+            await MapDriver.Tap(_app, menu, MultiPolygonMode);
+            foreach (var (x, y) in new[] { (7.0, 46.0), (7.05, 46.0), (7.05, 46.05) })
+            {
+                await MapDriver.MoveTo(_app, map, x, y);
+                await MapDriver.Tap(_app, menu, Place);
+            }
+            await MapDriver.Tap(_app, menu, ValidatePosition);
+            Assert.Single(google.Polygons);
+            await MapDriver.Tap(_app, menu, Validate);
+            Assert.StartsWith("POLYGON", (await Result(output)).Wkt);
+        }
+
+        private sealed class LatLngComparer : IEqualityComparer<Android.Gms.Maps.Model.LatLng>
+        {
+            public bool Equals(Android.Gms.Maps.Model.LatLng a, Android.Gms.Maps.Model.LatLng b) => a.Latitude == b.Latitude && a.Longitude == b.Longitude;
+
+            public int GetHashCode(Android.Gms.Maps.Model.LatLng p) => p.Latitude.GetHashCode() ^ p.Longitude.GetHashCode();
+        }
+
+        private static async Task<WktEditionOutput> Result(TaskCompletionSource<WktEditionOutput> output) =>
+            await output.Task.WaitAsync(TimeSpan.FromSeconds(10));
+
         private async Task<(MapWktEditorPage, TaskCompletionSource<WktEditionOutput>)> Open(WktEditionInput input)
         {
+            // An editor that an earlier test left open is closed first.
+            await _app.OnMain(async () =>
+            {
+                while (Shell.Current.Navigation.ModalStack.Count > 0)
+                    await Shell.Current.Navigation.PopModalAsync();
+            });
             await _app.GoTo("///MapPage", "MapPage");
             var output = new TaskCompletionSource<WktEditionOutput>();
             input.Callback = o =>

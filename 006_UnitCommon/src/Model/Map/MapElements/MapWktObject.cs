@@ -14,7 +14,7 @@ namespace Unit.Common.Model.Map.MapElements
         /// </summary>
         private const int EditionZIndex = 2000;
 
-        public MapWktObject(IShape shape, bool isEditing = false)
+        public MapWktObject(IShape shape, bool isEditing = true)
         {
             IsEditing = isEditing;
             WktStyle.ApplyDefaultValues();

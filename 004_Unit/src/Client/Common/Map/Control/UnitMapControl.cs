@@ -347,7 +347,12 @@ namespace Unit.Client.Common.Map.Control
 
         private void OnMapClicked(object sender, MapClickedEventArgs e)
         {
-            WktEditorExtension?.OnMapClick(e.Position, ZoomLevel);
+            // A tap the editor keeps (a segment hit, or one while placing) is not relayed.
+            if (WktEditorExtension?.OnMapClick(e.Position, ZoomLevel) == false)
+            {
+                return;
+            }
+
             UnitMapClicked?.Invoke(this, EventArgs.Empty);
         }
 
