@@ -18,6 +18,8 @@ namespace LanraVel.Client.Common.Views.UserProfile
 		private Switch SwtProd;
 		private Switch SwtTraining;
 		private Switch SwtTesting;
+		private Switch SwtUseExternalStorage;
+		private Picker LanguagePicker;
 
 		private void InitializeComponent()
 		{
@@ -25,6 +27,8 @@ namespace LanraVel.Client.Common.Views.UserProfile
 			BackgroundColor = FindStaticResource<Color>("PageBackgroundColor");
 
 			var mainGrid = new Grid();
+			mainGrid.RowDefinitions.Add(new RowDefinition { Height = 10 });
+			mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 			mainGrid.RowDefinitions.Add(new RowDefinition { Height = 10 });
 			mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 			mainGrid.RowDefinitions.Add(new RowDefinition { Height = 10 });
@@ -48,6 +52,8 @@ namespace LanraVel.Client.Common.Views.UserProfile
 				Padding = 10
 			};
 			photoGrid.RowDefinitions.Add(new RowDefinition { Height = 10 });
+			photoGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+			photoGrid.RowDefinitions.Add(new RowDefinition { Height = 1 });
 			photoGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 			photoGrid.RowDefinitions.Add(new RowDefinition { Height = 1 });
 			photoGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
@@ -141,6 +147,24 @@ namespace LanraVel.Client.Common.Views.UserProfile
 			});
 			saveToAlbumOuter.Children.Add(saveToAlbumStack);
 			photoGrid.Children.Add(saveToAlbumOuter);
+
+			var externalStorageStack = new StackLayout
+			{
+				Orientation = StackOrientation.Horizontal,
+				Padding = 0
+			};
+			Grid.SetRow(externalStorageStack, 7);
+			externalStorageStack.SetBinding(VisualElement.IsVisibleProperty, new Binding("CanUseExternalStorage", BindingMode.OneWay));
+			SwtUseExternalStorage = new Switch();
+			SwtUseExternalStorage.SetBinding(Switch.IsToggledProperty, "UseExternalStorage");
+			SwtUseExternalStorage.Toggled += UserExternalStorage_OnToggled;
+			externalStorageStack.Children.Add(SwtUseExternalStorage);
+			externalStorageStack.Children.Add(new Label
+			{
+				Text = "External storage",
+				VerticalTextAlignment = TextAlignment.Center
+			});
+			photoGrid.Children.Add(externalStorageStack);
 
 			photoFrame.Children.Add(photoGrid);
 			mainGrid.Children.Add(photoFrame);
@@ -291,6 +315,31 @@ namespace LanraVel.Client.Common.Views.UserProfile
 			Grid.SetRowSpan(environmentHeader, 2);
 			mainGrid.Children.Add(environmentHeader);
 
+			// Language section
+			var languageFrame = new Grid
+			{
+				Padding = 1,
+				BackgroundColor = Color.Gray
+			};
+			Grid.SetRow(languageFrame, 7);
+			LanguagePicker = new Picker
+			{
+				Title = ResStrings.Language_Picker_Ttl,
+				BackgroundColor = FindStaticResource<Color>("PageBackgroundColor"),
+				Margin = new Thickness(0, 10, 0, 0)
+			};
+			// The selection is set on each appearance (RefreshSettings); the view model's changes
+			// only through UpdateLanguage.
+			LanguagePicker.SetBinding(Picker.ItemsSourceProperty, "LangItems");
+			LanguagePicker.SelectedIndexChanged += Language_OnSelectedIndexChanged;
+			languageFrame.Children.Add(LanguagePicker);
+			mainGrid.Children.Add(languageFrame);
+
+			var languageHeader = CreateSectionHeader("\uF1AB", ResStrings.Language_Ttl);
+			Grid.SetRow(languageHeader, 6);
+			Grid.SetRowSpan(languageHeader, 2);
+			mainGrid.Children.Add(languageHeader);
+
 			// Version and copyright footer
 			var footer = new StackLayout
 			{
@@ -300,7 +349,7 @@ namespace LanraVel.Client.Common.Views.UserProfile
 				Padding = new Thickness(3, 0),
 				BackgroundColor = FindStaticResource<Color>("PageBackgroundColor")
 			};
-			Grid.SetRow(footer, 7);
+			Grid.SetRow(footer, 9);
 
 			var versionStack = new StackLayout
 			{

@@ -68,11 +68,18 @@ namespace LanraVel.Client.Common.Views.UserProfile
 
             this.SwtAddDatetimeStampToPhoto.IsToggled = LanraVel.Common.Framework.Manager.SingletonBase<LanraVel.Client.Common.Domain.Manager.UserManager>
                     .Instance.MyDevice.AddDatetimeStampToPhoto;
+
+            this.LanguagePicker.SelectedItem = this.ViewModel.SelectedLang;
         }
 
         private async void UserExternalStorage_OnToggled(object sender, ToggledEventArgs e)
         {
             await this.ViewModel.Update();
+        }
+
+        private async void Language_OnSelectedIndexChanged(object sender, System.EventArgs e)
+        {
+            await this.ViewModel.UpdateLanguage(this.LanguagePicker.SelectedItem as string);
         }
 
         private async void SfNumericTextBox_ValueChanged(object sender, ValueEventArgs e)
