@@ -40,9 +40,10 @@ namespace LanraVel.Client.Common.ViewModels.UserProfil
             get => _selectedEnvironment;
             set
             {
-                // Not marked as changed for the first assignment from null, so the initial load in
-                // InitAsync never counts as a server change.
-                _isServerChanged = _selectedEnvironment != value && _selectedEnvironment != null;
+                // Not marked as changed for the first assignment from null, and compared by name
+                // (each read of an environment gives a new object), so the load in InitAsync never
+                // counts as a server change.
+                _isServerChanged = _selectedEnvironment?.EnvironmentName != value?.EnvironmentName && _selectedEnvironment != null;
                 Set(ref _selectedEnvironment, value);
             }
         }

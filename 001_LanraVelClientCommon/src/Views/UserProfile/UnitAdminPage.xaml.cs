@@ -27,9 +27,11 @@ using Xamarin.Forms.Xaml;
         }
         private void ServerUrlPickerSelectedIndexChanged(object sender, System.EventArgs e)
         {
-            // SelectedItem is null when nothing is picked; the indexer then receives a null key,
-            // which a Dictionary rejects. The picker binding is OneTime, so this handler is the
+            // SelectedItem is null when nothing is picked, as when InitAsync fills the list again;
+            // a null key has no environment. The picker binding is OneTime, so this handler is the
             // only path back to the view model.
+            if (ServerUrlPicker.SelectedItem == null)
+                return;
             ViewModel.SelectedEnvironment = Constants.Environments[ServerUrlPicker.SelectedItem?.ToString()];
         }
     }
