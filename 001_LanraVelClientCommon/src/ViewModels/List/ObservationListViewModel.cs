@@ -54,7 +54,7 @@ namespace LanraVel.Client.Common.ViewModels.List
 
             // CanExecute blocks on the async permission check with .Result, so every evaluation
             // loads the object synchronously.
-            DeleteFormDataCommand = new Command((object formData) => DeleteFormDataExecuted((SelvedexObjectSummary)formData), formData => CanExecuteDeleteFormData((SelvedexObjectSummary)formData).Result);
+            DeleteFormDataCommand = new Command((object formData) => DeleteFormDataExecuted((SelvedexObjectSummary)formData), formData => formData is SelvedexObjectSummary summary && CanExecuteDeleteFormData(summary).Result);
             RefreshCommand = new Command(async (o) =>
             {
                 // IsBusy is cleared at the end of LoadObservationsList, which also ends the
