@@ -67,7 +67,7 @@ namespace Selvedex.Tests.Jobs.Sync
         }
 
         [Fact]
-        public async Task Form_definition_update_stores_changed_forms_and_icons_rebuilds_summaries_and_drops_unlisted_forms()
+        public async Task Form_definition_update_stores_changed_forms_and_icons_rebuilds_summaries_drops_unlisted_forms_and_reports_a_failure()
         {
             await SyncSetup.Start(_app);
             var record = await SyncSetup.NewRecord(_app, "Ash 7");
@@ -90,6 +90,21 @@ namespace Selvedex.Tests.Jobs.Sync
 
                 // The same metadata again finds everything in place.
                 Assert.Equal(UpdateStatus.AlreadyUpToDate, await _app.OnMain(() => FormDefinitionUpdater.Instance.CheckFormDefinitionUpToDate(metadata.FormMetadataList)));
+                Assert.Equal(1, changed);
+
+                // A newer version that cannot be fetched leaves the stored one and says so.
+                SyncSetup.WriteForm(_app, 3);
+                metadata = await SyncSetup.Metadata();
+                _app.StopServer();
+                try
+                {
+                    Assert.Equal(UpdateStatus.UpdateFailed, await _app.OnMain(() => FormDefinitionUpdater.Instance.CheckFormDefinitionUpToDate(metadata.FormMetadataList)));
+                }
+                finally
+                {
+                    _app.StartServer();
+                }
+                Assert.Equal(2, (await FormDefinitionCacheManager.Instance.GetById(SyncSetup.FormId)).Version);
                 Assert.Equal(1, changed);
             }
             finally
