@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using Android.Gms.Maps;
+using Android.Gms.Maps.Model;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Ioc;
 using LanraVel.Client.Common.Domain;
@@ -11,11 +15,14 @@ using LanraVel.Client.Common.Services;
 using LanraVel.Client.Common.ViewModels;
 using LanraVel.Client.Common.Views.Controls;
 using LanraVel.Client.Common.Views.Map;
+using LanraVel.Common.Model.Enums;
 using LanraVel.Common.Model.FormDefinition;
+using LanraVel.Common.Model.Map;
 using LanraVel.Common.Model.User;
 using Selvedex.Tests.Support;
 using Unit.Client.Common.Map.Control;
 using Unit.Common.Model.Map;
+using Unit.Common.Model.Map.Layers.Tile;
 using Unit.Common.Model.Map.MapObjects;
 using Unit.Common.Model.Map.Shapes;
 using Xamarin.Forms;
@@ -133,6 +140,63 @@ namespace Selvedex.Tests.Jobs.Map
             Assert.Empty(google.Polygons);
             Assert.Empty(google.Polylines);
         }
+
+        [Fact]
+        public async Task Map_materials_menu_adds_the_offline_tiles_with_their_watermark_and_switches_the_native_base_map()
+        {
+            // The device holds an offline map layer whose package has one downloaded tile.
+            var package = new OfflineMapPackageModel { Id = Guid.NewGuid(), TileFormat = "image/png" };
+            package.OfflineMapMaterials.Add(new OfflineMapMaterialModel
+            {
+                OfflineMapPackageId = package.Id, Z = 12, TileStartX = 2140, TileEndX = 2141, TileStartY = 1434, TileEndY = 1435,
+                DownloadStatus = OfflineMapDownloadStatus.UpToDate,
+            });
+            var layer = new MapLayerModel { Id = Guid.NewGuid(), LayerName = "Survey", TileType = TileLayerType.Geopackage, Watermark = "(c) Survey", Order = "1" };
+            layer.OfflineMapPackagesModel.Add(package);
+            var tile = Path.Combine(MapLayerModel.OfflineMapMaterialsRootPath, package.Id.ToString(), "12", "2140", "1434.png");
+            Directory.CreateDirectory(Path.GetDirectoryName(tile));
+            File.WriteAllBytes(tile, new byte[] { 137, 80, 78, 71 });
+            var viewModel = CrossViewModelLocator.Instance.MapViewModel;
+            var nativeType = viewModel.SelectedNativeMapType;
+            UserManager.Instance.MyDevice.MapLayers.Add(layer);
+            try
+            {
+                var (page, map, google) = await OpenMap(new MapExtent(9.49, 47.29, 9.53, 47.32));
+                await MapDriver.TapView(_app, ((Grid)page.Content).Children.OfType<Frame>().Single(f => f.Content is Image));
+                var list = page.FindByName<ListView>("LstMaps");
+                var items = ((List<MapMaterialMenuGroup>)list.ItemsSource).SelectMany(g => g).ToList();
+                Assert.Equal(new[] { "Survey", ResStrings.SwitchPlan_Btn, ResStrings.SwitchHybride_Btn, ResStrings.SwitchSatellite_Btn, ResStrings.SwitchRelief_Btn }, items.Select(i => i.Name));
+
+                await Select(list, items[0]);
+                var overlay = Assert.Single(google.TileOverlays);
+                var provider = (ITileProvider)typeof(TileOverlay).GetProperty("TileProvider", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(overlay);
+                Assert.Equal(new byte[] { 137, 80, 78, 71 }, provider.GetTile(2140, 1434, 12).Data);
+                Assert.Same(TileProvider.NoTile, provider.GetTile(2142, 1434, 12));
+                Assert.Equal("(c) Survey", page.FindByName<Label>("WatermarkLbl").Text);
+
+                await Select(list, items[3]);
+                Assert.Equal(GoogleMap.MapTypeSatellite, google.MapType);
+                Assert.Equal(TileLayerType.Native2, viewModel.SelectedNativeMapType);
+                await Select(list, items[1]);
+                Assert.Equal(GoogleMap.MapTypeNormal, google.MapType);
+                Assert.False(items[3].IsSelected);
+
+                await Select(list, items[0]);
+                Assert.Empty(google.TileOverlays);
+                Assert.Null(page.FindByName<Label>("WatermarkLbl").Text);
+            }
+            finally
+            {
+                UserManager.Instance.MyDevice.MapLayers.Remove(layer);
+                await _app.OnMain(() => viewModel.SelectedNativeMapType = nativeType);
+            }
+        }
+
+        private Task Select(ListView list, MapMaterialMenuItem item) => _app.OnMain(() =>
+        {
+            list.SelectedItem = item;
+            return Task.CompletedTask;
+        });
 
         private async Task<(MapPage, SelvedexMapControl, Android.Gms.Maps.GoogleMap)> OpenMap(MapExtent extent)
         {

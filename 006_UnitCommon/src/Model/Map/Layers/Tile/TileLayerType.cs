@@ -18,8 +18,10 @@ namespace Unit.Common.Model.Map.Layers.Tile
         WmsTile,
         WmtsTile,
         OfflineTile,
-        Geopackage,
-        DataBaseLayer,
+        // The offline map packages' tiles: the menu lists them under this name, the map draws
+        // them as offline tiles.
+        Geopackage = OfflineTile,
+        DataBaseLayer = 12,
         UrlExplorable
     }
 
