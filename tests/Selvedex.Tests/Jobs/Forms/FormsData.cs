@@ -20,6 +20,7 @@ using LanraVel.Client.Common.Views.Form.FormFields.Interfaces;
 using Selvedex.Tests.Support;
 using Sharpnado.Tabs;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xunit;
 
 namespace Selvedex.Tests.Jobs.Forms
@@ -104,6 +105,15 @@ namespace Selvedex.Tests.Jobs.Forms
 
         public static SelvedexObjectFieldModel Value(SelvedexObjectModel record, int field) =>
             record.Fields.Single(f => f.FormFieldDefinitionId == Field(field));
+
+        /// <summary>Waits for an alert shown after the given count whose title or message holds the text, and answers it.</summary>
+        public static async Task Answer(AppFixture app, int shownBefore, string text, bool accept)
+        {
+            AlertArguments found = null;
+            Assert.True(await app.WaitUntil(() => (found = app.Alerts.Skip(shownBefore).FirstOrDefault(a =>
+                (a.Title?.Contains(text) ?? false) || (a.Message?.Contains(text) ?? false))) != null), $"no alert \"{text}\"");
+            found.SetResult(accept);
+        }
 
         /// <summary>All views below an element, depth first.</summary>
         public static IEnumerable<Element> Descendants(Element element)

@@ -1,0 +1,65 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using LanraVel.Client.Common.Domain;
+using LanraVel.Client.Common.Domain.Manager;
+using LanraVel.Client.Common.Resources;
+using LanraVel.Client.Common.ViewModels;
+using LanraVel.Client.Common.ViewModels.List;
+using LanraVel.Client.Common.Views.Form.Factory;
+using LanraVel.Client.Common.Views.List;
+using Selvedex.Tests.Support;
+using Unit.Common.Model.Map;
+using Xamarin.Forms;
+using Xunit;
+using static Selvedex.Tests.Jobs.Forms.FormsData;
+
+namespace Selvedex.Tests.Jobs.Forms
+{
+    /// <summary>
+    /// L1 and L2: the lists of records the flyout opens, searched, refreshed and tapped open.
+    /// </summary>
+    [Collection(AppCollection.Name)]
+    public class ListTests
+    {
+        private static readonly Guid CrackedDeck = new Guid("7e000000-0000-0000-0000-000000000004");
+        private static readonly Guid LooseRailing = new Guid("7e000000-0000-0000-0000-000000000005");
+        private readonly AppFixture _app;
+
+        public ListTests(AppFixture app) => _app = app;
+
+        private static string[] Titles(ListView list) => (list.ItemsSource?.Cast<SelvedexObjectSummary>() ?? Enumerable.Empty<SelvedexObjectSummary>()).Select(s => s.Title).ToArray();
+
+        [Fact]
+        public async Task Objects_list_of_a_form_menu_is_sorted_by_distance_or_by_title()
+        {
+            await Load(_app);
+            var locator = CrossViewModelLocator.Instance;
+            await _app.OnMain(() => locator.AppShellViewModel.LoadMenuAsync());
+            await _app.OnMain(() => locator.MapViewModel.MapExtent = new MapExtent(7.437, 46.950, 7.440, 46.952));
+
+            // The flyout's entry for the bridge form: its geolocated records, the nearest first.
+            await _app.OnMain(() => NavigationManager.NavigateToFormListPage(Survey));
+            Assert.True(await _app.WaitUntil(() => _app.CurrentPage is ImportedObjectsListPage));
+            var page = (ImportedObjectsListPage)_app.CurrentPage;
+            var list = page.FindByName<ListView>("Lst");
+            Assert.Equal("Bridges", page.Title);
+            Assert.True(await _app.WaitUntil(() => Items(list).Length == 3));
+            Assert.Equal(new[] { "Aare bridge", "Old mill bridge", "Rail bridge" }, Items(list).Select(i => i.Title));
+            Assert.Equal("8 m", Items(list)[0].Distance);
+
+            // A tap opens the record.
+            await _app.OnMain(() => { list.NotifyRowTapped(0, 1, null); return true; });
+            Assert.True(await _app.WaitUntil(() => (_app.CurrentPage as FormPage)?.ViewModel.Source?.Name == "Old mill bridge"));
+
+            // Records of a form without position come by title.
+            await _app.GoTo($"///ImportedObjectsListPage?FormIds={Defect}&PageTitle=Defects", "ImportedObjectsListPage");
+            Assert.True(await _app.WaitUntil(() => Items(list).Select(i => i.Title).SequenceEqual(new[] { "Cracked deck", "Loose railing" })));
+            Assert.All(Items(list), i => Assert.Null(i.Distance));
+            await _app.GoTo("///MapPage", "MapPage");
+        }
+
+        private static ImportedObjectListItemViewModel[] Items(ListView list) =>
+            (list.ItemsSource?.Cast<ImportedObjectListItemViewModel>() ?? Enumerable.Empty<ImportedObjectListItemViewModel>()).ToArray();
+    }
+}
