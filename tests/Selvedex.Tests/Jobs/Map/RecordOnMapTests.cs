@@ -1,0 +1,83 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using LanraVel.Client.Common.Resources;
+using LanraVel.Client.Common.ViewModels;
+using LanraVel.Client.Common.Views.Controls;
+using LanraVel.Client.Common.Views.Map;
+using Selvedex.Tests.Jobs.Forms;
+using Selvedex.Tests.Support;
+using Unit.Common.Model.Map;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Selvedex.Tests.Jobs.Map
+{
+    /// <summary>
+    /// A record tapped on the main map, from behind the licence (an approved device holding the
+    /// forms' definitions and records): its preview, opening it (M4) and editing its geometry
+    /// (M6).
+    /// </summary>
+    [Collection(AppCollection.Name)]
+    public class RecordOnMapTests
+    {
+        private readonly AppFixture _app;
+
+        public RecordOnMapTests(AppFixture app) => _app = app;
+
+        [Fact]
+        public async Task A_tapped_record_shows_its_preview_and_opens_its_form()
+        {
+            var (page, google) = await ShowBridge();
+            await MapDriver.TapMarker(_app, google, google.Markers.Single(m => m.Title == "Aare bridge"));
+            var viewModel = CrossViewModelLocator.Instance.MapViewModel;
+            Assert.Equal(FormsData.Bridge, viewModel.SelectedObject?.Id);
+            var preview = page.FindByName<Frame>("ObjectPreviewFrame");
+            Assert.Contains(FormsData.Descendants(preview).OfType<Label>(), l => l.Text == "Aare bridge");
+
+            await MapDriver.Click(_app, FormsData.Descendants(preview).OfType<Button>().Single(b => b.Text == ResStrings.Open_Btn));
+            Assert.True(await _app.WaitUntil(() => _app.CurrentPage?.GetType().Name == "FormPage"), "the record's form is not open");
+            await _app.GoTo("///MapPage", "MapPage");
+        }
+
+        [Fact]
+        public async Task Editing_a_tapped_record_moves_it_where_the_editor_validates_it()
+        {
+            var (page, google) = await ShowBridge();
+            await MapDriver.TapMarker(_app, google, google.Markers.Single(m => m.Title == "Aare bridge"));
+            await MapDriver.Click(_app, FormsData.Descendants(page.FindByName<Frame>("ObjectPreviewFrame")).OfType<Button>().Single(b => b.Text == ResStrings.Edit_Btn));
+            Assert.True(await _app.WaitUntil(() => _app.CurrentPage.Navigation.ModalStack.LastOrDefault() is MapWktEditorPage), "the editor is not open");
+            var editor = (MapWktEditorPage)_app.CurrentPage.Navigation.ModalStack.Last();
+            Assert.True(await _app.WaitUntil(() => editor.WktEditorViewModel?.IsViewActive == true));
+            var map = editor.FindByName<SelvedexMapControl>("MapControl");
+            var menu = editor.FindByName<WktEditorMenu>("ToolbarMenu");
+            var editorMap = await MapDriver.NativeMap(_app, map);
+
+            await MapDriver.TapMarker(_app, editorMap, editorMap.Markers.Single(m => m.Position.Latitude == 46.951));
+            await MapDriver.Tap(_app, menu, "\uF044");
+            await MapDriver.Pan(_app, editorMap, map, 7.44, 46.952);
+            await MapDriver.Tap(_app, menu, "\uF00C");
+            await MapDriver.Tap(_app, menu, "\uF058");
+
+            Assert.True(await _app.WaitUntil(async () => (await FormsData.Stored(FormsData.Bridge)).Latitude == 46.952, 10), "the record did not move");
+            var stored = await FormsData.Stored(FormsData.Bridge);
+            Assert.Equal(7.44, stored.Longitude, 6);
+            Assert.True(stored.ToSync);
+            Assert.True(await _app.WaitUntil(() => _app.CurrentPage.Navigation.ModalStack.Count == 0));
+        }
+
+        /// <summary>The map around the bridges of the forms' data.</summary>
+        private async Task<(MapPage, Android.Gms.Maps.GoogleMap)> ShowBridge()
+        {
+            await FormsData.Load(_app);
+            if (_app.CurrentPage is MapPage)
+                await _app.GoTo("///RegisterPage", "RegisterPage");
+            await _app.OnMain(() => CrossViewModelLocator.Instance.MapViewModel.MapExtent = new MapExtent(7.42, 46.94, 7.46, 46.97));
+            await _app.GoTo("///MapPage", "MapPage");
+            var page = (MapPage)_app.CurrentPage;
+            var google = await MapDriver.NativeMap(_app, page.FindByName<SelvedexMapControl>("MapControl"));
+            Assert.True(await _app.WaitUntil(() => google.Markers.Any(m => m.Title == "Aare bridge")), "the bridge is not on the map");
+            return (page, google);
+        }
+    }
+}
