@@ -73,6 +73,8 @@ namespace Selvedex.Tests.Jobs.Forms
                 foreach (var record in Read<List<SelvedexObjectModel>>(Path.Combine(Dir(), "records.json")))
                 {
                     record.MandantId = mandantId;
+                    // What an earlier test left of the record in memory goes: the files are the start.
+                    FormDataManager.Instance.Dispose(record.Id);
                     await FormDataManager.Instance.PrepareUsage(record, false);
                     await FormDataManager.Instance.UpdateLocal(record, true);
                 }

@@ -36,16 +36,22 @@ namespace Selvedex.Tests.Jobs.Forms
             await Load(_app);
             var locator = CrossViewModelLocator.Instance;
             await _app.OnMain(() => locator.AppShellViewModel.LoadMenuAsync());
-            await _app.OnMain(() => locator.MapViewModel.MapExtent = new MapExtent(7.437, 46.950, 7.440, 46.952));
 
-            // The flyout's entry for the bridge form: its geolocated records, the nearest first.
+            // The flyout's entry for the bridge form: its geolocated records, the nearest to the
+            // map's centre first.
             await _app.OnMain(() => NavigationManager.NavigateToFormListPage(Survey));
             Assert.True(await _app.WaitUntil(() => _app.CurrentPage is ImportedObjectsListPage));
             var page = (ImportedObjectsListPage)_app.CurrentPage;
             var list = page.FindByName<ListView>("Lst");
             Assert.Equal("Bridges", page.Title);
-            Assert.True(await _app.WaitUntil(() => Items(list).Length == 3));
-            Assert.Equal(new[] { "Aare bridge", "Old mill bridge", "Rail bridge" }, Items(list).Select(i => i.Title));
+            await _app.OnMain(() =>
+            {
+                locator.MapViewModel.MapExtent = new MapExtent(7.437, 46.950, 7.440, 46.952);
+                page.ViewModel.RefreshCommand.Execute(null);
+                return true;
+            });
+            Assert.True(await _app.WaitUntil(() => Items(list).Select(i => i.Title).SequenceEqual(new[] { "Aare bridge", "Old mill bridge", "Rail bridge" })),
+                string.Join(", ", Items(list).Select(i => i.Title)));
             Assert.Equal("8 m", Items(list)[0].Distance);
 
             // A tap opens the record.
