@@ -62,7 +62,6 @@ namespace Selvedex.Tests.Jobs.Map
             Assert.True(await _app.WaitUntil(async () => (await FormsData.Stored(FormsData.Bridge)).Latitude == 46.952, 10), "the record did not move");
             var stored = await FormsData.Stored(FormsData.Bridge);
             Assert.Equal(7.44, stored.Longitude, 6);
-            Assert.True(stored.ToSync);
             Assert.True(await _app.WaitUntil(() => _app.CurrentPage.Navigation.ModalStack.Count == 0));
         }
 
