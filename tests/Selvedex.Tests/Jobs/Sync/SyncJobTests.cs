@@ -12,21 +12,25 @@ using LanraVel.Client.Common.Domain.Manager.Files;
 using LanraVel.Client.Common.Domain.Manager.FormDefinition;
 using LanraVel.Client.Common.Services;
 using LanraVel.Client.Common.Tools.Messages;
+using LanraVel.Client.Common.ViewModels.Form;
+using LanraVel.Client.Droid.Listeners;
 using LanraVel.Common.Model.Authentication;
 using LanraVel.Common.Model.FormData;
 using LanraVel.Common.Model.User;
 using LanraVel.Common.Model.FormDefinition;
 using LanraVel.Common.Model.Metadata;
+using LanraVel.Common.Model.PushNotification;
 using LanraVel.Common.Tools.Files;
 using LanraVel.Common.WebApi;
 using Selvedex.Tests.Support;
 using SkiaSharp;
+using WindowsAzure.Messaging.NotificationHubs;
 using Xunit;
 
 namespace Selvedex.Tests.Jobs.Sync
 {
     /// <summary>
-    /// The synchronisation jobs (A3, A5 to A9, A11) against the server stand-in, each started from
+    /// The synchronisation jobs (A3 to A12) against the server stand-in, each started from
     /// behind the licence: the test's setup stores an approved device and the form, then calls the
     /// job's own entry.
     /// </summary>
@@ -36,6 +40,13 @@ namespace Selvedex.Tests.Jobs.Sync
         private readonly AppFixture _app;
 
         public SyncJobTests(AppFixture app) => _app = app;
+
+        private sealed class Push : INotificationMessage
+        {
+            public string Title => "New assignment";
+            public string Body => "A record was assigned to you";
+            public IDictionary<string, string> Data { get; } = new Dictionary<string, string>();
+        }
 
         private Task<bool> Summary(Guid id, Func<SelvedexObjectSummary, bool> condition, double seconds = 20) =>
             _app.WaitUntil(async () => condition(await FormDataManager.Instance.LoadObjectSummaryById(id)), seconds);
@@ -47,14 +58,14 @@ namespace Selvedex.Tests.Jobs.Sync
             var unsent = await SyncSetup.NewRecord(_app, "Lime 3");
             var guard = typeof(ApplicationManager).GetField("_isStartingSyncing", BindingFlags.Instance | BindingFlags.NonPublic);
 
-            var heldWhileRunning = await _app.OnMain(async () =>
+            var heldWhileRunning = await SyncSetup.Declining(_app, _app.OnMain(async () =>
             {
                 var first = ApplicationManager.Instance.StartSync();
                 await ApplicationManager.Instance.StartSync();
                 var held = (bool)guard.GetValue(ApplicationManager.Instance);
                 await first;
                 return held;
-            });
+            }));
 
             Assert.True(heldWhileRunning, "a skipped second StartSync cleared the guard of the running one");
             // The metadata brought the server's record of this device, which no one approved: the
@@ -235,7 +246,7 @@ namespace Selvedex.Tests.Jobs.Sync
 
             // The next check finds the server; its sync brings the server's word on the device,
             // so the test approves it again before the queue is woken.
-            Assert.True(await _app.WaitUntil(() => App.IsRemoteReachable && _app.CurrentPage?.GetType().Name == "RegisterPage", 20));
+            Assert.True(await SyncSetup.WaitDeclining(_app, () => App.IsRemoteReachable && _app.CurrentPage?.GetType().Name == "RegisterPage", 20));
             await _app.StoreApprovedDevice();
             await _app.OnMain(() =>
             {
@@ -337,7 +348,7 @@ namespace Selvedex.Tests.Jobs.Sync
             await _app.OnMain(() => SignalRManager.Instance.Disconnect());
             try
             {
-                Assert.True(await _app.OnMain(() => ApplicationManager.Instance.CheckUserMetadata(true)));
+                Assert.True(await SyncSetup.Declining(_app, _app.OnMain(() => ApplicationManager.Instance.CheckUserMetadata(true))));
             }
             finally
             {
@@ -401,7 +412,7 @@ namespace Selvedex.Tests.Jobs.Sync
                     DeviceInfo = new DeviceInfo { DeviceUid = "second-field-device" },
                 });
 
-                Assert.True(await _app.WaitUntil(() => UserManager.Instance.MyUser?.Mail == mail && _app.CurrentPage?.GetType().Name == "RegisterPage", 15),
+                Assert.True(await SyncSetup.WaitDeclining(_app, () => UserManager.Instance.MyUser?.Mail == mail && _app.CurrentPage?.GetType().Name == "RegisterPage", 15),
                     "DeviceRegistrationUpdated did not start a sync");
                 Assert.NotEqual(Guid.Empty, UserManager.Instance.MyDevice.Id);
                 Assert.False(UserManager.Instance.IsAuthenticated);
@@ -432,6 +443,21 @@ namespace Selvedex.Tests.Jobs.Sync
             var unseen = await other.UpdateObject(SyncSetup.ServerRecord("Birch 5"));
             await Task.Delay(2000);
             Assert.Null(await FormDataManager.Instance.LoadObjectSummaryById(unseen.Id));
+        }
+
+        [Fact]
+        public async Task A_push_naming_a_record_opens_its_page()
+        {
+            await SyncSetup.Start(_app);
+            var record = await SyncSetup.NewRecord(_app, "Chestnut 8");
+            var push = new Push();
+            push.Data[nameof(NewObjectAssignment.FormId)] = SyncSetup.FormId.ToString();
+            push.Data[nameof(NewObjectAssignment.ObjectId)] = record.Id.ToString();
+
+            new NotificationListener_Droid().OnPushNotificationReceived(_app.Activity, push);
+
+            Assert.True(await SyncSetup.WaitDeclining(_app, () => (_app.CurrentPage?.BindingContext as FormViewModel)?.Source?.Id == record.Id, 30), "the pushed record is not shown");
+            await _app.GoTo("///MapPage", "MapPage");
         }
     }
 }

@@ -126,6 +126,32 @@ namespace Selvedex.Tests.Jobs.Sync
                 throw new InvalidOperationException($"The form did not reach the device ({status})");
         }
 
+        /// <summary>
+        /// Waits for the condition, answering "no" to each alert shown meanwhile (the metadata
+        /// check asks about new import packages that other tests left on the server).
+        /// </summary>
+        public static async Task<bool> WaitDeclining(AppFixture app, Func<bool> condition, double seconds = 30)
+        {
+            var seen = app.Alerts.Count;
+            for (var end = DateTime.UtcNow.AddSeconds(seconds); DateTime.UtcNow < end; await Task.Delay(100))
+            {
+                foreach (var alert in app.Alerts.Skip(seen))
+                {
+                    alert.SetResult(false);
+                    seen++;
+                }
+                if (await app.OnMain(condition))
+                    return true;
+            }
+            return false;
+        }
+
+        public static async Task<T> Declining<T>(AppFixture app, Task<T> task)
+        {
+            await WaitDeclining(app, () => task.IsCompleted, 60);
+            return await task;
+        }
+
         /// <summary>The metadata the server gives the device now, asked through the app's own API client.</summary>
         public static Task<MobileMetadataResponse> Metadata(DateTimeOffset? since = null) =>
             ApiService.GetFor<IUserApi>().GetUserMetadata(new MobileMetadataRequest(since ?? DateTimeOffset.MinValue, DateTimeOffset.MinValue, new List<Guid>()));
