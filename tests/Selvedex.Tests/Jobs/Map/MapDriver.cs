@@ -86,6 +86,16 @@ namespace Selvedex.Tests.Jobs.Map
             return Task.CompletedTask;
         });
 
+        /// <summary>Opens the map page's tools list (its button toggles it) and gives it.</summary>
+        public static async Task<StackLayout> OpenTools(AppFixture app, Page page)
+        {
+            var tools = page.FindByName<StackLayout>("ToolsList");
+            if (!tools.IsVisible)
+                await TapView(app, ((Layout)tools.Parent).Children.OfType<Image>().Single());
+            Assert.True(tools.IsVisible);
+            return tools;
+        }
+
         /// <summary>Taps a view through its tap gesture recognizer.</summary>
         public static Task TapView(AppFixture app, View view) => app.OnMain(() =>
         {

@@ -67,9 +67,7 @@ namespace Selvedex.Tests.Jobs.Map
                 var drawnLabels = google.Markers.Count;
 
                 // M8: the tools list toggles the names off and back, and switches to pins only.
-                await MapDriver.TapView(_app, page.FindByName<View>("ToolsList").Parent.LogicalChildren.OfType<Image>().Single());
-                var tools = page.FindByName<StackLayout>("ToolsList");
-                Assert.True(tools.IsVisible);
+                var tools = await MapDriver.OpenTools(_app, page);
                 await MapDriver.Click(_app, Tool(tools, ResStrings.MapLabelDisplayName_Btn));
                 Assert.Equal(MapLabelMode.Number, map.MapLabelMode);
                 Assert.Contains(map.MapLabels, l => l.Id == oak.Id && l.Text == "17");
@@ -106,7 +104,7 @@ namespace Selvedex.Tests.Jobs.Map
         public async Task Measure_from_the_tools_list_gives_a_line_in_m_and_an_area_in_m2_then_closes_to_normal()
         {
             var (page, map, google) = await OpenMap(new MapExtent(6.99, 45.99, 7.02, 46.02));
-            var tools = page.FindByName<StackLayout>("ToolsList");
+            var tools = await MapDriver.OpenTools(_app, page);
             var menu = page.FindByName<WktMeasurementMenu>("MeasureMenu");
             var value = page.FindByName<Label>("MeasureValueLbl");
 
@@ -189,6 +187,37 @@ namespace Selvedex.Tests.Jobs.Map
             {
                 UserManager.Instance.MyDevice.MapLayers.Remove(layer);
                 await _app.OnMain(() => viewModel.SelectedNativeMapType = nativeType);
+            }
+        }
+
+        [Fact]
+        public async Task The_gps_button_makes_the_map_follow_the_device_until_the_user_pans()
+        {
+            var (page, map, google) = await OpenMap(new MapExtent(6.5, 46.4, 6.7, 46.6));
+            var viewModel = CrossViewModelLocator.Instance.MapViewModel;
+            Environment.SetEnvironmentVariable("SELVEDEX_LOCATION", "46.52,6.63");
+            try
+            {
+                await MapDriver.Click(_app, page.FindByName<Button>("GpsBtn"));
+                Assert.True(await _app.WaitUntil(() => Math.Abs(map.VisibleRegion.Center.Latitude - 46.52) < 1e-9, 10), "the map does not go to the device");
+                Assert.True(viewModel.IsGpsActivated && viewModel.IsShowingLocation);
+                Environment.SetEnvironmentVariable("SELVEDEX_LOCATION", "46.53,6.64");
+                Assert.True(await _app.WaitUntil(() => Math.Abs(map.VisibleRegion.Center.Latitude - 46.53) < 1e-9, 10), "the map does not follow the device");
+
+                await MapDriver.Pan(_app, google, map, 6.6, 46.45);
+                Assert.True(await _app.WaitUntil(() => !viewModel.IsGpsActivated, 5), "a pan does not stop the following");
+                Environment.SetEnvironmentVariable("SELVEDEX_LOCATION", "46.54,6.65");
+                await Task.Delay(3000);
+                Assert.Equal(46.45, map.VisibleRegion.Center.Latitude, 9);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("SELVEDEX_LOCATION", null);
+                await _app.OnMain(() =>
+                {
+                    viewModel.UpdateGpsActivation(false);
+                    return Task.CompletedTask;
+                });
             }
         }
 

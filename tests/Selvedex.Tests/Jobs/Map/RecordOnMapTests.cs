@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using LanraVel.Client.Common.Resources;
 using LanraVel.Client.Common.ViewModels;
+using LanraVel.Client.Common.ViewModels.Form;
 using LanraVel.Client.Common.Views.Controls;
 using LanraVel.Client.Common.Views.Map;
 using Selvedex.Tests.Jobs.Forms;
@@ -63,6 +65,33 @@ namespace Selvedex.Tests.Jobs.Map
             var stored = await FormsData.Stored(FormsData.Bridge);
             Assert.Equal(7.44, stored.Longitude, 6);
             Assert.True(await _app.WaitUntil(() => _app.CurrentPage.Navigation.ModalStack.Count == 0));
+        }
+
+        [Fact]
+        public async Task The_creation_wizard_takes_the_chosen_form_and_the_point_under_the_sight_into_a_new_record()
+        {
+            var (page, google) = await ShowBridge();
+            var map = page.FindByName<SelvedexMapControl>("MapControl");
+            await MapDriver.Click(_app, (await MapDriver.OpenTools(_app, page)).Children.OfType<Button>().Single(b => b.Text == ResStrings.Create_Btn));
+            var wizard = page.FindByName<MapCreationWizard>("CreationWizardFrame");
+            var forms = wizard.FindByName<CollectionView>("ListForms");
+            Assert.True(await _app.WaitUntil(() => forms.ItemsSource != null), "no forms to choose");
+            var survey = ((IEnumerable<MandantFormList>)forms.ItemsSource).SelectMany(g => g).Single(c => c.Form.Id == FormsData.Survey);
+            await _app.OnMain(() =>
+            {
+                forms.SelectedItem = survey;
+                return Task.CompletedTask;
+            });
+            Assert.True(await _app.WaitUntil(() => map.WktEditorViewModel != null), "the wizard did not go on to the map");
+
+            await MapDriver.Pan(_app, google, map, 7.445, 46.955);
+            await MapDriver.Tap(_app, wizard.FindByName<WktEditorMenu>("WktEditorMenu"), "\uF00C");
+            Assert.True(await _app.WaitUntil(() => _app.CurrentPage?.GetType().Name == "FormPage"), "the new record's form is not open");
+            var record = ((FormViewModel)_app.CurrentPage.BindingContext).Source;
+            Assert.Equal(FormsData.Survey, record.FormDefinitionId);
+            Assert.Equal((7.445, 46.955), (Math.Round(record.Longitude, 6), Math.Round(record.Latitude, 6)));
+            Assert.Null(map.WktEditorViewModel);
+            await _app.GoTo("///MapPage", "MapPage");
         }
 
         /// <summary>The map around the bridges of the forms' data.</summary>
