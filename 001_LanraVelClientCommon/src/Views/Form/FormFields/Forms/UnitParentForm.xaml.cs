@@ -5,8 +5,10 @@ using LanraVel.Client.Common.Tools.Helpers;
 using LanraVel.Client.Common.Views.List;
 using LanraVel.Client.Common.ViewModels.Form;
 using LanraVel.Common.Framework.Manager;
+using LanraVel.Common.Model.Enums;
 using LanraVel.Common.Model.FormData;
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -169,9 +171,30 @@ namespace LanraVel.Client.Common.Views.Form.FormFields.Forms
         private bool CanExecuteDeleteParentFormLinkCmd() =>
             ParentObjectSummary != null && !Source.FormFieldDefinition.IsReadOnly;
 
-        private void ExecuteDeleteParentFormLinkCmd()
+        private async void ExecuteDeleteParentFormLinkCmd()
         {
-        } 
+            var child = Source.SelvedexObject;
+
+            // The parent's sub-form fields drop the child, and the child becomes the root of its
+            // own hierarchy; both are saved and queued for sync.
+            using (var parent = await FormDataManager.Instance.GetSelvedexObject(child.ParentId.Value, false, false))
+            {
+                if (parent != null)
+                {
+                    foreach (var subFormField in parent.Fields.Where(f => f.FormFieldDefinition.FieldType == FormFieldType.SubForm || f.FormFieldDefinition.FieldType == FormFieldType.SubFormBezugspunkt))
+                    {
+                        subFormField.MarkAsDeleted(subFormField.Values.FirstOrDefault(v => v.ValueChildId == child.Id));
+                    }
+                    await FormDataManager.Instance.Update(parent);
+                }
+            }
+
+            child.ParentId = null;
+            child.RootId = child.Id;
+            await FormDataManager.Instance.Update(child);
+
+            await BindParent();
+        }
         #endregion
     }
 }
