@@ -65,10 +65,10 @@ namespace LanraVel.Client.Common.Domain.Manager.Data
                     {
                         hasChanges = true;
                         // Any new or changed package needs action. A previously imported package
-                        // becomes ImportedToUpdate; everything else becomes Ready.
+                        // becomes ImportedToUpdate; everything else becomes ToImport.
                         serverPackage.State = localPackage?.State == ImportPackageStatus.Imported
                                                   ? ImportPackageStatus.ImportedToUpdate
-                                                  : ImportPackageStatus.Ready;
+                                                  : ImportPackageStatus.ToImport;
                     }
 
                     await SingletonBase<LocalStoreHandler>.Instance.PutObject(serverPackage);
