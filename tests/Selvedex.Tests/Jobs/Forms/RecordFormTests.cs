@@ -49,7 +49,7 @@ namespace Selvedex.Tests.Jobs.Forms
                 (28, typeof(UnitButton)), (29, typeof(UnitWorkflowBar)), (30, typeof(UnitPhotoFormControl)),
                 (31, typeof(UnitVoiceRecorder)), (32, typeof(UnitSignatureFormControl)), (33, typeof(UnitPdfMiniaturePanel)),
                 (34, typeof(UnitNestedPdfViewer)), (40, typeof(MapCoordinatesControl)), (41, typeof(MapWktControl)),
-                (42, typeof(UnitBezugspunkt)), (43, typeof(UnitAxisPicker)), (50, typeof(UnitChildrenForms)), (51, typeof(UnitNestedForm)),
+                (42, typeof(UnitBezugspunkt)), (43, typeof(UnitAxisPicker)), (50, typeof(UnitChildrenForms)), (51, typeof(UnitNestedForm)), (52, typeof(UnitChildrenForms)),
             };
             var built = AllControls(page);
             Assert.Equal(controls.Select(c => $"{c.Field}: {c.Control.Name}"),
