@@ -58,8 +58,11 @@ namespace Selvedex.Tests.Jobs.Map
         {
             var started = (EventHandler<GoogleMap.CameraMoveStartedEventArgs>)typeof(GoogleMap).GetField(nameof(GoogleMap.CameraMoveStarted), BindingFlags.Instance | BindingFlags.NonPublic).GetValue(google);
             started?.Invoke(google, new GoogleMap.CameraMoveStartedEventArgs(GoogleMap.OnCameraMoveStartedListener.ReasonGesture));
-            var span = map.VisibleRegion;
-            map.MoveToRegion(new Xamarin.Forms.Maps.MapSpan(new Xamarin.Forms.Maps.Position(latitude, longitude), span.LatitudeDegrees, span.LongitudeDegrees));
+            var span = new Xamarin.Forms.Maps.MapSpan(new Xamarin.Forms.Maps.Position(latitude, longitude), map.VisibleRegion.LatitudeDegrees, map.VisibleRegion.LongitudeDegrees);
+            // The region shown as the camera moves, which the stand-in renderer does not report
+            // before the camera settles.
+            map.SetVisibleRegion(span);
+            map.MoveToRegion(span);
             return Task.CompletedTask;
         });
 
