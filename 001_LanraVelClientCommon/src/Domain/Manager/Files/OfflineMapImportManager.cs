@@ -153,7 +153,7 @@ public class OfflineMapImportManager : SingletonBase<OfflineMapImportManager>, I
 
     public async Task DeleteMapMaterial(OfflineMapPackageModel mapPackage, int zLevel, Action<OfflineMapMaterialModel, ChangeState> statusChanged)
     {
-        var directoryPath = Path.Combine(_fileAccessService.OfflineDirectoryPath, zLevel.ToString());
+        var directoryPath = Path.Combine(_fileAccessService.OfflineDirectoryPath, mapPackage.Id.ToString(), zLevel.ToString());
         if (Directory.Exists(directoryPath))
         {
             DirectoryHelper.Delete(directoryPath);
