@@ -54,14 +54,24 @@ namespace Selvedex.Tests.Jobs.Forms
         /// </summary>
         public static async Task Load(AppFixture app)
         {
-            foreach (var file in Directory.GetFiles(Path.Combine(Dir(), "server")))
-                File.Copy(file, Path.Combine(app.ServerDataDir, Path.GetFileName(file)), true);
+            var server = Path.Combine(Dir(), "server");
+            foreach (var file in Directory.GetFiles(server, "*", SearchOption.AllDirectories))
+            {
+                var target = Path.Combine(app.ServerDataDir, Path.GetRelativePath(server, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target, true);
+            }
             await app.StoreApprovedDevice();
             await app.OnMain(async () =>
             {
                 var mandantId = UserManager.Instance.MyUser.Mandants[0].Id;
                 foreach (var file in Directory.GetFiles(Path.Combine(Dir(), "lists")))
-                    await LocalStoreHandler.Instance.PutObject(Read<ListModel>(file));
+                {
+                    // As the server serves a list: its source URL names the server.
+                    var list = Read<ListModel>(file);
+                    list.SourceUrl = list.SourceUrl?.Replace("{SERVER_URL}", app.ServerUrl);
+                    await LocalStoreHandler.Instance.PutObject(list);
+                }
                 foreach (var file in Directory.GetFiles(Path.Combine(Dir(), "forms")))
                 {
                     var form = Read<FormDefinitionModel>(file);
