@@ -1,0 +1,117 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using LanraVel.Client.Common.Resources;
+using LanraVel.Client.Common.ViewModels;
+using LanraVel.Client.Common.Views.Form;
+using LanraVel.Client.Common.Views.Form.Factory;
+using LanraVel.Client.Common.Views.Form.FormFields;
+using Selvedex.Tests.Support;
+using SignaturePad.Forms;
+using SkiaSharp;
+using Xamarin.Forms;
+using Xunit;
+using static Selvedex.Tests.Jobs.Forms.FormsData;
+
+namespace Selvedex.Tests.Jobs.Forms
+{
+    /// <summary>
+    /// F13 and F12: a signature drawn on the pad and a voice note recorded, each kept as a file
+    /// of the record's field.
+    /// </summary>
+    [Collection(AppCollection.Name)]
+    public class MediaTests
+    {
+        private readonly AppFixture _app;
+
+        public MediaTests(AppFixture app) => _app = app;
+
+        private async Task<FormPage> MediaTab()
+        {
+            await Load(_app);
+            var page = Assert.IsType<FormPage>(await Open(_app, Bridge));
+            await _app.OnMain(() => page.FindByName<Sharpnado.Tabs.TabHostView>("_tabHostView").SelectedIndex = 2);
+            return page;
+        }
+
+        private async Task<T> Modal<T>() where T : Page
+        {
+            T found = null;
+            Assert.True(await _app.WaitUntil(() => (found = Shell.Current.Navigation.ModalStack.OfType<NavigationPage>().Select(n => n.CurrentPage).OfType<T>().LastOrDefault()) != null),
+                $"no {typeof(T).Name}");
+            return found;
+        }
+
+        [Fact]
+        public async Task A_signature_drawn_on_the_pad_is_saved_as_a_png_of_its_strokes()
+        {
+            var page = await MediaTab();
+            var control = Control<UnitSignatureFormControl>(page, 32);
+            await _app.OnMain(() =>
+            {
+                var add = control.FindByName<Label>("LblForNewSig");
+                ((TapGestureRecognizer)add.GestureRecognizers[0]).SendTapped(add);
+                return true;
+            });
+            var recorder = await Modal<SignatureRecorderPage>();
+            await _app.OnMain(() =>
+            {
+                // The screen gives the pad its size, and so its image.
+                var pad = recorder.FindByName<SignaturePadView>("SignaturePadViewControl");
+                pad.Layout(new Rectangle(0, 0, 360, 560));
+                pad.Strokes = new[] { new[] { new Point(10, 10), new Point(90, 60), new Point(150, 20) } };
+                ((IButtonController)recorder.FindByName<Button>("SigSaveBtn")).SendClicked();
+                return true;
+            });
+            Assert.True(await _app.WaitUntil(() => !Shell.Current.Navigation.ModalStack.Any()));
+
+            var value = Assert.Single(Value(page.ViewModel.Source, 32).Values);
+            var file = page.ViewModel.GetMediaItemFilePath(value);
+            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, File.ReadAllBytes(file).Take(4));
+            using (var bitmap = SKBitmap.Decode(file))
+            {
+                Assert.NotNull(bitmap);
+                Assert.Contains(bitmap.Pixels, p => p.Alpha > 0 && p.Red < 80 && p.Green < 80 && p.Blue < 80);
+            }
+
+            await _app.OnMain(() => Shell.Current.Navigation.PopAsync());
+            Assert.True(await _app.WaitUntil(async () => Value(await Stored(Bridge), 32).Values.Any(v => v.ValueStr == value.ValueStr)));
+            await _app.GoTo("///MapPage", "MapPage");
+        }
+
+        [Fact]
+        public async Task A_voice_note_is_recorded_as_a_wav_file_and_played_back()
+        {
+            var page = await MediaTab();
+            var control = Control<UnitVoiceRecorder>(page, 31);
+            await _app.OnMain(() => { control.AddVoiceRecord.Execute(null); return true; });
+            var recorder = await Modal<VoiceRecorderPage>();
+            Assert.True(recorder.ViewModel.IsRecordingMode);
+            await Task.Delay(600);
+            await _app.OnMain(() =>
+            {
+                ((IButtonController)Descendants(recorder).OfType<Button>().Single(b => b.Text == ResStrings.SaveVoiceRecord_Btn)).SendClicked();
+                return true;
+            });
+            Assert.True(await _app.WaitUntil(() => !Shell.Current.Navigation.ModalStack.Any()));
+
+            var value = Assert.Single(Value(page.ViewModel.Source, 31).Values);
+            var bytes = File.ReadAllBytes(page.ViewModel.GetMediaItemFilePath(value));
+            Assert.Equal("RIFF", System.Text.Encoding.ASCII.GetString(bytes, 0, 4));
+            Assert.Equal("WAVE", System.Text.Encoding.ASCII.GetString(bytes, 8, 4));
+            Assert.Equal(bytes.Length - 44, BitConverter.ToInt32(bytes, 40));
+            Assert.True(bytes.Length > 44, "no sound recorded");
+
+            // Played back from the form.
+            var player = CrossViewModelLocator.Instance.VoiceRecorderViewModel;
+            await _app.OnMain(() => Shell.Current.Navigation.PushAsync(new VoiceRecorderPage(value, page.ViewModel)));
+            Assert.True(await _app.WaitUntil(() => player.IsPlayingSound || player.RecordTime != "00:00:00"));
+            await _app.OnMain(() => { player.StopPlaying(); return Shell.Current.Navigation.PopAsync(); });
+
+            await _app.OnMain(() => Shell.Current.Navigation.PopAsync());
+            Assert.True(await _app.WaitUntil(async () => Value(await Stored(Bridge), 31).Values.Any(v => v.ValueStr == value.ValueStr)));
+            await _app.GoTo("///MapPage", "MapPage");
+        }
+    }
+}
