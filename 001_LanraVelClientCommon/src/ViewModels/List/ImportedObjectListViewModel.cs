@@ -208,8 +208,17 @@ namespace LanraVel.Client.Common.ViewModels.List
             // switches the order to title. An empty form list keeps this true but yields no
             // results.
             bool geolocatedForms = true;
-            foreach (var formId in formIdsFilter)
+            foreach (var formId in formIdsFilter.ToList())
+            {
+                // A form the server took off the device since the list was opened is left out;
+                // GetById throws for it.
+                if (await LocalStoreHandler.Instance.GetObject<LanraVel.Common.Model.FormDefinition.FormDefinitionModel>(formId) == null)
+                {
+                    formIdsFilter.Remove(formId);
+                    continue;
+                }
                 geolocatedForms &= (await FormDefinitionCacheManager.Instance.GetById(formId)).IsGeolocated;
+            }
 
             var resultList = formIdsFilter.Count > 0
                 ? await _selvedexObjectSummaryRepo.GetObjectSummaries(SearchText, formIdsFilter, geolocatedForms ? Repositories.Interfaces.OrderBy.CentricDistance : Repositories.Interfaces.OrderBy.Title, coordinates)
