@@ -357,8 +357,10 @@ namespace Selvedex.Tests.Jobs.Sync
 
             // The server's record of the device is imported (no one approved it: the licence holds),
             // and the form and the record that changed since the last sync are on the device.
+            var serverDevice = (await SyncSetup.Metadata()).Device;
             Assert.False(UserManager.Instance.IsAuthenticated);
-            Assert.Equal(Guid.Empty, UserManager.Instance.MyDevice.Id);
+            Assert.Equal(serverDevice.Id, UserManager.Instance.MyDevice.Id);
+            Assert.Equal(serverDevice.Status, UserManager.Instance.MyDevice.Status);
             Assert.Equal(4, (await FormDefinitionCacheManager.Instance.GetById(SyncSetup.FormId)).Version);
             Assert.Equal("Linden 11", (await FormDataManager.Instance.LoadObjectSummaryById(changed.Id))?.Name);
             Assert.True(await LocalStoreHandler.Instance.GetObject<DateTimeOffset?>("LastServerSyncDate") > since);
@@ -368,8 +370,26 @@ namespace Selvedex.Tests.Jobs.Sync
         public async Task Server_requested_repair_uploads_files_the_server_lacks_and_the_backup_sends_the_databases()
         {
             await SyncSetup.Start(_app);
-            // As after a registration, the token is taken again and names the device's user.
+            // The server knows the device's files by the user it links the device to: the app's
+            // own call links it (a request that waits for approval), the approved device holds
+            // that user, and the token is taken again, as after a registration.
+            Assert.True(await _app.OnMain(() => UserManager.Instance.SwitchUserDevice($"crew.{Guid.NewGuid():N}@example.org")));
+            var userId = (await SyncSetup.Metadata()).Device.UserId;
+            UserManager.Instance.MyDevice.UserId = UserManager.Instance.MyUser.Id = userId;
+            await UserManager.Instance.SaveUserAndDevice();
             ApiService.RefreshToken();
+            try
+            {
+                await Repair();
+            }
+            finally
+            {
+                await _app.OnMain(() => UserManager.Instance.DetachDevice());
+            }
+        }
+
+        private async Task Repair()
+        {
             var record = await SyncSetup.NewRecord(_app, "Beech 3");
             var photo = SyncSetup.AddPhoto(record, "beech-3.jpg");
             photo.IsMediaUploaded = true;

@@ -148,7 +148,8 @@ namespace Selvedex.Tests.Jobs.Sync
 
         public static async Task<T> Declining<T>(AppFixture app, Task<T> task)
         {
-            await WaitDeclining(app, () => task.IsCompleted, 60);
+            if (!await WaitDeclining(app, () => task.IsCompleted, 60))
+                throw new TimeoutException("the app's work did not end within 60 s");
             return await task;
         }
 
