@@ -47,11 +47,14 @@ namespace Selvedex.Tests.Jobs.Forms
             Assert.True(await _app.WaitUntil(() => _app.CurrentPage is ParentSelectionPage selection && selection.ViewModel.FilteredObjectList?.Count == 3));
             var selection = (ParentSelectionPage)_app.CurrentPage;
             Assert.True(selection.ViewModel.CanCreateNewObject);
+            var alertsBefore = _app.Alerts.Count;
             await _app.OnMain(() =>
             {
                 selection.FindByName<ListView>("Lst").NotifyRowTapped(0, selection.ViewModel.FilteredObjectList.ToList().FindIndex(s => s.Id == Bridge), null);
                 return true;
             });
+            // Two of the bridge's fields may hold defects: the app says which one it chose.
+            await Answer(_app, alertsBefore, "'Defects' was chosen", true);
             Assert.True(await _app.WaitUntil(async () => (await Stored(CrackedDeck)).ParentId == Bridge && Lists(await Stored(Bridge), CrackedDeck)));
             Assert.True(await _app.WaitUntil(() => _app.CurrentPage == page));
 
@@ -61,7 +64,9 @@ namespace Selvedex.Tests.Jobs.Forms
             await _app.OnMain(() => { link.AddParentFormCmd.Execute(null); return true; });
             Assert.True(await _app.WaitUntil(() => _app.CurrentPage is ParentSelectionPage));
             selection = (ParentSelectionPage)_app.CurrentPage;
+            alertsBefore = _app.Alerts.Count;
             await _app.OnMain(() => { selection.ViewModel.CreateNewObjectCmd.Execute(null); return true; });
+            await Answer(_app, alertsBefore, "'Defects' was chosen", true);
             Assert.True(await _app.WaitUntil(() => (_app.CurrentPage as FormPage)?.ViewModel.Source?.FormDefinitionId == Survey));
             var created = ((FormPage)_app.CurrentPage).ViewModel.Source.Id;
             Assert.True(await _app.WaitUntil(async () => (await Stored(CrackedDeck))?.ParentId == created && Lists(await Stored(created), CrackedDeck)));

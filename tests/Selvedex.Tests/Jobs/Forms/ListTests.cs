@@ -31,6 +31,50 @@ namespace Selvedex.Tests.Jobs.Forms
         private static string[] Titles(ListView list) => (list.ItemsSource?.Cast<SelvedexObjectSummary>() ?? Enumerable.Empty<SelvedexObjectSummary>()).Select(s => s.Title).ToArray();
 
         [Fact]
+        public async Task Observations_list_loads_searches_opens_and_deletes_with_confirmation()
+        {
+            await Load(_app);
+            await _app.GoTo("///ObservationsListPage", "ObservationsListPage");
+            var page = (ObservationsListPage)_app.CurrentPage;
+            var list = page.FindByName<ListView>("Lst");
+
+            // Records of forms without a menu entry, the latest first; the bridges have their own list.
+            Assert.True(await _app.WaitUntil(() => Titles(list).Contains("Loose railing")));
+            Assert.Equal(new[] { "Loose railing", "Cracked deck" }, Titles(list).Where(t => t != "Broken"));
+
+            // Typing in the search bar filters the list once the user stops typing.
+            await _app.OnMain(() => page.FindByName<SearchBar>("Search").Text = "RAIL");
+            Assert.True(await _app.WaitUntil(() => Titles(list).SequenceEqual(new[] { "Loose railing" }), 5));
+            await _app.OnMain(() => page.FindByName<SearchBar>("Search").Text = "");
+            await _app.OnMain(() => { page.ViewModel.RefreshCommand.Execute(null); return true; });
+            Assert.True(await _app.WaitUntil(() => Titles(list).Length >= 2 && !page.ViewModel.IsBusy, 5));
+
+            // Deleting is offered only where the user holds the delete permission, and asks first.
+            var cells = await _app.OnMain(() => list.TemplatedItems.Cast<ViewCell>().ToList());
+            var railing = cells.Single(c => ((SelvedexObjectSummary)c.BindingContext).Id == LooseRailing).ContextActions.Single();
+            var deck = cells.Single(c => ((SelvedexObjectSummary)c.BindingContext).Id == CrackedDeck).ContextActions.Single();
+            Assert.False(railing.IsEnabled);
+            Assert.True(deck.IsEnabled);
+
+            var alertsBefore = _app.Alerts.Count;
+            await _app.OnMain(() => { ((IMenuItemController)deck).Activate(); return true; });
+            await Answer(_app, alertsBefore, ResStrings.DeleteObservation_Msg, false);
+            await Task.Delay(300);
+            Assert.NotNull(await Summary(CrackedDeck));
+
+            alertsBefore = _app.Alerts.Count;
+            await _app.OnMain(() => { ((IMenuItemController)deck).Activate(); return true; });
+            await Answer(_app, alertsBefore, ResStrings.DeleteObservation_Msg, true);
+            Assert.True(await _app.WaitUntil(async () => await Summary(CrackedDeck) == null && await Stored(CrackedDeck) == null));
+            Assert.True(await _app.WaitUntil(() => !Titles(list).Contains("Cracked deck")));
+
+            // Tapping a row opens its record.
+            await _app.OnMain(() => { list.NotifyRowTapped(0, Array.IndexOf(Titles(list), "Loose railing"), null); return true; });
+            Assert.True(await _app.WaitUntil(() => (_app.CurrentPage as FormPage)?.ViewModel.Source?.Id == LooseRailing));
+            await _app.GoTo("///MapPage", "MapPage");
+        }
+
+        [Fact]
         public async Task Objects_list_of_a_form_menu_is_sorted_by_distance_or_by_title()
         {
             await Load(_app);
