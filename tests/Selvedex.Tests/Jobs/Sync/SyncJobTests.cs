@@ -74,6 +74,12 @@ namespace Selvedex.Tests.Jobs.Sync
             Assert.True(await _app.WaitUntil(() => _app.CurrentPage?.GetType().Name == "RegisterPage"));
             Assert.Null(await SyncSetup.OnServer(_app, unsent.Id));
             Assert.True((await FormDataManager.Instance.LoadObjectSummaryById(unsent.Id)).ToSync);
+
+            // From an approved device, the sync's last step queues every unsent record.
+            await _app.StoreApprovedDevice();
+            await _app.OnMain(() => FormDataManager.Instance.TryToSyncNotSubmitted());
+            Assert.True(await Summary(unsent.Id, s => !s.ToSync), "the unsent record was not sent");
+            Assert.NotNull(await SyncSetup.OnServer(_app, unsent.Id));
             await _app.GoTo("///MapPage", "MapPage");
         }
 
@@ -315,11 +321,9 @@ namespace Selvedex.Tests.Jobs.Sync
                     App.IsRemoteReachable = true;
                 }
 
-                await _app.OnMain(() =>
-                {
-                    MessageHelper.ApplicationMessageHelper.SendStartDownload();
-                    return Task.CompletedTask;
-                });
+                // The queue is woken as the download service does (the service started for the
+                // queueing above may still be stopping, and then ignores a new start).
+                await _app.OnMain(() => DownloadTask.Instance.WakeUpProcessingTasks());
                 var file = Path.Combine(SyncSetup.MediaDir(SyncSetup.PhotoId), "oak-9.jpg");
                 Assert.True(await _app.WaitUntil(() => File.Exists(file) && new FileInfo(file).Length == jpeg.Length, 20));
                 Assert.Equal(jpeg, File.ReadAllBytes(file));
