@@ -422,6 +422,8 @@ namespace LanraVel.Client.Common.ViewModels.Form
                     return;
             }
 
+            // The deleted child leaves the field it was listed in.
+            deleteMessage.DetachFromField?.MarkAsDeleted(deleteMessage.DetachFromField.Values.FirstOrDefault(v => v.ValueChildId == deleteMessage.ObjectToDeleteId));
             deleteMessage.Callback?.Invoke();
         }
 

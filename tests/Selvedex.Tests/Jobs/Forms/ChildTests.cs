@@ -3,6 +3,7 @@ using System.Collections;
 using System.Linq;
 using System.Threading.Tasks;
 using LanraVel.Client.Common.Domain;
+using LanraVel.Client.Common.Resources;
 using LanraVel.Client.Common.ViewModels;
 using LanraVel.Client.Common.ViewModels.Form;
 using LanraVel.Client.Common.Views.Form;
@@ -24,6 +25,7 @@ namespace Selvedex.Tests.Jobs.Forms
     public class ChildTests
     {
         private static readonly Guid Repair = new Guid("5f000000-0000-0000-0000-000000000004");
+        private static readonly Guid CrackedDeck = new Guid("7e000000-0000-0000-0000-000000000004");
         private readonly AppFixture _app;
 
         public ChildTests(AppFixture app) => _app = app;
@@ -49,6 +51,7 @@ namespace Selvedex.Tests.Jobs.Forms
             await _app.OnMain(() => { defects.AddSubFormCmd.Execute(null); return true; });
             Assert.True(await _app.WaitUntil(() => (_app.CurrentPage as FormPage)?.ViewModel.Source?.FormDefinitionId == Defect));
             var child = (FormPage)_app.CurrentPage;
+            await Settled(_app, child);
             Assert.Equal(Bridge, child.ViewModel.Source.ParentId);
             Assert.Equal(Bridge, child.ViewModel.Source.RootId);
             await _app.OnMain(() => Control<UnitEntry>(child, 60).FindByName<Entry>("EntrySingle").Text = "Missing bolt");
@@ -74,8 +77,12 @@ namespace Selvedex.Tests.Jobs.Forms
             Assert.Equal(new[] { Defect, Repair }, group.Select(c => c.Form.Id).OrderBy(id => id));
 
             var list = chooser.FindByName<ListView>("ChooseFormPageLst");
+            var alertsBefore = _app.Alerts.Count;
             await _app.OnMain(() => { list.NotifyRowTapped(0, group.ToList().FindIndex(c => c.Form.Id == Repair), null); return true; });
+            // The repair form's list field has no list: the page opens telling the field's error.
+            await Answer(_app, alertsBefore, "Urgency: No list defined for this field", true);
             Assert.True(await _app.WaitUntil(() => (_app.CurrentPage as FormPage)?.ViewModel.Source?.FormDefinitionId == Repair));
+            await Settled(_app, (FormPage)_app.CurrentPage);
             var repair = ((FormPage)_app.CurrentPage).ViewModel.Source;
             Assert.Equal(Bridge, repair.ParentId);
             Assert.DoesNotContain(await _app.OnMain(() => Shell.Current.Navigation.NavigationStack.ToList()), p => p is ChooseFormPage);
@@ -93,6 +100,33 @@ namespace Selvedex.Tests.Jobs.Forms
             var defects = Control<UnitChildrenForms>(page, 50);
             Assert.False(defects.AddSubFormCmd.CanExecute(null));
             Assert.False(defects.DeleteChildFormCmd.CanExecute(null));
+            await _app.GoTo("///MapPage", "MapPage");
+        }
+
+        [Fact]
+        public async Task A_field_without_a_creatable_form_says_so_and_a_child_is_deleted_only_once_confirmed()
+        {
+            var page = await BridgePage();
+
+            var alertsBefore = _app.Alerts.Count;
+            await _app.OnMain(() => { Control<UnitChildrenForms>(page, 53).AddSubFormCmd.Execute(null); return true; });
+            await Answer(_app, alertsBefore, ResStrings.NoFormFound_Msg, true);
+            Assert.Same(page, _app.CurrentPage);
+
+            var defects = Control<UnitChildrenForms>(page, 50);
+            Assert.True(await _app.WaitUntil(() => Children(defects).SequenceEqual(new[] { "Cracked deck" })));
+            var deck = await Summary(CrackedDeck);
+            alertsBefore = _app.Alerts.Count;
+            await _app.OnMain(() => { defects.DeleteChildFormCmd.Execute(deck); return true; });
+            await Answer(_app, alertsBefore, ResStrings.DeleteObservation_Msg, false);
+            await Task.Delay(300);
+            Assert.NotNull(await Summary(CrackedDeck));
+
+            alertsBefore = _app.Alerts.Count;
+            await _app.OnMain(() => { defects.DeleteChildFormCmd.Execute(deck); return true; });
+            await Answer(_app, alertsBefore, ResStrings.DeleteObservation_Msg, true);
+            Assert.True(await _app.WaitUntil(async () => await Summary(CrackedDeck) == null && await Stored(CrackedDeck) == null));
+            Assert.True(await _app.WaitUntil(() => !Children(defects).Contains("Cracked deck")));
             await _app.GoTo("///MapPage", "MapPage");
         }
     }

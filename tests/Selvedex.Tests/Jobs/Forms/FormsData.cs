@@ -98,7 +98,20 @@ namespace Selvedex.Tests.Jobs.Forms
             await app.GoTo("///MapPage", "MapPage");
             await app.OnMain(() => NavigationManager.NavigateToFormPage(recordId));
             Assert.True(await app.WaitUntil(() => app.CurrentPage?.GetType().Name != "MapPage"), "no page opened");
+            if (app.CurrentPage is FormPage page)
+                await Settled(app, page);
             return app.CurrentPage;
+        }
+
+        /// <summary>
+        /// Waits until a form page has appeared: its view model refreshed and its tab shown, as a
+        /// user sees it before going on.
+        /// </summary>
+        public static async Task Settled(AppFixture app, FormPage page)
+        {
+            Assert.True(await app.WaitUntil(() => page.ViewModel?.FormTitle != null
+                && page.FindByName<ViewSwitcher>("_viewSwitcher").Children.OfType<FormTabItemView>().First().IsInitialized), "the form page did not appear");
+            await Task.Delay(200);
         }
 
         /// <summary>The control built for a field, wherever it sits on the page.</summary>

@@ -68,6 +68,9 @@ namespace Selvedex.Tests.Jobs.Forms
             await _app.OnMain(() => { selection.ViewModel.CreateNewObjectCmd.Execute(null); return true; });
             await Answer(_app, alertsBefore, "'Defects' was chosen", true);
             Assert.True(await _app.WaitUntil(() => (_app.CurrentPage as FormPage)?.ViewModel.Source?.FormDefinitionId == Survey));
+            // The new bridge has no position yet, so its elevation can't be found: the page says so.
+            await Answer(_app, alertsBefore, "Elevation: ", true);
+            await Settled(_app, (FormPage)_app.CurrentPage);
             var created = ((FormPage)_app.CurrentPage).ViewModel.Source.Id;
             Assert.True(await _app.WaitUntil(async () => (await Stored(CrackedDeck))?.ParentId == created && Lists(await Stored(created), CrackedDeck)));
             Assert.DoesNotContain(_app.OnMain(() => Shell.Current.Navigation.NavigationStack.ToList()).Result, p => p is ParentSelectionPage);

@@ -71,6 +71,7 @@ namespace Selvedex.Tests.Jobs.Forms
             // Tapping a row opens its record.
             await _app.OnMain(() => { list.NotifyRowTapped(0, Array.IndexOf(Titles(list), "Loose railing"), null); return true; });
             Assert.True(await _app.WaitUntil(() => (_app.CurrentPage as FormPage)?.ViewModel.Source?.Id == LooseRailing));
+            await Settled(_app, (FormPage)_app.CurrentPage);
             await _app.GoTo("///MapPage", "MapPage");
         }
 
@@ -101,6 +102,7 @@ namespace Selvedex.Tests.Jobs.Forms
             // A tap opens the record.
             await _app.OnMain(() => { list.NotifyRowTapped(0, 1, null); return true; });
             Assert.True(await _app.WaitUntil(() => (_app.CurrentPage as FormPage)?.ViewModel.Source?.Name == "Old mill bridge"));
+            await Settled(_app, (FormPage)_app.CurrentPage);
 
             // Records of a form without position come by title.
             await _app.GoTo($"///ImportedObjectsListPage?FormIds={Defect}&PageTitle=Defects", "ImportedObjectsListPage");
