@@ -144,5 +144,45 @@ namespace Selvedex.Tests.Jobs.Forms
             Assert.True(Control<UnitEntry>(page, 1).FindByName<Entry>("EntrySingle").IsReadOnly);
             await _app.GoTo("///MapPage", "MapPage");
         }
+
+        [Fact]
+        public async Task Plain_fields_take_dates_times_bounded_numbers_and_grouped_entries()
+        {
+            await Load(_app);
+            var page = Assert.IsType<FormPage>(await Open(_app, Bridge));
+            Assert.Equal("Survey of the structure", Control<UnitLabel>(page, 10).FindByName<Label>("LblHeader").Text);
+
+            await _app.OnMain(() =>
+            {
+                Control<UnitDatePicker>(page, 8).FindByName<DatePicker>("DtPicker").Date = new DateTime(2026, 5, 4);
+                Control<UnitTimePicker>(page, 9).FindByName<TimePicker>("TmPicker").Time = new TimeSpan(14, 30, 0);
+                // The length may not exceed 500 m.
+                var length = Descendants(Control<UnitNumericTextBox>(page, 3)).OfType<Entry>().Single();
+                length.Text = "900";
+                length.SendCompleted();
+                return true;
+            });
+            await _app.OnMain(() => page.FindByName<TabHostView>("_tabHostView").SelectedIndex = 1);
+            await _app.OnMain(() =>
+            {
+                Control<UnitEntry>(page, 21).FindByName<Entry>("EntrySingle").Text = "R. Keller";
+                var spans = Descendants(Control<UnitNumericTextBox>(page, 23)).OfType<Entry>().Single();
+                spans.Text = "3";
+                spans.SendCompleted();
+                return true;
+            });
+            Assert.Contains(Control<UnitEntry>(page, 21), Control<UnitGroup>(page, 20).GetAllFields());
+            Assert.Contains(Control<UnitNumericTextBox>(page, 23), Control<UnitExpanderControl>(page, 22).GetAllFields());
+
+            await _app.OnMain(() => NavigationManager.NavigateBack());
+            Assert.True(await _app.WaitUntil(async () => Value(await Stored(Bridge), 21).ValueStr == "R. Keller"), "not saved");
+            var stored = await Stored(Bridge);
+            Assert.Equal(new DateTime(2026, 5, 4), Value(stored, 8).ValueDtOffset?.Date);
+            Assert.Equal(new TimeSpan(14, 30, 0), Value(stored, 9).ValueDtOffset?.TimeOfDay);
+            Assert.Equal(500m, Value(stored, 3).ValueNum);
+            Assert.Equal(2000m, Value(stored, 4).ValueNum);
+            Assert.Equal(3m, Value(stored, 23).ValueNum);
+            await _app.GoTo("///MapPage", "MapPage");
+        }
     }
 }
