@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Process = System.Diagnostics.Process;
 using ProcessStartInfo = System.Diagnostics.ProcessStartInfo;
 using System.IO;
@@ -15,12 +16,14 @@ using Android.App;
 using Android.OS;
 using Environment = System.Environment;
 using LanraVel.Client.Common.Domain.Manager;
+using LanraVel.Client.Common.Resources;
 using LanraVel.Client.Common.Services;
 using LanraVel.Common.Model.Enums;
 using LanraVel.Common.Model.User;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xunit;
+using Xunit.Sdk;
 
 namespace Selvedex.Tests.Support
 {
@@ -29,9 +32,16 @@ namespace Selvedex.Tests.Support
     /// per test run, and its tests run one at a time, after the tests that run in parallel.
     /// </summary>
     [CollectionDefinition(Name, DisableParallelization = true)]
+    [ResetApp]
     public class AppCollection : ICollectionFixture<AppFixture>
     {
         public const string Name = "App";
+    }
+
+    /// <summary>Each test of the App collection starts from the app reset (AppFixture.Reset).</summary>
+    internal sealed class ResetAppAttribute : BeforeAfterTestAttribute
+    {
+        public override void Before(MethodInfo methodUnderTest) => Task.Run(() => AppFixture.Current.Reset()).GetAwaiter().GetResult();
     }
 
     /// <summary>
@@ -48,6 +58,7 @@ namespace Selvedex.Tests.Support
         private readonly List<AlertArguments> _alerts = new List<AlertArguments>();
         private readonly TextWriter _console = Console.Out;
         private readonly string _root = Path.Combine(Path.GetTempPath(), "selvedex-tests-" + Guid.NewGuid().ToString("N"));
+        private readonly (CultureInfo, CultureInfo, CultureInfo) _startCulture;
         private Process _server;
 
         public AppFixture()
@@ -94,8 +105,17 @@ namespace Selvedex.Tests.Support
             // The start has settled once the first connectivity check has sent the unregistered
             // device to the register page; a test that expects it says so itself.
             WaitUntil(() => Shell.Current?.CurrentPage?.GetType().Name == "RegisterPage", 60).Wait();
+            StartPage = CurrentPage?.GetType().Name;
             StartDevice = LocalStoreHandler.Instance.GetObject<DeviceModel>("MyDevice").Result;
+            _startCulture = (CultureInfo.DefaultThreadCurrentCulture, CultureInfo.DefaultThreadCurrentUICulture, ResStrings.Culture);
+            Current = this;
         }
+
+        /// <summary>The started app, for the reset before each test.</summary>
+        internal static AppFixture Current { get; private set; }
+
+        /// <summary>The page shown once the start had settled.</summary>
+        public string StartPage { get; }
 
         /// <summary>The device as the start left it in the local store.</summary>
         public DeviceModel StartDevice { get; }
@@ -219,6 +239,45 @@ namespace Selvedex.Tests.Support
             await UserManager.Instance.ImportServerVersion(device);
             return UserManager.Instance.MyDevice;
         });
+
+        /// <summary>
+        /// Takes the app back to where each test starts, whatever the test before left: no alert
+        /// waiting for an answer, no sync starting, the device not approved (as the start left
+        /// it), the start's language, and the shell's map page with nothing pushed on it.
+        /// </summary>
+        public async Task Reset()
+        {
+            DeclineOpenAlerts();
+            var syncing = typeof(ApplicationManager).GetField("_isStartingSyncing", BindingFlags.Instance | BindingFlags.NonPublic);
+            await WaitUntil(() => !(bool)syncing.GetValue(ApplicationManager.Instance));
+            await OnMain(async () =>
+            {
+                if (UserManager.Instance.IsAuthenticated)
+                    await UserManager.Instance.ImportServerVersion(new DeviceModel
+                    {
+                        Id = StartDevice.Id,
+                        UniqueDeviceIdentifier = StartDevice.UniqueDeviceIdentifier,
+                        Status = StartDevice.Status,
+                        UserId = StartDevice.UserId,
+                        User = new UserModel { Id = StartDevice.UserId },
+                    });
+                (CultureInfo.DefaultThreadCurrentCulture, CultureInfo.DefaultThreadCurrentUICulture, ResStrings.Culture) = _startCulture;
+                var navigation = Shell.Current.Navigation;
+                while (navigation.ModalStack.Count > 0)
+                    await navigation.PopModalAsync(false);
+                if (navigation.NavigationStack.Count > 1)
+                    await navigation.PopToRootAsync(false);
+            });
+            if (CurrentPage?.GetType().Name != "MapPage")
+                await GoTo("///MapPage", "MapPage");
+            DeclineOpenAlerts();
+        }
+
+        private void DeclineOpenAlerts()
+        {
+            foreach (var alert in Alerts.Where(a => !a.Result.Task.IsCompleted))
+                alert.SetResult(false);
+        }
 
         public void StartServer()
         {

@@ -37,7 +37,7 @@ namespace Selvedex.Tests.Jobs.StartUp
             var pages = _app.Output.Where(l => l.StartsWith("[page] ")).Select(l => l.Substring(7)).ToList();
             Assert.True(pages.IndexOf(nameof(AppShell)) >= 0 && pages.IndexOf("MapPage") >= 0, string.Join(", ", pages));
             Assert.True(pages.IndexOf("MapPage") < pages.IndexOf("RegisterPage"), string.Join(", ", pages));
-            Assert.Equal("RegisterPage", _app.CurrentPage?.GetType().Name);
+            Assert.Equal("RegisterPage", _app.StartPage);
 
             // The start's order of work has left each store and view model in place.
             var locator = CrossViewModelLocator.Instance;
