@@ -352,6 +352,7 @@ namespace LanraVel.Client.Common.Views.Map
             // there is none, the label text is null.
             var watermarkText = ViewModel.MapLayers.Where(i => i.IsSelected && !string.IsNullOrEmpty(i.Watermark)).OrderBy(e => e.Order).Select(e => e.Watermark).FirstOrDefault();
             WatermarkLbl.Text = watermarkText;
+            WatermarkLbl.IsVisible = watermarkText != null;
 
             if (Device.RuntimePlatform == Device.iOS)
             {

@@ -171,6 +171,7 @@ namespace Selvedex.Tests.Jobs.Map
                 Assert.Equal(new byte[] { 137, 80, 78, 71 }, provider.GetTile(2140, 1434, 12).Data);
                 Assert.Same(TileProvider.NoTile, provider.GetTile(2142, 1434, 12));
                 Assert.Equal("(c) Survey", page.FindByName<Label>("WatermarkLbl").Text);
+                Assert.True(page.FindByName<Label>("WatermarkLbl").IsVisible);
 
                 await Select(list, items[3]);
                 Assert.Equal(GoogleMap.MapTypeSatellite, google.MapType);
@@ -181,7 +182,7 @@ namespace Selvedex.Tests.Jobs.Map
 
                 await Select(list, items[0]);
                 Assert.Empty(google.TileOverlays);
-                Assert.Null(page.FindByName<Label>("WatermarkLbl").Text);
+                Assert.False(page.FindByName<Label>("WatermarkLbl").IsVisible);
             }
             finally
             {

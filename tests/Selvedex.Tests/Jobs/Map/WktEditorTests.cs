@@ -22,7 +22,7 @@ namespace Selvedex.Tests.Jobs.Map
     /// the caller's callback.
     /// </summary>
     [Collection(AppCollection.Name)]
-    public class WktEditorTests
+    public partial class WktEditorTests
     {
         private const string PointMode = "\uF3C5", PolygonMode = "\uF5EE", MultiPolygonMode = "\uF86C", Quit = "\uF060",
             Place = "\uF067", Undo = "\uF0E2", Move = "\uF044", Split = "\uF0C4", DeletePosition = "\uF1F8",
@@ -41,7 +41,7 @@ namespace Selvedex.Tests.Jobs.Map
             var google = await MapDriver.NativeMap(_app, map);
 
             await MapDriver.Tap(_app, menu, PolygonMode);
-            foreach (var (x, y) in new[] { (7.40, 46.90), (7.42, 46.90), (7.42, 46.92), (7.50, 46.95) })
+            foreach (var (x, y) in new[] { (10.40, 46.90), (10.42, 46.90), (10.42, 46.92), (10.50, 46.95) })
             {
                 await MapDriver.MoveTo(_app, map, x, y);
                 await MapDriver.Tap(_app, menu, Place);
@@ -66,7 +66,7 @@ namespace Selvedex.Tests.Jobs.Map
         {
             var (page, output) = await Open(new WktEditionInput
             {
-                Wkt = "POLYGON ((7.4 46.9, 7.42 46.9, 7.42 46.92, 7.4 46.92, 7.4 46.9))",
+                Wkt = "POLYGON ((10.4 46.9, 10.42 46.9, 10.42 46.92, 10.4 46.92, 10.4 46.9))",
                 CanSaveOnCancelPopup = false,
                 ChangeTrackerPopupTtl = "Discard the changes?",
             });
@@ -75,30 +75,30 @@ namespace Selvedex.Tests.Jobs.Map
             var google = await MapDriver.NativeMap(_app, map);
             Assert.Equal(4, Assert.Single(google.Polygons).Points.Distinct(new LatLngComparer()).Count());
 
-            await MapDriver.TapMarker(_app, google, google.Markers.Single(m => m.Position.Latitude == 46.92 && m.Position.Longitude == 7.42));
+            await MapDriver.TapMarker(_app, google, google.Markers.Single(m => m.Position.Latitude == 46.92 && m.Position.Longitude == 10.42));
             await MapDriver.Tap(_app, menu, DeletePosition);
             Assert.Equal(3, Assert.Single(google.Polygons).Points.Distinct(new LatLngComparer()).Count());
 
-            await MapDriver.TapMarker(_app, google, google.Markers.Single(m => m.Position.Latitude == 46.9 && m.Position.Longitude == 7.4));
+            await MapDriver.TapMarker(_app, google, google.Markers.Single(m => m.Position.Latitude == 46.9 && m.Position.Longitude == 10.4));
             await MapDriver.Tap(_app, menu, Move);
-            await MapDriver.Pan(_app, google, map, 7.39, 46.89);
+            await MapDriver.Pan(_app, google, map, 10.39, 46.89);
             await MapDriver.Tap(_app, menu, ValidatePosition);
-            Assert.Contains(Assert.Single(google.Polygons).Points, p => p.Latitude == 46.89 && p.Longitude == 7.39);
+            Assert.Contains(Assert.Single(google.Polygons).Points, p => p.Latitude == 46.89 && p.Longitude == 10.39);
 
-            await MapDriver.TapMap(_app, map, 7.41, 46.9);
+            await MapDriver.TapMap(_app, map, 10.41, 46.9);
             await MapDriver.Tap(_app, menu, Split);
             Assert.Equal(4, Assert.Single(google.Polygons).Points.Distinct(new LatLngComparer()).Count());
 
             await MapDriver.Tap(_app, menu, Validate);
             var area = (UnitPolygon)Assert.Single(WktConverter.GetShapes((await Result(output)).Wkt));
             Assert.Equal(4, area.Geopath.Distinct().Count());
-            Assert.Contains(area.Geopath, p => p.Latitude == 46.89 && p.Longitude == 7.39);
+            Assert.Contains(area.Geopath, p => p.Latitude == 46.89 && p.Longitude == 10.39);
         }
 
         [Fact]
         public async Task Read_only_opens_with_quit_only_and_gives_the_geometry_back_unchanged()
         {
-            const string wkt = "POLYGON ((7.4 46.9, 7.42 46.9, 7.42 46.92, 7.4 46.9))";
+            const string wkt = "POLYGON ((10.4 46.9, 10.42 46.9, 10.42 46.92, 10.4 46.9))";
             var (page, output) = await Open(new WktEditionInput { Wkt = wkt, IsReadOnly = true });
             var menu = page.FindByName<WktEditorMenu>("ToolbarMenu");
             Assert.False(page.FindByName<Button>("DeleteBtn").IsVisible);
@@ -120,7 +120,7 @@ namespace Selvedex.Tests.Jobs.Map
             var map = page.FindByName<SelvedexMapControl>("MapControl");
             var menu = page.FindByName<WktEditorMenu>("ToolbarMenu");
             await MapDriver.Tap(_app, menu, PolygonMode);
-            foreach (var (x, y) in new[] { (7.40, 46.90), (7.42, 46.90) })
+            foreach (var (x, y) in new[] { (10.40, 46.90), (10.42, 46.90) })
             {
                 await MapDriver.MoveTo(_app, map, x, y);
                 await MapDriver.Tap(_app, menu, Place);
@@ -138,10 +138,10 @@ namespace Selvedex.Tests.Jobs.Map
             var (page, output) = await Open(new WktEditionInput());
             var map = page.FindByName<SelvedexMapControl>("MapControl");
             var menu = page.FindByName<WktEditorMenu>("ToolbarMenu");
-            await MapDriver.Pan(_app, await MapDriver.NativeMap(_app, map), map, 8.1, 47.2);
+            await MapDriver.Pan(_app, await MapDriver.NativeMap(_app, map), map, 11.1, 47.2);
             await MapDriver.Tap(_app, menu, ValidatePosition);
             var point = (UnitPoint)Assert.Single(WktConverter.GetShapes((await Result(output)).Wkt));
-            Assert.Equal((8.1, 47.2), (Math.Round(point.Longitude, 6), Math.Round(point.Latitude, 6)));
+            Assert.Equal((11.1, 47.2), (Math.Round(point.Longitude, 6), Math.Round(point.Latitude, 6)));
         }
 
         [Fact]
@@ -152,7 +152,7 @@ namespace Selvedex.Tests.Jobs.Map
             var menu = page.FindByName<WktEditorMenu>("ToolbarMenu");
             var google = await MapDriver.NativeMap(_app, map);
             await MapDriver.Tap(_app, menu, MultiPolygonMode);
-            foreach (var (x, y) in new[] { (7.0, 46.0), (7.05, 46.0), (7.05, 46.05) })
+            foreach (var (x, y) in new[] { (10.0, 46.0), (10.05, 46.0), (10.05, 46.05) })
             {
                 await MapDriver.MoveTo(_app, map, x, y);
                 await MapDriver.Tap(_app, menu, Place);
