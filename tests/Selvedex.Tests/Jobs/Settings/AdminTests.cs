@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Ioc;
@@ -15,7 +16,6 @@ using LanraVel.Client.Common.Views.UserProfile;
 using LanraVel.Common;
 using LanraVel.Common.Model.Authentication;
 using LanraVel.Common.Model.Common;
-using LanraVel.Common.Model.Enums;
 using LanraVel.Common.Model.User;
 using Selvedex.Tests.Jobs.Help;
 using Selvedex.Tests.Support;
@@ -95,7 +95,7 @@ namespace Selvedex.Tests.Jobs.Settings
                 Assert.True(await _app.WaitUntil(async () => (await LocalStoreHandler.Instance.GetObject<DeviceModel>("MyDevice"))?.DebugAllFields == true, 30));
                 Assert.Equal("Training", (await StoredEnvironment()).EnvironmentName);
                 Assert.Equal("Training", ApiService.Environment.EnvironmentName);
-                Assert.Equal(AuthorizationStatus.New, UserManager.Instance.MyDevice.Status);
+                Assert.False(UserManager.Instance.IsAuthenticated);
                 Assert.True(FormFactory.DebugAllFields);
             }
             finally
@@ -134,10 +134,11 @@ namespace Selvedex.Tests.Jobs.Settings
                 await Click(page, ResStrings.ResetSmartphoneData_Btn);
                 await Screen.Answer(_app, alerts, ResStrings.ResetData_Msg, true);
 
-                // The app starts over with a new device and, unregistered, lands on the register page.
-                Assert.True(await _app.WaitUntil(() => UserManager.Instance.MyDevice?.Status == AuthorizationStatus.New
+                // The app starts over with a new device record and, without the licence, lands on the register page.
+                Assert.True(await _app.WaitUntil(() => UserManager.Instance.MyDevice != null && UserManager.Instance.MyDevice != device
                     && CrossViewModelLocator.Instance.ApplicationViewModel.IsInitialized && _app.CurrentPage?.GetType().Name == "RegisterPage", 30));
-                Assert.Equal(Guid.Empty, UserManager.Instance.MyDevice.Id);
+                Assert.False(UserManager.Instance.IsAuthenticated);
+                Assert.NotEqual(device.UserId, UserManager.Instance.MyDevice.UserId);
                 Assert.Equal(device.UniqueDeviceIdentifier, UserManager.Instance.MyDevice.UniqueDeviceIdentifier);
                 Assert.Null(await LocalStoreHandler.Instance.GetObject<string>("AdminTestMarker"));
                 Assert.False(Directory.Exists(media));
@@ -154,18 +155,20 @@ namespace Selvedex.Tests.Jobs.Settings
         [Fact]
         public async Task Delete_user_is_for_admins_only_and_deletes_it_on_the_server_then_wipes_and_ends_the_app()
         {
-            const string mail = "admin.user@example.org";
             var serverUsers = Path.Combine(_app.ServerDataDir, "store", "users.json");
             try
             {
-                // The server knows the device's user from its registration request.
+                // The server knows the device's user from a registration request (this one, or an
+                // earlier one whose user the device keeps).
                 await _app.OnMain(() => UserManager.Instance.RegisterOrUpdate(new RegistrationRequest
                 {
                     DeviceInfo = UserManager.Instance.DeviceInfo,
-                    Mail = mail,
+                    Mail = "admin.user@example.org",
                     Name = "Admin",
                 }));
-                Assert.Contains(mail, File.ReadAllText(serverUsers));
+                var serverUser = ServerUserOfDevice();
+                Assert.NotEqual(Guid.Empty, serverUser);
+                Assert.Contains(serverUser.ToString(), File.ReadAllText(serverUsers));
 
                 // Not an admin: the command does nothing.
                 var page = await OpenAsAdmin(isAdmin: false);
@@ -181,7 +184,8 @@ namespace Selvedex.Tests.Jobs.Settings
 
                 Assert.True(await _app.WaitUntil(() => appEnd.Exception != null, 30), "the app is not ended");
                 Assert.Equal("Crash app for restart", appEnd.Exception.Message);
-                Assert.DoesNotContain(mail, File.ReadAllText(serverUsers));
+                Assert.DoesNotContain(serverUser.ToString(), File.ReadAllText(serverUsers));
+                Assert.Equal(Guid.Empty, ServerUserOfDevice());
                 Assert.Equal(Guid.Empty, UserManager.Instance.MyDevice.UserId);
                 Assert.False(UserManager.Instance.IsAuthenticated);
             }
@@ -190,6 +194,14 @@ namespace Selvedex.Tests.Jobs.Settings
                 await Restore();
                 await _app.GoTo("///MapPage", "MapPage");
             }
+        }
+
+        /// <summary>The user the server links this device to, as its store keeps it.</summary>
+        private Guid ServerUserOfDevice()
+        {
+            using var devices = JsonDocument.Parse(File.ReadAllText(Path.Combine(_app.ServerDataDir, "store", "devices.json")));
+            var device = devices.RootElement.GetProperty(UserManager.Instance.MyDevice.UniqueDeviceIdentifier);
+            return device.EnumerateObject().Where(p => p.Name.Equals("userId", StringComparison.OrdinalIgnoreCase)).Select(p => p.Value.GetGuid()).Single();
         }
 
         /// <summary>
