@@ -103,6 +103,8 @@ namespace Xamarin.Forms.Platform.Android
             }
 
             Console.WriteLine($"[page] {page.GetType().Name}");
+            // A page on the platform shows its alerts and action sheets (until then they wait).
+            page.IsPlatformEnabled = true;
             foreach (var element in new Element[] { page }.Concat(page.Descendants()).OfType<VisualElement>())
             {
                 if (NearestPage(element) == page)
