@@ -91,7 +91,6 @@ namespace LanraVel.Client.Common.Views.Navigation
                 Device.BeginInvokeOnMainThread(() => { ObsShell.Items.Insert(lastMainItemIndex + 1, item); });
             }
 
-            var userGuideItemIndex = ObsShell.Items.IndexOf(this.AboutHeader);
             foreach (var menuItem in ViewModel.AboutCategoryExtraMenuItems)
             {
                 var automationID = $"{menuItem.Icon}{menuItem.Name}";
@@ -110,9 +109,9 @@ namespace LanraVel.Client.Common.Views.Navigation
                         $"//{NavigationPages.UserGuidePage}?FormIds={string.Join(",", menuItem.NavigationParameters.FormIds)}&PageTitle={menuItem.NavigationParameters.PageTitle}"
                 };
                 // Each item is inserted right after the about header, so the items end up in
-                // reverse order of AboutCategoryExtraMenuItems. The index is read once, before any
-                // queued insert runs.
-                Device.BeginInvokeOnMainThread(() => { ObsShell.Items.Insert(userGuideItemIndex + 1, item); });
+                // reverse order of AboutCategoryExtraMenuItems. The index is read when the insert
+                // runs, after the main-category inserts queued before it have moved the header.
+                Device.BeginInvokeOnMainThread(() => { ObsShell.Items.Insert(ObsShell.Items.IndexOf(this.AboutHeader) + 1, item); });
             }
         }
 
