@@ -56,6 +56,7 @@ namespace Selvedex.Tests.Support
         private readonly Handler _main = new Handler(Looper.MainLooper);
         private readonly List<string> _output = new List<string>();
         private readonly List<AlertArguments> _alerts = new List<AlertArguments>();
+        private readonly List<Exception> _crashes = new List<Exception>();
         private readonly TextWriter _console = Console.Out;
         private readonly string _root = Path.Combine(Path.GetTempPath(), "selvedex-tests-" + Guid.NewGuid().ToString("N"));
         private readonly (CultureInfo, CultureInfo, CultureInfo) _startCulture;
@@ -76,10 +77,25 @@ namespace Selvedex.Tests.Support
                 lock (_alerts)
                     _alerts.Add(alert);
             });
+            // An exception thrown on the main thread would end the app, and with it every test
+            // after it: it is kept and printed, and the main thread goes on.
             new Thread(() =>
             {
                 Looper.PrepareMainLooper();
-                Looper.Loop();
+                while (true)
+                {
+                    try
+                    {
+                        Looper.Loop();
+                        return;
+                    }
+                    catch (Exception e)
+                    {
+                        lock (_crashes)
+                            _crashes.Add(e);
+                        Console.WriteLine($"[crash] {e}");
+                    }
+                }
             }) { IsBackground = true, Name = "main" }.Start();
 
             var launcherType = Assembly.Load("LanraVel.Client.Droid").GetTypes()
@@ -145,6 +161,16 @@ namespace Selvedex.Tests.Support
             {
                 lock (_alerts)
                     return _alerts.ToList();
+            }
+        }
+
+        /// <summary>The exceptions thrown on the main thread so far (each would have ended the app).</summary>
+        public List<Exception> Crashes
+        {
+            get
+            {
+                lock (_crashes)
+                    return _crashes.ToList();
             }
         }
 

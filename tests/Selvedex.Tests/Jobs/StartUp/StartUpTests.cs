@@ -119,5 +119,18 @@ namespace Selvedex.Tests.Jobs.StartUp
             _app.Resume();
             Assert.True(await _app.WaitUntil(() => _app.CurrentPage?.GetType().Name == "RegisterPage", 15));
         }
+
+        [Fact]
+        public async Task An_error_in_the_apps_work_reaches_AppCenter_and_the_dialog_listener_shows_it()
+        {
+            var alertsBefore = _app.Alerts.Count;
+
+            await _app.OnMain(() => TaskHelper.RunSafe(() => throw new InvalidOperationException("Survey file unreadable")));
+
+            var alert = await _app.WaitForAlert(alertsBefore, "Survey file unreadable");
+            Assert.NotNull(alert);
+            alert.SetResult(true);
+            Assert.Contains(_app.Output, l => l.StartsWith("Crashes: error") && l.Contains("Survey file unreadable"));
+        }
     }
 }
