@@ -100,6 +100,8 @@ namespace Selvedex.Tests.Jobs.Forms
             Assert.True(await app.WaitUntil(() => app.CurrentPage?.GetType().Name != "MapPage"), "no page opened");
             if (app.CurrentPage is FormPage page)
                 await Settled(app, page);
+            else if (recordId != BrokenRecord)
+                Assert.Fail(string.Join("\n", Descendants(app.CurrentPage).OfType<Label>().Select(l => l.Text)));
             return app.CurrentPage;
         }
 

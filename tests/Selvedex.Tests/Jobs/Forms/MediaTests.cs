@@ -2,7 +2,12 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Text;
 using LanraVel.Client.Common.Resources;
+using LanraVel.Client.Common.Services.Interfaces;
+using LanraVel.Client.Common.Tools.Helpers;
+using LanraVel.Client.Common.Views.Form.FormFields.Media.Pdf;
+using Syncfusion.SfPdfViewer.XForms;
 using LanraVel.Client.Common.ViewModels;
 using LanraVel.Client.Common.Views.Form;
 using LanraVel.Client.Common.Views.Form.Factory;
@@ -111,6 +116,43 @@ namespace Selvedex.Tests.Jobs.Forms
 
             await _app.OnMain(() => Shell.Current.Navigation.PopAsync());
             Assert.True(await _app.WaitUntil(async () => Value(await Stored(Bridge), 31).Values.Any(v => v.ValueStr == value.ValueStr)));
+            await _app.GoTo("///MapPage", "MapPage");
+        }
+
+        [Fact]
+        public async Task Pdfs_of_the_record_show_in_the_panel_the_nested_viewer_and_the_viewer_page()
+        {
+            // A two-page plan, as the media download leaves it in the fields' folders.
+            var files = IoCHelper.Instance.GetInstance<IFileAccessService>();
+            var pdf = Encoding.ASCII.GetBytes("%PDF-1.4\n1 0 obj << /Type /Catalog /Pages 2 0 R >> endobj\n2 0 obj << /Type /Pages /Kids [3 0 R 4 0 R] /Count 2 >> endobj\n"
+                + "3 0 obj << /Type /Page /Parent 2 0 R /MediaBox [0 0 200 200] >> endobj\n4 0 obj << /Type /Page /Parent 2 0 R /MediaBox [0 0 200 200] >> endobj\n"
+                + "trailer << /Root 1 0 R >>\n%%EOF\n");
+            foreach (var field in new[] { 33, 34 })
+            {
+                var folder = files.GetMediaDirectoryPath(Survey, Field(field));
+                Directory.CreateDirectory(folder);
+                File.WriteAllBytes(Path.Combine(folder, "plan.pdf"), pdf);
+            }
+            var page = await MediaTab();
+
+            Assert.Equal(2, Control<UnitNestedPdfViewer>(page, 34).FindByName<SfPdfViewer>("PdfPreviewControl").PageCount);
+            var items = Control<UnitPdfMiniaturePanel>(page, 33).FindByName<StackLayout>("StackDocs").Children.Cast<UnitPdfMiniatureItem>().ToList();
+            Assert.Equal(new[] { "plan.pdf", "missing.pdf" }, items.Select(i => i.Source.ValueStr));
+
+            // A tap opens the plan in the viewer page; the missing one opens an empty viewer.
+            foreach (var (item, pages) in new[] { (items[0], 2), (items[1], 0) })
+            {
+                await _app.OnMain(() =>
+                {
+                    var tap = Descendants(item).OfType<View>().Prepend(item).SelectMany(v => v.GestureRecognizers).OfType<TapGestureRecognizer>().First();
+                    tap.SendTapped(item);
+                    return true;
+                });
+                Assert.True(await _app.WaitUntil(() => _app.CurrentPage is PdfViewerPage));
+                Assert.Equal(pages, ((PdfViewerPage)_app.CurrentPage).FindByName<SfPdfViewer>("PdfViewerControl").PageCount);
+                await _app.OnMain(() => Shell.Current.Navigation.PopAsync());
+                Assert.True(await _app.WaitUntil(() => _app.CurrentPage == page));
+            }
             await _app.GoTo("///MapPage", "MapPage");
         }
     }

@@ -93,10 +93,10 @@ public partial class UnitNestedPdfViewer : FormFieldControlBase
             this.PdfPreviewControl.LoadDocument(materialStream);
             this.PdfPreviewControl.GoToPage(pageNb);
         }
-        catch (FileNotFoundException ex)
+        catch (Exception ex) when (ex is FileNotFoundException || ex is DirectoryNotFoundException)
         {
-            // Only FileNotFoundException is caught, and the path is added to the report so the
-            // missing file can be traced; other IO errors propagate to the caller.
+            // A missing file (or its missing field folder, before any media was downloaded) is
+            // reported with its path so it can be traced; other IO errors propagate to the caller.
             AppCenterManager.Instance.Report("Pdf file problem " + ex.Message + " - @" + pdfFilePath, "OpenPreviewPdf");
         }
     }
