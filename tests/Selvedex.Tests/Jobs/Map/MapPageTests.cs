@@ -118,6 +118,11 @@ namespace Selvedex.Tests.Jobs.Map
             Assert.True(value.IsVisible);
             Assert.Matches(@"^1\D?11\d m$", value.Text);
             Assert.Equal(2, Assert.Single(google.Polylines).Points.Count);
+            // From 3 km on, the line is given in km.
+            await MapDriver.MoveTo(_app, map, 7.0, 46.04);
+            await MapDriver.Tap(_app, menu, Add);
+            Assert.Matches(@"^4\D4\d km$", value.Text);
+            await MapDriver.Tap(_app, menu, Undo);
             await MapDriver.Tap(_app, menu, Undo);
             Assert.False(value.IsVisible);
 
