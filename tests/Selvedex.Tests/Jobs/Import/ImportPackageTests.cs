@@ -106,7 +106,6 @@ namespace Selvedex.Tests.Jobs.Import
         {
             WriteServerData();
             await _app.StoreApprovedDevice();
-            await PartRequests.EnableAlerts(_app);
             var form = new FormDefinitionModel { Id = FormId, NameEn = "Hydrant", NameDe = "Hydrant" };
             form.Fields.Add(new FormFieldDefinitionModel { Id = PhotoFieldId, FieldType = FormFieldType.Photo, DefaultOrder = "1" });
             await LocalStoreHandler.Instance.PutObject(form);

@@ -94,7 +94,6 @@ namespace Selvedex.Tests.Jobs.Import
                 if (Directory.Exists(Path.Combine(OfflineFolder, package.ToString())))
                     Directory.Delete(Path.Combine(OfflineFolder, package.ToString()), true);
             await _app.StoreApprovedDevice();
-            await PartRequests.EnableAlerts(_app);
             await _app.OnMain(() =>
             {
                 UserManager.Instance.MyDevice.MapLayers = new List<MapLayerModel>

@@ -4,9 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Net.Http;
 using System.Text.RegularExpressions;
-using System.Threading.Tasks;
-using Selvedex.Tests.Support;
-using Xamarin.Forms;
 
 namespace Selvedex.Tests.Jobs.Import
 {
@@ -39,16 +36,6 @@ namespace Selvedex.Tests.Jobs.Import
                     return _requests.ToList();
             }
         }
-
-        /// <summary>
-        /// The Android stand-in does not yet mark the Shell as shown on the platform, so its
-        /// alerts wait unsent; until it does, the import tests mark it.
-        /// </summary>
-        public static Task EnableAlerts(AppFixture app) => app.OnMain(() =>
-        {
-            Shell.Current.IsPlatformEnabled = true;
-            return Task.CompletedTask;
-        });
 
         public List<int> PartsOf(Guid id) => Requests.Where(r => r.Id == id).Select(r => r.Part).ToList();
 
