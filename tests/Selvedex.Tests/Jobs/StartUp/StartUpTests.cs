@@ -88,7 +88,13 @@ namespace Selvedex.Tests.Jobs.StartUp
         public async Task Sleep_saves_the_map_extent_and_only_a_resume_after_more_than_20_s_checks_connectivity_again()
         {
             var mapViewModel = CrossViewModelLocator.Instance.MapViewModel;
-            await _app.GoTo("///MapPage", "MapPage");
+            // On the map once what earlier tests set going has settled (a sync ends on the
+            // register page).
+            for (var tries = 0; tries < 5 && _app.CurrentPage?.GetType().Name != "MapPage"; tries++)
+            {
+                await _app.GoTo("///MapPage", "MapPage");
+                await Task.Delay(1500);
+            }
             var extent = new MapExtent(7.41, 46.93, 7.47, 46.96);
             await _app.OnMain(() => mapViewModel.MapExtent = extent);
 
