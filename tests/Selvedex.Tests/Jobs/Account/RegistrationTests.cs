@@ -123,6 +123,8 @@ namespace Selvedex.Tests.Jobs.Account
             var page = await OpenRegisterPage();
             Assert.True(page.ViewModel.IsRegistered);
             Assert.Equal("field.user@example.org", page.ViewModel.UserMail);
+            // Unlinking is for an admin, or a user the server lets unlink.
+            Assert.False(page.ViewModel.IsUnlinkDeviceVisible);
 
             var shown = _app.Alerts.Count;
             await _app.OnMain(() =>
