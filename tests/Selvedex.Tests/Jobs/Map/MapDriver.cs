@@ -89,6 +89,14 @@ namespace Selvedex.Tests.Jobs.Map
             return Task.CompletedTask;
         });
 
+        /// <summary>Closes what a test left open over the shell (an editor after a failure) and goes back to the map.</summary>
+        public static Task BackToMap(AppFixture app) => app.OnMain(async () =>
+        {
+            while (Shell.Current.Navigation.ModalStack.Count > 0)
+                await Shell.Current.Navigation.PopModalAsync();
+            await Shell.Current.GoToAsync("///MapPage");
+        });
+
         /// <summary>Opens the map page's tools list (its button toggles it) and gives it.</summary>
         public static async Task<StackLayout> OpenTools(AppFixture app, Page page)
         {

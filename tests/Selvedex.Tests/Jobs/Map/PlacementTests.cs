@@ -25,11 +25,15 @@ namespace Selvedex.Tests.Jobs.Map
     /// axis look-up and the linear point come from the server stand-in's axes.
     /// </summary>
     [Collection(AppCollection.Name)]
-    public class PlacementTests
+    public class PlacementTests : IAsyncLifetime
     {
         private readonly AppFixture _app;
 
         public PlacementTests(AppFixture app) => _app = app;
+
+        public Task InitializeAsync() => Task.CompletedTask;
+
+        public Task DisposeAsync() => MapDriver.BackToMap(_app);
 
         [Fact]
         public async Task A_reference_point_placed_on_the_map_gets_its_position_and_linear_point_cancel_leaves_it()

@@ -21,11 +21,15 @@ namespace Selvedex.Tests.Jobs.Map
     /// (M6).
     /// </summary>
     [Collection(AppCollection.Name)]
-    public class RecordOnMapTests
+    public class RecordOnMapTests : IAsyncLifetime
     {
         private readonly AppFixture _app;
 
         public RecordOnMapTests(AppFixture app) => _app = app;
+
+        public Task InitializeAsync() => Task.CompletedTask;
+
+        public Task DisposeAsync() => MapDriver.BackToMap(_app);
 
         [Fact]
         public async Task A_tapped_record_shows_its_preview_and_opens_its_form()

@@ -22,7 +22,7 @@ namespace Selvedex.Tests.Jobs.Map
     /// the caller's callback.
     /// </summary>
     [Collection(AppCollection.Name)]
-    public partial class WktEditorTests
+    public partial class WktEditorTests : IAsyncLifetime
     {
         private const string PointMode = "\uF3C5", PolygonMode = "\uF5EE", MultiPolygonMode = "\uF86C", Quit = "\uF060",
             Place = "\uF067", Undo = "\uF0E2", Move = "\uF044", Split = "\uF0C4", DeletePosition = "\uF1F8",
@@ -31,6 +31,10 @@ namespace Selvedex.Tests.Jobs.Map
         private readonly AppFixture _app;
 
         public WktEditorTests(AppFixture app) => _app = app;
+
+        public Task InitializeAsync() => Task.CompletedTask;
+
+        public Task DisposeAsync() => MapDriver.BackToMap(_app);
 
         [Fact]
         public async Task A_polygon_is_placed_point_by_point_under_the_sight_and_validated_back_to_the_caller()
@@ -85,7 +89,7 @@ namespace Selvedex.Tests.Jobs.Map
             await MapDriver.Tap(_app, menu, ValidatePosition);
             Assert.Contains(Assert.Single(google.Polygons).Points, p => p.Latitude == 46.89 && p.Longitude == 10.39);
 
-            await MapDriver.TapMap(_app, map, 10.41, 46.9);
+            await MapDriver.TapMap(_app, map, 10.41, 46.91);
             await MapDriver.Tap(_app, menu, Split);
             Assert.Equal(4, Assert.Single(google.Polygons).Points.Distinct(new LatLngComparer()).Count());
 
@@ -175,12 +179,6 @@ namespace Selvedex.Tests.Jobs.Map
 
         private async Task<(MapWktEditorPage, TaskCompletionSource<WktEditionOutput>)> Open(WktEditionInput input)
         {
-            // An editor that an earlier test left open is closed first.
-            await _app.OnMain(async () =>
-            {
-                while (Shell.Current.Navigation.ModalStack.Count > 0)
-                    await Shell.Current.Navigation.PopModalAsync();
-            });
             await _app.GoTo("///MapPage", "MapPage");
             var output = new TaskCompletionSource<WktEditionOutput>();
             input.Callback = o =>
