@@ -15,6 +15,7 @@ using LanraVel.Common.Model.FormDefinition.List;
 using LanraVel.Client.Common.Domain;
 using LanraVel.Client.Common.Repositories.Interfaces;
 using LanraVel.Client.Common.Tools.Helpers;
+using LanraVel.Client.Common.Views.Form.Coordinator;
 using LanraVel.Client.Common.Views.Form.Factory;
 using LanraVel.Client.Common.Views.Form.FormFields.Interfaces;
 using Selvedex.Tests.Support;
@@ -62,6 +63,10 @@ namespace Selvedex.Tests.Jobs.Forms
                 File.Copy(file, target, true);
             }
             await app.StoreApprovedDevice();
+            // Form pages left by an earlier test are let go first, as the shell does once they are
+            // gone from its stack.
+            var records = Read<List<SelvedexObjectModel>>(Path.Combine(Dir(), "records.json"));
+            await app.WaitUntil(() => records.All(r => !FormCoordinator.Instance.IsViewModelOpened(r.Id)), 10);
             await app.OnMain(async () =>
             {
                 var mandantId = UserManager.Instance.MyUser.Mandants[0].Id;
@@ -80,7 +85,7 @@ namespace Selvedex.Tests.Jobs.Forms
                 }
                 await FormDefinitionCacheManager.Instance.ReloadCaches();
 
-                foreach (var record in Read<List<SelvedexObjectModel>>(Path.Combine(Dir(), "records.json")))
+                foreach (var record in records)
                 {
                     record.MandantId = mandantId;
                     // What an earlier test left of the record in memory goes: the files are the start.
