@@ -231,6 +231,12 @@ namespace LanraVel.Client.Common.Domain.Manager.Files
             // WakeUpProcessingTasks must be called again to restart it.
             while (App.IsRemoteReachable && _processingQueue.TryTake(out var downloadItem))
             {
+                // While StopAndLock is in effect the worker ends, as the sync and upload workers do.
+                if (_lock)
+                {
+                    return;
+                }
+
                 _lastHeartbeat = DateTime.Now;
                 try
                 {
