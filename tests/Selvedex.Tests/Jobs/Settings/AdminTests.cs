@@ -1,12 +1,14 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Ioc;
 using LanraVel.Client.Common.Domain;
 using LanraVel.Client.Common.Domain.Manager;
+using LanraVel.Client.Common.Domain.Manager.Files;
 using LanraVel.Client.Common.Resources;
 using LanraVel.Client.Common.Services;
 using LanraVel.Client.Common.Services.Interfaces;
@@ -120,6 +122,14 @@ namespace Selvedex.Tests.Jobs.Settings
                 });
                 Directory.CreateDirectory(media);
                 File.WriteAllText(Path.Combine(media, "note.txt"), "wiped?");
+
+                // A download waiting for its next try (as after a failed one) must not hold the reset up.
+                var waiting = new DownloadTask.DownloadQueueItem { FormDataId = Guid.NewGuid(), FormDataFieldIds = { Guid.NewGuid() }, RetryCounter = 1 };
+                await _app.OnMain(async () =>
+                {
+                    await (Task)typeof(DownloadTask).GetMethod("AddToQueue", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(DownloadTask.Instance, new object[] { waiting });
+                    await DownloadTask.Instance.WakeUpProcessingTasks();
+                });
                 var device = UserManager.Instance.MyDevice;
 
                 // Answered no: nothing happens.
