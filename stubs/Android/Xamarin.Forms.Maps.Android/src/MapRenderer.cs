@@ -1,5 +1,6 @@
 // Stands in for Xamarin.Forms.Maps.Android: MapRenderer draws a Map on a Google map (a MapView that
-// hands its GoogleMap to OnMapReady) and moves the camera to each region MoveToRegion asks for;
+// hands its GoogleMap to OnMapReady), moves the camera to each region MoveToRegion asks for, reports
+// the region the camera settles on (SetVisibleRegion) and the map's taps (SendMapClicked);
 // FormsMaps.Init keeps the activity.
 using System;
 using System.ComponentModel;
@@ -51,7 +52,24 @@ namespace Xamarin.Forms.Maps.Android
         protected virtual void OnMapReady(GoogleMap map)
         {
             NativeMap = map;
+            map.CameraIdle += OnCameraIdle;
+            map.MapClick += OnMapClick;
             MoveToRegion(Element?.LastMoveToRegion);
+        }
+
+        /// <summary>The region the camera settled on: its centre, and the span its zoom shows on the screen.</summary>
+        private void OnCameraIdle(object sender, EventArgs e)
+        {
+            var camera = NativeMap.CameraPosition;
+            var screen = Device.Info.ScaledScreenSize;
+            var longitudeDegrees = screen.Width * 360 / (256 * Math.Pow(2, camera.Zoom));
+            var latitudeDegrees = longitudeDegrees * screen.Height / screen.Width * Math.Cos(camera.Target.Latitude * Math.PI / 180);
+            Element?.SetVisibleRegion(new MapSpan(new Position(camera.Target.Latitude, camera.Target.Longitude), latitudeDegrees, longitudeDegrees));
+        }
+
+        private void OnMapClick(object sender, GoogleMap.MapClickEventArgs e)
+        {
+            Element?.SendMapClicked(new Position(e.Point.Latitude, e.Point.Longitude));
         }
 
         /// <summary>The zoom at which the span's width in longitude fills the screen's width.</summary>
@@ -69,6 +87,12 @@ namespace Xamarin.Forms.Maps.Android
 
         protected override void Dispose(bool disposing)
         {
+            if (NativeMap != null)
+            {
+                NativeMap.CameraIdle -= OnCameraIdle;
+                NativeMap.MapClick -= OnMapClick;
+            }
+
             NativeMap = null;
             base.Dispose(disposing);
         }

@@ -1,6 +1,7 @@
 // Stands in for the Google Maps binding's Android.Gms.Maps: GoogleMap holds the polygons, polylines,
 // markers and tile overlays added to it (each removed again by its own Remove), its camera, UI
-// settings and events; MapView hands the map to its IOnMapReadyCallback on the main looper.
+// settings and events (shape, map and marker taps, camera moves); MapView hands the map to its
+// IOnMapReadyCallback on the main looper.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -68,6 +69,7 @@ namespace Android.Gms.Maps
         public event EventHandler<PolygonClickEventArgs> PolygonClick;
         public event EventHandler<PolylineClickEventArgs> PolylineClick;
         public event EventHandler<CameraMoveStartedEventArgs> CameraMoveStarted;
+        public event EventHandler<MapClickEventArgs> MapClick;
         public event EventHandler CameraIdle;
 
         public void SetOnMarkerClickListener(IOnMarkerClickListener listener) => _markerClickListener = listener;
@@ -134,6 +136,12 @@ namespace Android.Gms.Maps
         {
             public PolylineClickEventArgs(Polyline polyline) { Polyline = polyline; }
             public Polyline Polyline { get; }
+        }
+
+        public class MapClickEventArgs : EventArgs
+        {
+            public MapClickEventArgs(LatLng point) { Point = point; }
+            public LatLng Point { get; }
         }
 
         public class CameraMoveStartedEventArgs : EventArgs

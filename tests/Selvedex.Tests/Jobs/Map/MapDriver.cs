@@ -58,18 +58,16 @@ namespace Selvedex.Tests.Jobs.Map
         {
             var started = (EventHandler<GoogleMap.CameraMoveStartedEventArgs>)typeof(GoogleMap).GetField(nameof(GoogleMap.CameraMoveStarted), BindingFlags.Instance | BindingFlags.NonPublic).GetValue(google);
             started?.Invoke(google, new GoogleMap.CameraMoveStartedEventArgs(GoogleMap.OnCameraMoveStartedListener.ReasonGesture));
-            var span = new Xamarin.Forms.Maps.MapSpan(new Xamarin.Forms.Maps.Position(latitude, longitude), map.VisibleRegion.LatitudeDegrees, map.VisibleRegion.LongitudeDegrees);
-            // The region shown as the camera moves, which the stand-in renderer does not report
-            // before the camera settles.
-            map.SetVisibleRegion(span);
-            map.MoveToRegion(span);
+            var span = map.VisibleRegion;
+            map.MoveToRegion(new Xamarin.Forms.Maps.MapSpan(new Xamarin.Forms.Maps.Position(latitude, longitude), span.LatitudeDegrees, span.LongitudeDegrees));
             return Task.CompletedTask;
         });
 
-        /// <summary>A tap on the map at a point that no marker or shape takes.</summary>
-        public static Task TapMap(AppFixture app, Unit.Client.Common.Map.Control.UnitMapControl map, double longitude, double latitude) => app.OnMain(() =>
+        /// <summary>A tap on the map at a point that no marker or shape takes, as the Google map raises it.</summary>
+        public static Task TapMap(AppFixture app, GoogleMap google, double longitude, double latitude) => app.OnMain(() =>
         {
-            map.SendMapClicked(new Xamarin.Forms.Maps.Position(latitude, longitude));
+            var click = (EventHandler<GoogleMap.MapClickEventArgs>)typeof(GoogleMap).GetField(nameof(GoogleMap.MapClick), BindingFlags.Instance | BindingFlags.NonPublic).GetValue(google);
+            click?.Invoke(google, new GoogleMap.MapClickEventArgs(new Android.Gms.Maps.Model.LatLng(latitude, longitude)));
             return Task.CompletedTask;
         });
 

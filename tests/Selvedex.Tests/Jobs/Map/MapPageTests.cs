@@ -64,7 +64,7 @@ namespace Selvedex.Tests.Jobs.Map
                 var polygon = Assert.Single(google.Polygons);
                 Assert.Equal(47.31, polygon.Points.Max(p => p.Latitude));
                 Assert.Equal(new[] { "17 - Oak", "18 - Meadow" }, map.MapLabels.Where(l => l.Id == oak.Id || l.Id == meadow.Id).Select(l => l.Text).OrderBy(t => t));
-                var drawnLabels = google.Markers.Count;
+                var (drawn, labels) = (google.Markers.Count, map.MapLabels.Count);
 
                 // M8: the tools list toggles the names off and back, and switches to pins only.
                 var tools = await MapDriver.OpenTools(_app, page);
@@ -75,7 +75,7 @@ namespace Selvedex.Tests.Jobs.Map
                 await MapDriver.Click(_app, Tool(tools, ResStrings.MapLabelDisplayNumber_Btn));
                 Assert.Equal(MapLabelMode.None, map.MapLabelMode);
                 Assert.Empty(map.MapLabels);
-                Assert.Equal(drawnLabels - 2, google.Markers.Count);
+                Assert.Equal(drawn - labels, google.Markers.Count);
                 await MapDriver.Click(_app, Tool(tools, ResStrings.MapLabelDisplayName_Btn));
                 await MapDriver.Click(_app, Tool(tools, ResStrings.MapLabelDisplayNumber_Btn));
                 Assert.Equal(MapLabelMode.All, map.MapLabelMode);

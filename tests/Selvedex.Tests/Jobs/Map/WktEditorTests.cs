@@ -89,7 +89,7 @@ namespace Selvedex.Tests.Jobs.Map
             await MapDriver.Tap(_app, menu, ValidatePosition);
             Assert.Contains(Assert.Single(google.Polygons).Points, p => p.Latitude == 46.89 && p.Longitude == 10.39);
 
-            await MapDriver.TapMap(_app, map, 10.41, 46.91);
+            await MapDriver.TapMap(_app, google, 10.41, 46.91);
             await MapDriver.Tap(_app, menu, Split);
             Assert.Equal(4, Assert.Single(google.Polygons).Points.Distinct(new LatLngComparer()).Count());
 
