@@ -269,7 +269,7 @@ namespace Selvedex.Tests.Support
         /// <summary>
         /// Takes the app back to where each test starts, whatever the test before left: no alert
         /// waiting for an answer, no sync starting, the device not approved (as the start left
-        /// it), the start's language, and the shell's map page with nothing pushed on any page.
+        /// it), the start's language, and the shell's map page with nothing pushed on it.
         /// </summary>
         public async Task Reset()
         {
@@ -291,8 +291,8 @@ namespace Selvedex.Tests.Support
                 var navigation = Shell.Current.Navigation;
                 while (navigation.ModalStack.Count > 0)
                     await navigation.PopModalAsync(false);
-                foreach (var section in Shell.Current.Items.SelectMany(i => i.Items).Where(i => i.Navigation.NavigationStack.Count > 1))
-                    await section.Navigation.PopToRootAsync(false);
+                if (navigation.NavigationStack.Count > 1)
+                    await navigation.PopToRootAsync(false);
             });
             if (CurrentPage?.GetType().Name != "MapPage")
                 await GoTo("///MapPage", "MapPage");
