@@ -129,5 +129,26 @@ namespace Selvedex.Tests.Jobs.Forms
             Assert.True(await _app.WaitUntil(() => !Children(defects).Contains("Cracked deck")));
             await _app.GoTo("///MapPage", "MapPage");
         }
+
+        [Fact]
+        public async Task A_nested_form_is_created_inline_and_saved_with_its_parent()
+        {
+            var page = await BridgePage();
+            await _app.OnMain(() => page.FindByName<Sharpnado.Tabs.TabHostView>("_tabHostView").SelectedIndex = 4);
+
+            // Opening its tab creates the nested record under the bridge and shows its fields inline.
+            var notes = Control<UnitNestedForm>(page, 51);
+            Entry note = null;
+            Assert.True(await _app.WaitUntil(() => (note = Descendants(notes).OfType<Entry>().FirstOrDefault(e => e.IsVisible)) != null),
+                string.Join("\n", Descendants(notes).OfType<Label>().Select(l => l.Text)));
+            var nestedId = Value(page.ViewModel.Source, 51).Values.Single().ValueChildId.Value;
+            await _app.OnMain(() => note.Text = "Scour at the north pier");
+
+            await _app.OnMain(() => Shell.Current.Navigation.PopAsync());
+            Assert.True(await _app.WaitUntil(async () => (await Stored(nestedId))?.Fields.Any(f => f.ValueStr == "Scour at the north pier") == true), "nested record not saved");
+            Assert.Equal(Bridge, (await Stored(nestedId)).ParentId);
+            Assert.True(await _app.WaitUntil(async () => Value(await Stored(Bridge), 51).Values.Any(v => v.ValueChildId == nestedId)));
+            await _app.GoTo("///MapPage", "MapPage");
+        }
     }
 }

@@ -788,7 +788,8 @@ namespace LanraVel.Client.Common.Domain.Manager.Data
         public async Task AddChildObject(SelvedexObjectFieldModel parentChildrenField, SelvedexObjectModel childObject)
         {
             if (parentChildrenField.FormFieldDefinition.FieldType != FormFieldType.SubForm
-                && parentChildrenField.FormFieldDefinition.FieldType != FormFieldType.SubFormBezugspunkt)
+                && parentChildrenField.FormFieldDefinition.FieldType != FormFieldType.SubFormBezugspunkt
+                && parentChildrenField.FormFieldDefinition.FieldType != FormFieldType.NestedForm)
             {
                 throw new NotSupportedException($"{nameof(AddChildObject)} must be called with fields of type 'SubForm'");
             }
