@@ -44,7 +44,7 @@ namespace Selvedex.Tests.Jobs.Forms
 
             // Link: the user picks a bridge among those of the parent form.
             await _app.OnMain(() => { link.AddParentFormCmd.Execute(null); return true; });
-            Assert.True(await _app.WaitUntil(() => _app.CurrentPage is ParentSelectionPage selection && selection.ViewModel.FilteredObjectList?.Count == 3));
+            Assert.True(await _app.WaitUntil(() => _app.CurrentPage is ParentSelectionPage selection && selection.ViewModel.FilteredObjectList?.Count >= 3));
             var selection = (ParentSelectionPage)_app.CurrentPage;
             Assert.True(selection.ViewModel.CanCreateNewObject);
             var alertsBefore = _app.Alerts.Count;

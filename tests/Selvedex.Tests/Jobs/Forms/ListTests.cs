@@ -95,7 +95,7 @@ namespace Selvedex.Tests.Jobs.Forms
                 page.ViewModel.RefreshCommand.Execute(null);
                 return true;
             });
-            Assert.True(await _app.WaitUntil(() => Items(list).Select(i => i.Title).SequenceEqual(new[] { "Aare bridge", "Old mill bridge", "Rail bridge" })),
+            Assert.True(await _app.WaitUntil(() => Items(list).Select(i => i.Title).Take(3).SequenceEqual(new[] { "Aare bridge", "Old mill bridge", "Rail bridge" })),
                 string.Join(", ", Items(list).Select(i => i.Title)));
             Assert.Equal("8 m", Items(list)[0].Distance);
 

@@ -5,6 +5,7 @@ using LanraVel.Client.Common.Resources;
 using LanraVel.Client.Common.ViewModels;
 using LanraVel.Client.Common.Views.Form;
 using LanraVel.Client.Common.Views.Form.Factory;
+using LanraVel.Client.Common.Views.Form.FormFields;
 using Selvedex.Tests.Support;
 using Syncfusion.XForms.PopupLayout;
 using Xamarin.Forms;
@@ -79,6 +80,42 @@ namespace Selvedex.Tests.Jobs.Forms
             });
             Assert.True(await _app.WaitUntil(() => !Shell.Current.Navigation.ModalStack.Contains(popup)));
             await Settled(_app, page);
+            await _app.GoTo("///MapPage", "MapPage");
+        }
+
+        [Fact]
+        public async Task Button_copies_field_values_and_another_record_pastes_them()
+        {
+            await Load(_app);
+            var oldMill = new Guid("7e000000-0000-0000-0000-000000000002");
+            Button Button(FormPage page, int field) => Control<UnitButton>(page, field).FindByName<Button>("Button");
+
+            // Nothing copied yet: pasting says so.
+            var page = Assert.IsType<FormPage>(await Open(_app, Bridge));
+            var outputBefore = _app.Output.Count;
+            await _app.OnMain(() => { ((IButtonController)Button(page, 37)).SendClicked(); return true; });
+            Assert.True(await _app.WaitUntil(() => _app.Output.Skip(outputBefore).Contains("[toast] Clipboard is empty, nothing to paste!")));
+
+            await _app.OnMain(() => { ((IButtonController)Button(page, 28)).SendClicked(); return true; });
+            Assert.True(await _app.WaitUntil(() => _app.Output.Skip(outputBefore).Contains("[toast] Values copied to clipboard")));
+
+            await _app.GoTo("///MapPage", "MapPage");
+
+            // A new bridge takes the copied title and width (it has no position yet, so no
+            // elevation: the page says so).
+            var alertsBefore = _app.Alerts.Count;
+            await _app.OnMain(async () =>
+            {
+                var context = await LanraVel.Client.Common.Domain.Manager.Data.FormDataManager.Instance.GetNewObjectCreationContext();
+                context.CompleteNewObjectCreationContext(Survey, LanraVel.Client.Common.Domain.Manager.UserManager.Instance.MyUser.Mandants[0].Id);
+                await LanraVel.Client.Common.Domain.Manager.NavigationManager.NavigateToFormPage(await FormFactory.Instance.CreateFormPage(context));
+            });
+            Assert.True(await _app.WaitUntil(() => (_app.CurrentPage as FormPage)?.ViewModel.Source?.Id is Guid id && id != Bridge && id != oldMill));
+            page = (FormPage)_app.CurrentPage;
+            await Answer(_app, alertsBefore, "Elevation: ", true);
+            await Settled(_app, page);
+            await _app.OnMain(() => { ((IButtonController)Button(page, 37)).SendClicked(); return true; });
+            Assert.True(await _app.WaitUntil(() => Value(page.ViewModel.Source, 1).ValueStr == "Aare bridge" && Value(page.ViewModel.Source, 2).ValueNum == 4m));
             await _app.GoTo("///MapPage", "MapPage");
         }
     }

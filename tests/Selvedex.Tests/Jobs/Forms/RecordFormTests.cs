@@ -46,7 +46,7 @@ namespace Selvedex.Tests.Jobs.Forms
                 (6, typeof(UnitCheckbox)), (8, typeof(UnitDatePicker)), (9, typeof(UnitTimePicker)), (20, typeof(UnitGroup)),
                 (21, typeof(UnitEntry)), (22, typeof(UnitExpanderControl)), (24, typeof(UnitSegmentedControl)),
                 (25, typeof(UnitPriorityControl)), (26, typeof(UnitComboBox)), (27, typeof(UnitTreeViewControl)),
-                (28, typeof(UnitButton)), (29, typeof(UnitWorkflowBar)), (35, typeof(UnitPicker)), (30, typeof(UnitPhotoFormControl)),
+                (28, typeof(UnitButton)), (37, typeof(UnitButton)), (29, typeof(UnitWorkflowBar)), (35, typeof(UnitPicker)), (30, typeof(UnitPhotoFormControl)),
                 (31, typeof(UnitVoiceRecorder)), (32, typeof(UnitSignatureFormControl)), (33, typeof(UnitPdfMiniaturePanel)),
                 (34, typeof(UnitNestedPdfViewer)), (40, typeof(MapCoordinatesControl)), (41, typeof(MapWktControl)),
                 (42, typeof(UnitBezugspunkt)), (43, typeof(UnitAxisPicker)), (50, typeof(UnitChildrenForms)), (51, typeof(UnitNestedForm)), (52, typeof(UnitChildrenForms)),
