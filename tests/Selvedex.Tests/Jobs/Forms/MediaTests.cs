@@ -86,7 +86,7 @@ namespace Selvedex.Tests.Jobs.Forms
         }
 
         [Fact]
-        public async Task A_voice_note_is_recorded_as_a_wav_file_and_played_back()
+        public async Task A_voice_note_is_recorded_as_a_wav_file_played_back_and_deleted_once_confirmed()
         {
             var page = await MediaTab();
             var control = Control<UnitVoiceRecorder>(page, 31);
@@ -108,14 +108,19 @@ namespace Selvedex.Tests.Jobs.Forms
             Assert.Equal(bytes.Length - 44, BitConverter.ToInt32(bytes, 40));
             Assert.True(bytes.Length > 44, "no sound recorded");
 
-            // Played back from the form.
+            // Played back from the form, then deleted there once the user confirms.
             var player = CrossViewModelLocator.Instance.VoiceRecorderViewModel;
             await _app.OnMain(() => Shell.Current.Navigation.PushAsync(new VoiceRecorderPage(value, page.ViewModel)));
             Assert.True(await _app.WaitUntil(() => player.IsPlayingSound || player.RecordTime != "00:00:00"));
-            await _app.OnMain(() => { player.StopPlaying(); return Shell.Current.Navigation.PopAsync(); });
-
-            await _app.OnMain(() => Shell.Current.Navigation.PopAsync());
-            Assert.True(await _app.WaitUntil(async () => Value(await Stored(Bridge), 31).Values.Any(v => v.ValueStr == value.ValueStr)));
+            var playerPage = (VoiceRecorderPage)_app.CurrentPage;
+            await _app.OnMain(() => { ((IButtonController)Descendants(playerPage).OfType<Button>().Single(b => b.Text == ResStrings.Stop_Btn)).SendClicked(); return true; });
+            Assert.True(await _app.WaitUntil(() => !player.IsPlayingSound));
+            var alertsBefore = _app.Alerts.Count;
+            await _app.OnMain(() => { ((IMenuItemController)playerPage.ToolbarItems.Single()).Activate(); return true; });
+            await Answer(_app, alertsBefore, ResStrings.ConfirmDeleteVoice_Msg, true);
+            Assert.True(await _app.WaitUntil(() => _app.CurrentPage == page && !Value(page.ViewModel.Source, 31).Values.Any()));
+            Assert.False(File.Exists(page.ViewModel.GetMediaItemFilePath(value)));
+            Assert.True(await _app.WaitUntil(async () => !Value(await Stored(Bridge), 31).Values.Any()));
             await _app.GoTo("///MapPage", "MapPage");
         }
 
