@@ -121,6 +121,12 @@ namespace LanraVel.Client.Common.Views.Form.Factory
             // Refresh runs after any error dialog has been dismissed.
             await ViewModel.Refresh();
 
+            // Checked again because the page can be left and disposed while Refresh is awaited.
+            if (ViewModel?.Source == null)
+            {
+                return;
+            }
+
             ((FormTabItemView)_viewSwitcher?.Children[_viewSwitcher.SelectedIndex])?.OnAppearing();
         }
 
