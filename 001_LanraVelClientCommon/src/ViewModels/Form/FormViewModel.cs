@@ -169,6 +169,9 @@ namespace LanraVel.Client.Common.ViewModels.Form
             IsReadOnly = Source.UserPermissions == UserPermission.Unset
                 ? Source.FormDefinition.IsReadOnly || await FormDefinitionCacheManager.Instance.IsWorkflowEndStatus(Source.WorkflowStatusId, Source.FormDefinitionId)
                 : !Source.UserPermissions.HasFlag(UserPermission.Update) || await FormDefinitionCacheManager.Instance.IsWorkflowEndStatus(Source.WorkflowStatusId, Source.FormDefinitionId);
+            // The page may have been closed (Source released) while the workflow status was read.
+            if (Source == null)
+                return;
 
             IsDeleteAllowed = Source.UserPermissions != UserPermission.Unset ? Source.UserPermissions.HasFlag(UserPermission.Delete) : Source.FormDefinition.IsDeleteAllowed;
             // With Unset permissions, adding and deleting children simply follow IsReadOnly, so
