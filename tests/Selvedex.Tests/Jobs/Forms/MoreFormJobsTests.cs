@@ -10,12 +10,17 @@ using LanraVel.Client.Common.Domain.Manager.Data;
 using LanraVel.Client.Common.Domain.Manager.FormDefinition;
 using LanraVel.Client.Common.Resources;
 using LanraVel.Client.Common.Services;
+using LanraVel.Client.Common.Views.Form;
 using LanraVel.Client.Common.Views.Form.Factory;
 using LanraVel.Client.Common.Views.Form.FormFields;
+using LanraVel.Client.Common.Views.Form.FormFields.Media;
 using LanraVel.Common.Model.FormData;
 using LanraVel.Common.Model.FormDefinition;
 using Selvedex.Tests.Support;
+using Sharpnado.Tabs;
+using SkiaSharp;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xunit;
 using static Selvedex.Tests.Jobs.Forms.FormsData;
 
@@ -85,6 +90,77 @@ namespace Selvedex.Tests.Jobs.Forms
                 string.Join("\n", _app.Alerts.Skip(alertsBefore).Select(a => a.Title + ": " + a.Message)));
             Assert.DoesNotContain(_app.Alerts.Skip(alertsBefore), a => a.Title == "Wizard error");
             await _app.GoTo("///MapPage", "MapPage");
+        }
+
+        [Fact]
+        public async Task Photo_viewer_copies_to_the_gallery_and_an_edit_replaces_the_photo()
+        {
+            await Load(_app);
+            var page = Assert.IsType<FormPage>(await Open(_app, Bridge));
+            await _app.OnMain(() => page.FindByName<TabHostView>("_tabHostView").SelectedIndex = 2);
+            var control = Control<UnitPhotoFormControl>(page, 30);
+            var photos = Value(page.ViewModel.Source, 30);
+            var camera = Path.Combine(Path.GetTempPath(), $"camera-{Guid.NewGuid():N}.jpg");
+            using (var bitmap = new SKBitmap(64, 48))
+            using (var data = SKImage.FromBitmap(bitmap).Encode(SKEncodedImageFormat.Jpeg, 90))
+            using (var file = File.Create(camera))
+                data.SaveTo(file);
+            Environment.SetEnvironmentVariable("SELVEDEX_CAPTURE_PHOTO", camera);
+            try
+            {
+                Choose(ResStrings.TakePhoto_DialBtn);
+                await _app.OnMain(() => { control.AddPhoto.Execute(null); return true; });
+                Assert.True(await _app.WaitUntil(() => photos.Values.Count == 1));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("SELVEDEX_CAPTURE_PHOTO", null);
+            }
+            var photo = photos.Values.Single();
+            var taken = page.ViewModel.GetMediaItemFilePath(photo);
+
+            await _app.OnMain(() =>
+            {
+                var miniature = Descendants(control).OfType<View>().First(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any(t => t.Command != null && t.Command != control.AddPhoto));
+                miniature.GestureRecognizers.OfType<TapGestureRecognizer>().First(t => t.Command != null).Command.Execute(null);
+                return true;
+            });
+            PhotoViewerPage viewer = null;
+            Assert.True(await _app.WaitUntil(() => (viewer = _app.CurrentPage as PhotoViewerPage) != null), "no viewer");
+
+            // Copied to the device's album under the record's name.
+            var outputBefore = _app.Output.Count;
+            Choose(ResStrings.CopyPhotoToGallery_Lbl);
+            await _app.OnMain(() => { viewer.ToolbarItems.Single().Command.Execute(null); return true; });
+            Assert.True(await _app.WaitUntil(() => _app.Output.Skip(outputBefore).Contains("[toast] " + ResStrings.OperationSuccessfull_Toast)));
+            var album = Path.Combine(_app.DeviceDir, "storage", "Pictures", "Selvedex");
+            Assert.Contains(Directory.GetFiles(album), f => Path.GetFileName(f).EndsWith("_num1.jpg") && new FileInfo(f).Length == new FileInfo(taken).Length);
+
+            // Turned a quarter in the editor and left: the edited image replaces the photo (under a
+            // new name, taken from the clock to the second, so a user's second later).
+            await Task.Delay(1100);
+            await _app.OnMain(() =>
+            {
+                ((IButtonController)Descendants(viewer).OfType<Button>().Single(b => b.Text == "Rotate")).SendClicked();
+                return Shell.Current.Navigation.PopAsync();
+            });
+            Assert.True(await _app.WaitUntil(() => page.ViewModel.GetMediaItemFilePath(photo) != taken));
+            Assert.False(File.Exists(taken));
+            using (var edited = SKBitmap.Decode(page.ViewModel.GetMediaItemFilePath(photo)))
+                Assert.Equal((48, 64), (edited.Width, edited.Height));
+            Assert.True(await _app.WaitUntil(async () => Value(await Stored(Bridge), 30).Values.Single().ValueStr == photo.ValueStr));
+            await _app.GoTo("///MapPage", "MapPage");
+        }
+
+        /// <summary>Answers the next action sheet shown with the given button.</summary>
+        private static void Choose(string button)
+        {
+            var subscriber = new object();
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(subscriber, Page.ActionSheetSignalName, (page, sheet) =>
+            {
+                MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(subscriber, Page.ActionSheetSignalName);
+                sheet.SetResult(button);
+            });
         }
     }
 }
