@@ -311,7 +311,8 @@ namespace LanraVel.Client.Common.Domain.Manager.Files
                     var ex = new Exception($"Download failed for selvedex id {downloadItem.FormDataId} / data field ids {string.Join(",", downloadItem.FormDataFieldIds)}", e);
                     AppCenterManager.Instance.Report(ex, null, nameof(ProcessDownload));
 
-                    // put back to queue if still not processed
+                    // put back to queue if still not processed (taken from the persistent queue first, as above, so it is not held twice)
+                    lock (_persistentQueue) _persistentQueue.Remove(downloadItem);
                     await TryToRequeue(downloadItem);
                 }
                 finally
