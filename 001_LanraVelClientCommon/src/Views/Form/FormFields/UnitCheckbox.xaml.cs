@@ -69,7 +69,6 @@ namespace LanraVel.Client.Common.Views.Form.FormFields
             }
 
             ChildrenHorizontalLayout.IsVisible = children.Count == 1;
-            children.AddRange(children);
 
             if (children.Count == 1)
             {
