@@ -13,6 +13,8 @@ using LanraVel.Client.Common.Services;
 using LanraVel.Client.Common.Views.Form;
 using LanraVel.Client.Common.Views.Form.Factory;
 using LanraVel.Client.Common.Views.Form.FormFields;
+using LanraVel.Client.Common.Views.Form.FormFields.Interfaces;
+using LanraVel.Client.Common.Views.Form.FormFields.List;
 using LanraVel.Client.Common.Views.Form.FormFields.Media;
 using LanraVel.Common.Model.FormData;
 using LanraVel.Common.Model.FormDefinition;
@@ -68,28 +70,48 @@ namespace Selvedex.Tests.Jobs.Forms
             });
         }
 
+        /// <summary>
+        /// The roof inspection's records go again, as the device drops a form's local data, so the
+        /// record lists of the other tests show only theirs.
+        /// </summary>
+        private async Task UnloadRoof()
+        {
+            await _app.GoTo("///MapPage", "MapPage");
+            await _app.OnMain(async () =>
+            {
+                foreach (var form in JsonSerializer.Deserialize<List<FormDefinitionModel>>(File.ReadAllText(Path.Combine(Wizard(), "forms.json")), Json))
+                    await FormDataManager.Instance.DeleteAllDataForForm(form, false, true);
+            });
+        }
+
         [Fact]
         public async Task Copy_wizard_copies_the_condition_to_the_parts_once_confirmed()
         {
             await LoadRoof();
-            var page = Assert.IsType<FormPage>(await Open(_app, Roof));
-            var button = AllControls(page).OfType<UnitButton>().Single(c => c.Source.FormFieldDefinitionId == WizardField(3)).FindByName<Button>("Button");
-            Assert.True(await _app.WaitUntil(() => button.IsEnabled), "the wizard button stays disabled");
+            try
+            {
+                var page = Assert.IsType<FormPage>(await Open(_app, Roof));
+                var button = AllControls(page).OfType<UnitButton>().Single(c => c.Source.FormFieldDefinitionId == WizardField(3)).FindByName<Button>("Button");
+                Assert.True(await _app.WaitUntil(() => button.IsEnabled), "the wizard button stays disabled");
 
-            // Cancelled: nothing is copied.
-            var alertsBefore = _app.Alerts.Count;
-            await _app.OnMain(() => { ((IButtonController)button).SendClicked(); return true; });
-            await Answer(_app, alertsBefore, ResStrings.Wizard_Awn_Confirmation_Msg, false);
-            await Task.Delay(300);
-            Assert.Empty((await Stored(Slope)).Fields.Single(f => f.FormFieldDefinitionId == WizardField(5)).Values);
+                // Cancelled: nothing is copied.
+                var alertsBefore = _app.Alerts.Count;
+                await _app.OnMain(() => { ((IButtonController)button).SendClicked(); return true; });
+                await Answer(_app, alertsBefore, ResStrings.Wizard_Awn_Confirmation_Msg, false);
+                await Task.Delay(300);
+                Assert.Empty((await Stored(Slope)).Fields.Single(f => f.FormFieldDefinitionId == WizardField(5)).Values);
 
-            alertsBefore = _app.Alerts.Count;
-            await _app.OnMain(() => { ((IButtonController)button).SendClicked(); return true; });
-            await Answer(_app, alertsBefore, ResStrings.Wizard_Awn_Confirmation_Msg, true);
-            Assert.True(await _app.WaitUntil(async () => (await Stored(Slope)).Fields.Single(f => f.FormFieldDefinitionId == WizardField(5)).Values.SingleOrDefault()?.ValueListItemId == Poor),
-                string.Join("\n", _app.Alerts.Skip(alertsBefore).Select(a => a.Title + ": " + a.Message)));
-            Assert.DoesNotContain(_app.Alerts.Skip(alertsBefore), a => a.Title == "Wizard error");
-            await _app.GoTo("///MapPage", "MapPage");
+                alertsBefore = _app.Alerts.Count;
+                await _app.OnMain(() => { ((IButtonController)button).SendClicked(); return true; });
+                await Answer(_app, alertsBefore, ResStrings.Wizard_Awn_Confirmation_Msg, true);
+                Assert.True(await _app.WaitUntil(async () => (await Stored(Slope)).Fields.Single(f => f.FormFieldDefinitionId == WizardField(5)).Values.SingleOrDefault()?.ValueListItemId == Poor),
+                    string.Join("\n", _app.Alerts.Skip(alertsBefore).Select(a => a.Title + ": " + a.Message)));
+                Assert.DoesNotContain(_app.Alerts.Skip(alertsBefore), a => a.Title == "Wizard error");
+            }
+            finally
+            {
+                await UnloadRoof();
+            }
         }
 
         [Fact]
@@ -150,6 +172,36 @@ namespace Selvedex.Tests.Jobs.Forms
                 Assert.Equal((48, 64), (edited.Width, edited.Height));
             Assert.True(await _app.WaitUntil(async () => Value(await Stored(Bridge), 30).Values.Single().ValueStr == photo.ValueStr));
             await _app.GoTo("///MapPage", "MapPage");
+        }
+
+        [Fact]
+        public async Task Priority_shows_the_records_priority_and_a_checkbox_enables_its_sub_field()
+        {
+            await LoadRoof();
+            try
+            {
+                var page = Assert.IsType<FormPage>(await Open(_app, Roof));
+                T Control<T>(int field) => AllControls(page).OfType<T>().Single(c => ((IFormFieldControl)c).Source.FormFieldDefinitionId == WizardField(field));
+
+                // The record's priority as its arrow, beside the name of the field's value.
+                var priority = Control<UnitPriorityControl>(8);
+                var labels = Descendants(priority).OfType<Label>().Select(l => l.Text).ToList();
+                Assert.Contains("\uF106", labels);
+                Assert.Contains("Poor", labels);
+
+                // The sub-field sits beside its checkbox, enabled once the box is ticked.
+                var checkbox = Control<UnitCheckbox>(10);
+                var note = Descendants(checkbox).OfType<UnitEntry>().Single(c => c.Source.FormFieldDefinitionId == WizardField(11));
+                Assert.Same(checkbox.FindByName<Grid>("ChildrenHorizontalLayout"), note.Parent);
+                Assert.False(((VisualElement)note).IsEnabled);
+                await _app.OnMain(() => checkbox.FindByName<Switch>("Swtch").IsToggled = true);
+                Assert.True(((VisualElement)note).IsEnabled);
+                Assert.True(page.ViewModel.Source.Fields.Single(f => f.FormFieldDefinitionId == WizardField(10)).ValueBl);
+            }
+            finally
+            {
+                await UnloadRoof();
+            }
         }
 
         /// <summary>Answers the next action sheet shown with the given button.</summary>
