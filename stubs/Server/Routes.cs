@@ -215,7 +215,9 @@ namespace Selvedex.Server
         /// </summary>
         private static MobileMetadataResponse Metadata(Store store, Caller caller, MobileMetadataRequest request)
         {
-            var response = new MobileMetadataResponse { Timestamp = store.Stamp(), Device = store.GetDevice(caller) };
+            // The update asked of the app: SuggestUpdate / ForceUpdate as the data folder's update.json sets them.
+            var update = Store.ReadJson<MobileMetadataResponse>(Path.Combine(store.DataDir, "update.json"));
+            var response = new MobileMetadataResponse { Timestamp = store.Stamp(), Device = store.GetDevice(caller), SuggestUpdate = update?.SuggestUpdate == true, ForceUpdate = update?.ForceUpdate == true };
             foreach (var form in store.GetForms())
             {
                 var metadata = new FormMetadata { Id = form.Id, Version = form.Version, MandantIds = form.FormMandants.Select(m => m.MandantId).ToList() };

@@ -9,9 +9,11 @@ using LanraVel.Client.Common.Domain.Manager;
 using LanraVel.Client.Common.Domain.Manager.Data;
 using LanraVel.Client.Common.Domain.Manager.Files;
 using LanraVel.Client.Common.Domain.Manager.FormDefinition;
+using LanraVel.Client.Common.Resources;
 using LanraVel.Client.Common.Services;
 using LanraVel.Client.Common.ViewModels.Form;
 using LanraVel.Common.Model.FormData;
+using LanraVel.Common.Model.Metadata;
 using LanraVel.Common.Tools.Files;
 using LanraVel.Common.WebApi;
 using Refit;
@@ -23,7 +25,8 @@ namespace Selvedex.Tests.Jobs.Sync
 {
     /// <summary>
     /// Rules the sync jobs rest on that the job tests leave aside: the media download's retry
-    /// after a failure, and a form without a report configured (F3).
+    /// after a failure, a form without a report configured (F3), and the update the server asks
+    /// for in the metadata (A4).
     /// </summary>
     [Collection(AppCollection.Name)]
     public class SyncRulesTests
@@ -93,6 +96,42 @@ namespace Selvedex.Tests.Jobs.Sync
             Assert.True(await _app.WaitUntil(() => viewModel.RadialMenuCommands.Contains(viewModel.SyncObservationCommand)), "the radial menu was not filled");
             Assert.DoesNotContain(viewModel.SendReportCommand, viewModel.RadialMenuCommands);
             await _app.GoTo("///MapPage", "MapPage");
+        }
+
+        [Fact]
+        public async Task Metadata_asking_for_an_update_opens_the_store_and_imports_nothing_and_a_suggested_one_can_be_put_off()
+        {
+            await SyncSetup.Start(_app);
+            var update = Path.Combine(_app.ServerDataDir, "update.json");
+            int Opened() => _app.Output.Count(l => l.StartsWith("Launcher: open "));
+            try
+            {
+                // Forced: one button only, then the store; the server's device record (not approved) is not imported.
+                File.WriteAllText(update, JsonSerializer.Serialize(new MobileMetadataResponse { ForceUpdate = true }, SystemTextJsonContentSerializer.GetDefaultJsonSerializerOptions()));
+                var (shown, opened) = (_app.Alerts.Count, Opened());
+                var check = _app.OnMain(() => ApplicationManager.Instance.CheckUserMetadata());
+                var alert = await _app.WaitForAlert(shown, ResStrings.AppUpdateRequired_Msg);
+                Assert.Null(alert.Accept);
+                alert.SetResult(false);
+                Assert.False(await check);
+                Assert.Equal(opened + 1, Opened());
+                Assert.True(UserManager.Instance.IsAuthenticated);
+
+                // Suggested and put off: no store, nothing imported.
+                File.WriteAllText(update, JsonSerializer.Serialize(new MobileMetadataResponse { SuggestUpdate = true }, SystemTextJsonContentSerializer.GetDefaultJsonSerializerOptions()));
+                (shown, opened) = (_app.Alerts.Count, Opened());
+                check = _app.OnMain(() => ApplicationManager.Instance.CheckUserMetadata());
+                alert = await _app.WaitForAlert(shown, ResStrings.AppUpdateRequired_Msg);
+                Assert.Equal(ResStrings.Later_Btn, alert.Cancel);
+                alert.SetResult(false);
+                Assert.False(await check);
+                Assert.Equal(opened, Opened());
+                Assert.True(UserManager.Instance.IsAuthenticated);
+            }
+            finally
+            {
+                File.Delete(update);
+            }
         }
     }
 }
