@@ -13,6 +13,7 @@ using LanraVel.Client.Common.Services;
 using LanraVel.Client.Common.Views.Form;
 using LanraVel.Client.Common.Views.Form.Factory;
 using LanraVel.Client.Common.Views.Form.FormFields;
+using LanraVel.Client.Common.Views.Form.FormFields.Forms;
 using LanraVel.Client.Common.Views.Form.FormFields.Interfaces;
 using LanraVel.Client.Common.Views.Form.FormFields.List;
 using LanraVel.Client.Common.Views.Form.FormFields.Media;
@@ -70,6 +71,16 @@ namespace Selvedex.Tests.Jobs.Forms
             });
         }
 
+        /// <summary>Opens the roof inspection and waits until its nested visit is shown too.</summary>
+        private async Task<FormPage> OpenRoof()
+        {
+            var page = Assert.IsType<FormPage>(await Open(_app, Roof));
+            var visit = AllControls(page).OfType<UnitNestedForm>().Single();
+            Assert.True(await _app.WaitUntil(() => visit.FindByName<ContentView>("NestedContentView").Content != null));
+            await Task.Delay(300);
+            return page;
+        }
+
         /// <summary>
         /// The roof inspection's records go again, as the device drops a form's local data, so the
         /// record lists of the other tests show only theirs.
@@ -90,7 +101,7 @@ namespace Selvedex.Tests.Jobs.Forms
             await LoadRoof();
             try
             {
-                var page = Assert.IsType<FormPage>(await Open(_app, Roof));
+                var page = await OpenRoof();
                 var button = AllControls(page).OfType<UnitButton>().Single(c => c.Source.FormFieldDefinitionId == WizardField(3)).FindByName<Button>("Button");
                 Assert.True(await _app.WaitUntil(() => button.IsEnabled), "the wizard button stays disabled");
 
@@ -180,7 +191,7 @@ namespace Selvedex.Tests.Jobs.Forms
             await LoadRoof();
             try
             {
-                var page = Assert.IsType<FormPage>(await Open(_app, Roof));
+                var page = await OpenRoof();
                 T Control<T>(int field) => AllControls(page).OfType<T>().Single(c => ((IFormFieldControl)c).Source.FormFieldDefinitionId == WizardField(field));
 
                 // The record's priority as its arrow, beside the name of the field's value.
