@@ -19,6 +19,7 @@ using LanraVel.Client.Common.Views.Form.FormFields.List;
 using LanraVel.Client.Common.Views.Form.FormFields.Media;
 using LanraVel.Common.Model.FormData;
 using LanraVel.Common.Model.FormDefinition;
+using LanraVel.Common.Model.FormDefinition.List;
 using Selvedex.Tests.Support;
 using Sharpnado.Tabs;
 using SkiaSharp;
@@ -51,9 +52,14 @@ namespace Selvedex.Tests.Jobs.Forms
         private async Task LoadRoof()
         {
             await Load(_app);
+            var served = Path.Combine(_app.ServerDataDir, "listitems");
+            foreach (var file in Directory.GetFiles(Path.Combine(Wizard(), "listitems")))
+                File.Copy(file, Path.Combine(served, Path.GetFileName(file)), true);
             await _app.OnMain(async () =>
             {
                 var mandantId = UserManager.Instance.MyUser.Mandants[0].Id;
+                foreach (var list in JsonSerializer.Deserialize<List<ListModel>>(File.ReadAllText(Path.Combine(Wizard(), "lists.json")), Json))
+                    await LocalStoreHandler.Instance.PutObject(list);
                 foreach (var form in JsonSerializer.Deserialize<List<FormDefinitionModel>>(File.ReadAllText(Path.Combine(Wizard(), "forms.json")), Json))
                 {
                     form.FormMandants.ForEach(m => m.MandantId = mandantId);
@@ -208,6 +214,31 @@ namespace Selvedex.Tests.Jobs.Forms
                 await _app.OnMain(() => checkbox.FindByName<Switch>("Swtch").IsToggled = true);
                 Assert.True(((VisualElement)note).IsEnabled);
                 Assert.True(page.ViewModel.Source.Fields.Single(f => f.FormFieldDefinitionId == WizardField(10)).ValueBl);
+            }
+            finally
+            {
+                await UnloadRoof();
+            }
+        }
+
+        [Fact]
+        public async Task Wfs_items_near_the_record_are_offered_and_a_list_that_fails_to_load_shows_on_its_field()
+        {
+            await LoadRoof();
+            try
+            {
+                var page = await OpenRoof();
+                UnitPicker Picker(int field) => AllControls(page).OfType<UnitPicker>().Single(c => c.Source.FormFieldDefinitionId == WizardField(field));
+                string[] Choices(int field) => Picker(field).FindByName<Picker>("LstPicker").ItemsSource.Cast<ListItemModel>().Select(i => i.NameEn).ToArray();
+
+                // The contractors near the roof from the server's WFS list, the nearest chosen.
+                Assert.True(await _app.WaitUntil(() => Choices(12).Contains("(GEO) Roofers of Bern")), string.Join(", ", Choices(12)));
+                Assert.DoesNotContain("(GEO) Roofers of Zurich", Choices(12));
+                Assert.Equal("RB", Picker(12).Source.Values.Single().ValueExternalCode);
+
+                // The server knows no catchments: the field says so.
+                Assert.True(await _app.WaitUntil(() => Picker(13).Source.ErrorMessage != null));
+                Assert.Contains("404", Picker(13).Source.ErrorMessage);
             }
             finally
             {
