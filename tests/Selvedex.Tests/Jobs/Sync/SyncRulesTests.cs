@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
 using LanraVel.Client.Common;
+using LanraVel.Client.Common.Domain;
 using LanraVel.Client.Common.Domain.Manager;
 using LanraVel.Client.Common.Domain.Manager.Data;
 using LanraVel.Client.Common.Domain.Manager.Files;
@@ -26,7 +27,7 @@ namespace Selvedex.Tests.Jobs.Sync
     /// <summary>
     /// Rules the sync jobs rest on that the job tests leave aside: the media download's retry
     /// after a failure, a form without a report configured (F3), and the update the server asks
-    /// for in the metadata (A4).
+    /// for in the metadata (A4), and a change of the user's rights (A6).
     /// </summary>
     [Collection(AppCollection.Name)]
     public class SyncRulesTests
@@ -131,6 +132,46 @@ namespace Selvedex.Tests.Jobs.Sync
             finally
             {
                 File.Delete(update);
+            }
+        }
+
+        [Fact]
+        public async Task Rights_change_removes_records_no_longer_granted_and_keeps_those_with_unsent_changes()
+        {
+            await SyncSetup.Start(_app);
+            var other = SyncSetup.OtherDevice<IFormDataApi>(_app);
+            await _app.OnMain(() => SignalRManager.Instance.Disconnect());
+            try
+            {
+                var since = (await SyncSetup.Metadata()).Timestamp;
+                var revoked = await other.UpdateObject(SyncSetup.ServerRecord("Poplar 1"));
+                var edited = await other.UpdateObject(SyncSetup.ServerRecord("Poplar 2"));
+                var granted = await SyncSetup.Metadata(since);
+                await _app.OnMain(() => DataImportManager.Instance.UpdateFormData(granted));
+                Assert.NotNull(await FormDataManager.Instance.LoadObjectSummaryById(revoked.Id));
+                await _app.OnMain(async () =>
+                {
+                    using var record = await FormDataManager.Instance.GetSelvedexObject(edited.Id);
+                    record.GetStandardFieldByDefId(SyncSetup.TitleId).ValueStr = "Poplar 2, leaning";
+                    await FormDataManager.Instance.UpdateLocal(record);
+                });
+
+                // The server's next answer lists neither record; the stand-in keeps no rights,
+                // so the test marks the answer as a change of the user's rights.
+                var changed = await SyncSetup.Metadata(granted.Timestamp);
+                changed.UserRightsChanged = true;
+                await _app.OnMain(() => DataImportManager.Instance.UpdateFormData(changed));
+
+                Assert.Null(await FormDataManager.Instance.LoadObjectSummaryById(revoked.Id));
+                Assert.Null(await LocalStoreHandler.Instance.GetObject<SelvedexObjectModel>(revoked.Id));
+                Assert.True((await FormDataManager.Instance.LoadObjectSummaryById(edited.Id)).ToSync);
+                var remembered = (await LocalStoreHandler.Instance.GetObject<UserMetadata>("UserMetadata")).RoleRelatedObjectIds;
+                Assert.DoesNotContain(revoked.Id, remembered);
+                Assert.DoesNotContain(edited.Id, remembered);
+            }
+            finally
+            {
+                await _app.OnMain(() => SignalRManager.Instance.Connect());
             }
         }
     }
