@@ -31,7 +31,8 @@ using static Selvedex.Tests.Jobs.Forms.FormsData;
 namespace Selvedex.Tests.Jobs.Forms
 {
     /// <summary>
-    /// F18 copy wizards, and further jobs of the record forms.
+    /// F18 the two copy wizards, F11 the photo viewer, F16 the priority control, a checkbox with
+    /// its sub-field and WFS lists, on a roof inspection of Data/wizard and the bridge.
     /// </summary>
     [Collection(AppCollection.Name)]
     public class MoreFormJobsTests
@@ -102,7 +103,7 @@ namespace Selvedex.Tests.Jobs.Forms
         }
 
         [Fact]
-        public async Task Copy_wizard_copies_the_condition_to_the_parts_once_confirmed()
+        public async Task Copy_wizards_fill_the_parts_from_the_roof_once_confirmed()
         {
             await LoadRoof();
             try
@@ -124,6 +125,15 @@ namespace Selvedex.Tests.Jobs.Forms
                 Assert.True(await _app.WaitUntil(async () => (await Stored(Slope)).Fields.Single(f => f.FormFieldDefinitionId == WizardField(5)).Values.SingleOrDefault()?.ValueListItemId == Poor),
                     string.Join("\n", _app.Alerts.Skip(alertsBefore).Select(a => a.Title + ": " + a.Message)));
                 Assert.DoesNotContain(_app.Alerts.Skip(alertsBefore), a => a.Title == "Wizard error");
+
+                // GR_AWN_01 reads its own fields: the roof's gutters are unanswered, so the part
+                // takes the default item.
+                var gutters = new Guid("d216aae2-71bd-4d59-ac20-a270f2d62f47");
+                alertsBefore = _app.Alerts.Count;
+                await _app.OnMain(() => { ((IButtonController)AllControls(page).OfType<UnitButton>().Single(c => c.Source.FormFieldDefinitionId == WizardField(14)).FindByName<Button>("Button")).SendClicked(); return true; });
+                await Answer(_app, alertsBefore, ResStrings.Wizard_Awn_Confirmation_Msg, true);
+                Assert.True(await _app.WaitUntil(async () => (await Stored(Slope)).Fields.Single(f => f.FormFieldDefinitionId == gutters).Values.SingleOrDefault()?.ValueListItemId == new Guid("5e8786e1-17b1-479a-a1e6-6bbfcb022db6")),
+                    string.Join("\n", _app.Alerts.Skip(alertsBefore).Select(a => a.Title + ": " + a.Message)));
             }
             finally
             {
