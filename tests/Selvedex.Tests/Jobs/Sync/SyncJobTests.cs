@@ -77,6 +77,10 @@ namespace Selvedex.Tests.Jobs.Sync
 
             // From an approved device, the sync's last step queues every unsent record.
             await _app.StoreApprovedDevice();
+            // A start message that comes while the sync service is still stopping is skipped, as on
+            // a device (MainActivity.IsServiceRunning): the service of the sync above ends first.
+            var activity = (LanraVel.Client.Droid.MainActivity)_app.Activity;
+            Assert.True(await _app.WaitUntil(() => !activity.IsServiceRunning(activity, typeof(LanraVel.Client.Droid.BackgroundServices.DataSyncService))));
             await _app.OnMain(() => FormDataManager.Instance.TryToSyncNotSubmitted());
             Assert.True(await Summary(unsent.Id, s => !s.ToSync), "the unsent record was not sent");
             Assert.NotNull(await SyncSetup.OnServer(_app, unsent.Id));
