@@ -63,6 +63,10 @@ namespace Selvedex.Tests.Jobs.Forms
                 File.Copy(file, target, true);
             }
             await app.StoreApprovedDevice();
+            // A sync still running (from the start or an earlier test) may update the form
+            // definitions under the ones stored here: it ends first.
+            var syncing = typeof(ApplicationManager).GetField("_isStartingSyncing", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            await app.WaitUntil(() => !(bool)syncing.GetValue(ApplicationManager.Instance));
             // Form pages left by an earlier test are let go first, as the shell does once they are
             // gone from its stack.
             var records = Read<List<SelvedexObjectModel>>(Path.Combine(Dir(), "records.json"));
