@@ -81,6 +81,9 @@ namespace Selvedex.Tests.Jobs.Sync
             // a device (MainActivity.IsServiceRunning): the service of the sync above ends first.
             var activity = (LanraVel.Client.Droid.MainActivity)_app.Activity;
             Assert.True(await _app.WaitUntil(() => !activity.IsServiceRunning(activity, typeof(LanraVel.Client.Droid.BackgroundServices.DataSyncService))));
+            // The server is reachable again, as the app's connectivity check finds it (an earlier
+            // test may have left the app's flag from a stop of the server).
+            Assert.True(await _app.OnMain(async () => App.IsRemoteReachable = await ApplicationManager.Instance.CheckServerIsAlive()));
             await _app.OnMain(() => FormDataManager.Instance.TryToSyncNotSubmitted());
             Assert.True(await Summary(unsent.Id, s => !s.ToSync), "the unsent record was not sent");
             Assert.NotNull(await SyncSetup.OnServer(_app, unsent.Id));
