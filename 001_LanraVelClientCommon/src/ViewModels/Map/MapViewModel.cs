@@ -266,11 +266,13 @@ namespace LanraVel.Client.Common.ViewModels.Map
                         case MapShapeType.Polyline:
                             {
                                 obsObj.Polylines = new List<UnitPolyline>() { (UnitPolyline)mapElement };
+                                obsObj.NotifyPropertyChanged(true, nameof(obsObj.Polylines));
                                 break;
                             }
                         case MapShapeType.Polygon:
                             {
                                 obsObj.Polygons = new List<UnitPolygon>() { (UnitPolygon)mapElement };
+                                obsObj.NotifyPropertyChanged(true, nameof(obsObj.Polygons));
                                 break;
                             }
                     }

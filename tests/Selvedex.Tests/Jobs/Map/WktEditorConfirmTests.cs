@@ -20,12 +20,14 @@ namespace Selvedex.Tests.Jobs.Map
     /// <summary>M9: the editor's confirmations (discarding changes, deleting the shape).</summary>
     public partial class WktEditorTests
     {
-        [Fact]
-        public async Task Quitting_after_a_change_asks_to_discard_it_and_no_keeps_the_editor_open()
+        [Theory]
+        [InlineData("POINT (10.42 46.92)")]
+        [InlineData("POLYGON ((10.4 46.9, 10.42 46.9, 10.42 46.92, 10.4 46.9))")]
+        public async Task Quitting_after_a_change_asks_to_discard_it_and_no_keeps_the_editor_open(string wkt)
         {
             var (page, output) = await Open(new WktEditionInput
             {
-                Wkt = "POLYGON ((10.4 46.9, 10.42 46.9, 10.42 46.92, 10.4 46.9))",
+                Wkt = wkt,
                 CanSaveOnCancelPopup = false,
                 ChangeTrackerPopupTtl = "Discard the changes?",
             });

@@ -515,6 +515,7 @@ namespace Unit.Client.Common.Map
                 SelectedMapShape.Latitude = newPosition.Latitude;
                 SelectedMapShape.Longitude = newPosition.Longitude;
                 RefreshSelectedShape();
+                _crossMap.InvokeMapShapesUpdated(_crossMap.MapShapes.ToList());
                 return true;
             }
 
