@@ -407,6 +407,8 @@ namespace LanraVel.Client.Common.Domain.Formula
 					case FormFieldType.DrawField:
 					case FormFieldType.MapField:
 					case FormFieldType.RefreshView:
+					case FormFieldType.PdfViewer:
+					case FormFieldType.NestedPdfViewer:
 						break;
 					default:
 						// Any other field type cannot take a non-bool result. The FormulaException

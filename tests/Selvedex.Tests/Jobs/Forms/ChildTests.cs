@@ -115,15 +115,18 @@ namespace Selvedex.Tests.Jobs.Forms
 
             var defects = Control<UnitChildrenForms>(page, 50);
             Assert.True(await _app.WaitUntil(() => Children(defects).SequenceEqual(new[] { "Cracked deck" })));
-            var deck = await Summary(CrackedDeck);
+            // The row's delete action.
+            var delete = await _app.OnMain(() => defects.FindByName<ListView>("LstChildren").TemplatedItems.Cast<ViewCell>()
+                .Single(c => ((SelvedexObjectSummary)c.BindingContext).Id == CrackedDeck).ContextActions.Single());
+            Assert.True(delete.IsEnabled);
             alertsBefore = _app.Alerts.Count;
-            await _app.OnMain(() => { defects.DeleteChildFormCmd.Execute(deck); return true; });
+            await _app.OnMain(() => { ((IMenuItemController)delete).Activate(); return true; });
             await Answer(_app, alertsBefore, ResStrings.DeleteObservation_Msg, false);
             await Task.Delay(300);
             Assert.NotNull(await Summary(CrackedDeck));
 
             alertsBefore = _app.Alerts.Count;
-            await _app.OnMain(() => { defects.DeleteChildFormCmd.Execute(deck); return true; });
+            await _app.OnMain(() => { ((IMenuItemController)delete).Activate(); return true; });
             await Answer(_app, alertsBefore, ResStrings.DeleteObservation_Msg, true);
             Assert.True(await _app.WaitUntil(async () => await Summary(CrackedDeck) == null && await Stored(CrackedDeck) == null));
             Assert.True(await _app.WaitUntil(() => !Children(defects).Contains("Cracked deck")));

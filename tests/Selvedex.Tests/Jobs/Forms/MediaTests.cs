@@ -6,7 +6,9 @@ using System.Text;
 using LanraVel.Client.Common.Resources;
 using LanraVel.Client.Common.Services.Interfaces;
 using LanraVel.Client.Common.Tools.Helpers;
+using LanraVel.Client.Common.Views.Form.FormFields.List;
 using LanraVel.Client.Common.Views.Form.FormFields.Media.Pdf;
+using LanraVel.Common.Model.FormDefinition.List;
 using Syncfusion.SfPdfViewer.XForms;
 using LanraVel.Client.Common.ViewModels;
 using LanraVel.Client.Common.Views.Form;
@@ -22,8 +24,8 @@ using static Selvedex.Tests.Jobs.Forms.FormsData;
 namespace Selvedex.Tests.Jobs.Forms
 {
     /// <summary>
-    /// F13 and F12: a signature drawn on the pad and a voice note recorded, each kept as a file
-    /// of the record's field.
+    /// F13, F12 and F14: a signature drawn on the pad and a voice note recorded, each kept as a file
+    /// of the record's field; the record's PDFs and one a formula chooses.
     /// </summary>
     [Collection(AppCollection.Name)]
     public class MediaTests
@@ -132,15 +134,25 @@ namespace Selvedex.Tests.Jobs.Forms
             var pdf = Encoding.ASCII.GetBytes("%PDF-1.4\n1 0 obj << /Type /Catalog /Pages 2 0 R >> endobj\n2 0 obj << /Type /Pages /Kids [3 0 R 4 0 R] /Count 2 >> endobj\n"
                 + "3 0 obj << /Type /Page /Parent 2 0 R /MediaBox [0 0 200 200] >> endobj\n4 0 obj << /Type /Page /Parent 2 0 R /MediaBox [0 0 200 200] >> endobj\n"
                 + "trailer << /Root 1 0 R >>\n%%EOF\n");
-            foreach (var field in new[] { 33, 34 })
+            // The plan field's formula takes it from the form's media (SET_PDF of the condition's item).
+            foreach (var folder in new[] { files.GetMediaDirectoryPath(Survey, Field(33)), files.GetMediaDirectoryPathFormDefinition(Survey) })
             {
-                var folder = files.GetMediaDirectoryPath(Survey, Field(field));
                 Directory.CreateDirectory(folder);
                 File.WriteAllBytes(Path.Combine(folder, "plan.pdf"), pdf);
             }
             var page = await MediaTab();
 
-            Assert.Equal(2, Control<UnitNestedPdfViewer>(page, 34).FindByName<SfPdfViewer>("PdfPreviewControl").PageCount);
+            // Picking, on the first tab, the condition whose item names the plan and its page shows it,
+            // with no error on the field.
+            var tabs = page.FindByName<Sharpnado.Tabs.TabHostView>("_tabHostView");
+            await _app.OnMain(() => tabs.SelectedIndex = 0);
+            var condition = Control<UnitPicker>(page, 5).FindByName<Picker>("LstPicker");
+            await _app.OnMain(() => condition.SelectedIndex = condition.ItemsSource.Cast<ListItemModel>().ToList().FindIndex(i => i.NameEn == "Poor"));
+            await _app.OnMain(() => tabs.SelectedIndex = 2);
+            var nested = Control<UnitNestedPdfViewer>(page, 34).FindByName<SfPdfViewer>("PdfPreviewControl");
+            Assert.True(await _app.WaitUntil(() => nested.PageCount == 2 && nested.PageNumber == 2), "the plan is not shown at its page");
+            Assert.Equal("plan.pdf", Value(page.ViewModel.Source, 34).Values.Single().ValueStr);
+            Assert.Null(Value(page.ViewModel.Source, 34).ErrorMessage);
             var items = Control<UnitPdfMiniaturePanel>(page, 33).FindByName<StackLayout>("StackDocs").Children.Cast<UnitPdfMiniatureItem>().ToList();
             Assert.Equal(new[] { "plan.pdf", "missing.pdf" }, items.Select(i => i.Source.ValueStr));
 
