@@ -52,8 +52,8 @@ namespace Xamarin.Forms.Platform.Android
 
     /// <summary>
     /// Shows pages as the Android platform does: the main page, a Shell's or container's current page,
-    /// modal pages; a page being shown gets its appearing and renderers for its elements, and elements
-    /// added to a shown page get theirs. A page that leaves the screen gets its disappearing.
+    /// modal pages; a page being shown is laid out at the display's size and gets its appearing and
+    /// renderers for its elements, and elements added to a shown page get theirs. A page that leaves the screen gets its disappearing.
     /// </summary>
     internal sealed class PagePresenter
     {
@@ -145,6 +145,9 @@ namespace Xamarin.Forms.Platform.Android
                 ShowCurrent(page, container.CurrentPage);
             }
 
+            // Android lays out what it shows at the screen's size, in device-independent units.
+            var display = Xamarin.Essentials.DeviceDisplay.MainDisplayInfo;
+            page.Layout(new Rectangle(0, 0, display.Width / display.Density, display.Height / display.Density));
             page.SendAppearing();
         }
 
@@ -207,6 +210,8 @@ namespace Xamarin.Forms.Platform.Android
 
         private void CreateRenderer(VisualElement element)
         {
+            // Every element shown has a native view on a device, so it takes part in the layout.
+            element.IsPlatformEnabled = true;
             if (Platform.GetRenderer(element) == null)
             {
                 Platform.CreateRendererWithContext(element, _activity);

@@ -64,9 +64,7 @@ namespace Selvedex.Tests.Jobs.Forms
             var recorder = await Modal<SignatureRecorderPage>();
             await _app.OnMain(() =>
             {
-                // The screen gives the pad its size, and so its image.
                 var pad = recorder.FindByName<SignaturePadView>("SignaturePadViewControl");
-                pad.Layout(new Rectangle(0, 0, 360, 560));
                 pad.Strokes = new[] { new[] { new Point(10, 10), new Point(90, 60), new Point(150, 20) } };
                 ((IButtonController)recorder.FindByName<Button>("SigSaveBtn")).SendClicked();
                 return true;
