@@ -59,23 +59,25 @@ namespace Android.App
 
         public override ComponentName StartService(Intent service)
         {
-            new Handler(Looper.MainLooper).Post(() =>
+            // As Android's activity manager does, the service is listed as running from the request
+            // on; it is created and given the start on the main looper.
+            Service instance;
+            var created = false;
+            lock (_services)
             {
-                Service instance;
-                lock (_services)
-                {
-                    _services.TryGetValue(service.ComponentType, out instance);
-                }
-
-                if (instance == null)
+                if (!_services.TryGetValue(service.ComponentType, out instance))
                 {
                     instance = (Service)Activator.CreateInstance(service.ComponentType);
                     instance.Attach(this);
-                    lock (_services)
-                    {
-                        _services[service.ComponentType] = instance;
-                    }
+                    _services[service.ComponentType] = instance;
+                    created = true;
+                }
+            }
 
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                if (created)
+                {
                     instance.OnCreate();
                 }
 
@@ -89,19 +91,18 @@ namespace Android.App
 
         internal void Stop(Service instance)
         {
-            new Handler(Looper.MainLooper).Post(() =>
+            // A stopped service leaves the running list at once; a start after that creates a new one.
+            lock (_services)
             {
-                bool removed;
-                lock (_services)
+                if (!_services.TryGetValue(instance.GetType(), out var running) || running != instance)
                 {
-                    removed = _services.Remove(instance.GetType());
+                    return;
                 }
 
-                if (removed)
-                {
-                    instance.OnDestroy();
-                }
-            });
+                _services.Remove(instance.GetType());
+            }
+
+            new Handler(Looper.MainLooper).Post(instance.OnDestroy);
         }
 
         internal IList<ActivityManager.RunningServiceInfo> RunningServices()
