@@ -53,8 +53,9 @@ namespace LanraVel.Client.Common.ViewModels.List
             MessageHelper.FormDataMessageHelper.RegisterSelvedexObjectDeleted(this, async o => await LoadObservationsList(true));
 
             // CanExecute blocks on the async permission check with .Result, so every evaluation
-            // loads the object synchronously.
-            DeleteFormDataCommand = new Command((object formData) => DeleteFormDataExecuted((SelvedexObjectSummary)formData), formData => formData is SelvedexObjectSummary summary && CanExecuteDeleteFormData(summary).Result);
+            // loads the object synchronously; the check runs off the main thread, whose awaits
+            // could not resume on the thread that waits for them.
+            DeleteFormDataCommand = new Command((object formData) => DeleteFormDataExecuted((SelvedexObjectSummary)formData), formData => formData is SelvedexObjectSummary summary && Task.Run(() => CanExecuteDeleteFormData(summary)).Result);
             RefreshCommand = new Command(async (o) =>
             {
                 // IsBusy is cleared at the end of LoadObservationsList, which also ends the
