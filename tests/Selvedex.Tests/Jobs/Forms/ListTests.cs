@@ -38,9 +38,10 @@ namespace Selvedex.Tests.Jobs.Forms
             var page = (ObservationsListPage)_app.CurrentPage;
             var list = page.FindByName<ListView>("Lst");
 
-            // Records of forms without a menu entry, the latest first; the bridges have their own list.
+            // Records of forms without a menu entry, the latest first; the bridges have their own list
+            // (the roof inspection's records come back from the server once the roof tests sent them).
             Assert.True(await _app.WaitUntil(() => Titles(list).Contains("Loose railing")));
-            Assert.Equal(new[] { "Loose railing", "Cracked deck" }, Titles(list).Where(t => t != "Broken"));
+            Assert.Equal(new[] { "Loose railing", "Cracked deck" }, Titles(list).Except(new[] { "Broken", "Main roof" }));
 
             // Typing in the search bar filters the list once the user stops typing.
             await _app.OnMain(() => page.FindByName<SearchBar>("Search").Text = "RAIL");
