@@ -53,8 +53,8 @@ namespace LanraVel.Client.Common.ViewModels.List
             MessageHelper.FormDataMessageHelper.RegisterSelvedexObjectDeleted(this, async o => await LoadObservationsList(true));
 
             // CanExecute blocks on the async permission check with .Result, so every evaluation
-            // loads the object synchronously; the check runs off the main thread, whose awaits
-            // could not resume on the thread that waits for them.
+            // loads the object synchronously. The check runs on the thread pool: on the main
+            // thread its awaits would resume on the very thread that .Result blocks.
             DeleteFormDataCommand = new Command((object formData) => DeleteFormDataExecuted((SelvedexObjectSummary)formData), formData => formData is SelvedexObjectSummary summary && Task.Run(() => CanExecuteDeleteFormData(summary)).Result);
             RefreshCommand = new Command(async (o) =>
             {

@@ -53,7 +53,8 @@ namespace Xamarin.Forms.Platform.Android
     /// <summary>
     /// Shows pages as the Android platform does: the main page, a Shell's or container's current page,
     /// modal pages; a page being shown is laid out at the display's size and gets its appearing and
-    /// renderers for its elements, and elements added to a shown page get theirs. A page that leaves the screen gets its disappearing.
+    /// renderers for its elements, and elements added to a shown page get theirs. A page that
+    /// leaves the screen gets its disappearing.
     /// </summary>
     internal sealed class PagePresenter
     {
