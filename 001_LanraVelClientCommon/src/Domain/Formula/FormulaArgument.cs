@@ -447,10 +447,10 @@ namespace LanraVel.Client.Common.Domain.Formula
                             case ListItemValueModel livmArg2:
                                 return list1.Any(li => li.ValueListItemId == livmArg2.ValueListItemId) ? 0 : -1;
                             case IList<ListItemValueModel> livms:
-                                // Equal only when every Id in both lists is the same, which in
-                                // practice means one shared Id; an empty first list always yields
-                                // 0.
-                                return list1.All(i => livms.All(i2 => i.ValueListItemId == i2.ValueListItemId)) ? 0 : -1;
+                                // Equal only when both lists hold the same set of Ids, in any
+                                // order.
+                                return list1.All(i => livms.Any(i2 => i.ValueListItemId == i2.ValueListItemId)) &&
+                                       livms.All(i2 => list1.Any(i => i.ValueListItemId == i2.ValueListItemId)) ? 0 : -1;
                             default:
                                 return -1;
                         }
