@@ -416,8 +416,18 @@ namespace LanraVel.Client.Common.Domain.Formula
                     {
                         ValueBl = b
                     };
-                // Null and any type not listed here, such as int, double or DateTimeOffset
-                // results, become an empty string constant. The value is lost at this point.
+                case int n:
+                    return new FormulaArgument(FormulaArgument.ArgumentType.ConstantNumeric)
+                    {
+                        ValueNum = n
+                    };
+                case DateTimeOffset dto:
+                    return new FormulaArgument(FormulaArgument.ArgumentType.ConstantString)
+                    {
+                        ValueStr = dto.ToString()
+                    };
+                // Null and any type not listed here, such as double results, become an empty
+                // string constant. The value is lost at this point.
                 default:
                     return new FormulaArgument(FormulaArgument.ArgumentType.ConstantString)
                     {
@@ -1092,8 +1102,7 @@ namespace LanraVel.Client.Common.Domain.Formula
                     var now = DateTimeOffset.Now;
 
                     // The year is returned as an int. Passed to a parent formula, an int becomes
-                    // an empty string constant, because ConvertFormulaResultAsArgument maps only
-                    // decimal to numbers.
+                    // a numeric constant in ConvertFormulaResultAsArgument.
                     return now.Year;
                 case LanraVel.Common.Model.Enums.FormulaFunctions.GET_USER_MAIL:
                     if (EvaluateArguments.Count > 0)
