@@ -786,12 +786,12 @@ namespace LanraVel.Client.Common.Domain.Formula
                 {
                     // Both sides empty count as equal. The rest of the comparison is
                     // case-insensitive.
-                    if (string.IsNullOrEmpty(valueToMatch.ValueStr) && string.IsNullOrEmpty(sourceValue.ValueStr))
+                    if (string.IsNullOrEmpty(valueToMatch.ValueStr) && string.IsNullOrEmpty(sourceValue.Field.ValueStr))
                     {
                         return true;
                     }
 
-                    return valueToMatch.ValueStr.ToLower() == sourceValue.Field.ValueStr.ToLower();
+                    return valueToMatch.ValueStr?.ToLower() == sourceValue.Field.ValueStr?.ToLower();
                 }
                 else if ((int)sourceValue.Field.FormFieldDefinition.FieldType == 301)
                 {
