@@ -27,6 +27,7 @@ namespace LanraVel.Client.Common.Domain.Manager.Data
     public class DataImportManager : SingletonBase<DataImportManager>, ISingletonManageable
     {
         private List<ImportPackageModel> _runningImportPackage = new List<ImportPackageModel>();
+        private List<ImportPackageModel> _retryingImportPackage = new List<ImportPackageModel>();
         private bool _isLocked = false;
 
         private ISelvedexObjectSummaryRepository _selvedexObjectSummaryRepo => SingletonBase<IoCHelper>.Instance.GetInstance<ISelvedexObjectSummaryRepository>();
@@ -561,10 +562,18 @@ namespace LanraVel.Client.Common.Domain.Manager.Data
         public async Task RetryImport(ImportPackageModel package)
         {
             // This prevents starting a second concurrent import of the same package.
-            if (IsInRunningList(package))
+            if (IsInRunningList(package) || _retryingImportPackage.Any(p => p.Id == package.Id))
                 return;
 
-            await StartPackageImport(package);
+            _retryingImportPackage.Add(package);
+            try
+            {
+                await StartPackageImport(package);
+            }
+            finally
+            {
+                _retryingImportPackage.Remove(package);
+            }
         }
     }
 }
