@@ -129,6 +129,7 @@ namespace LanraVel.Client.Common.Domain.Manager.Data
                 // If tasks lock is enabled, abort the loop
                 if (_lock)
                 {
+                    _processingQueue.Add(queuedItem);
                     return;
                 }
 
