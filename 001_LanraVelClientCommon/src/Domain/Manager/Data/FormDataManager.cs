@@ -1317,8 +1317,8 @@ namespace LanraVel.Client.Common.Domain.Manager.Data
             {
                 var field = await GetSelvedexObject(summary.Id, initFormulas, false);
 
-                // Only export current campaign items
-                if (selvedexObject.CampaignId != null && field.CampaignId != selvedexObject.CampaignId)
+                // Only export current campaign items; a summary whose object is not stored is skipped
+                if (field == null || selvedexObject.CampaignId != null && field.CampaignId != selvedexObject.CampaignId)
                 {
                     continue;
                 }
