@@ -199,8 +199,8 @@ namespace LanraVel.Client.Common.Domain.Manager.Files {
     }
 
     private async Task ProcessUpload(int taskId) {
-      // TryTake does not block. A worker ends when the queue is empty or the remote is
-      // unreachable, and WakeUpProcessingTasks has to start it again.
+      // TryTake does not block. A worker ends when the queue is empty, the remote is
+      // unreachable or it puts an item back, and WakeUpProcessingTasks has to start it again.
       while (App.IsRemoteReachable && _processingQueue.TryTake(out var uploadItem)) {
         if (_lock) {
           return;
@@ -210,11 +210,18 @@ namespace LanraVel.Client.Common.Domain.Manager.Files {
 
         try {
           lock (_threadsProcessingItem) {
-            // If another worker already holds this DataFieldId, the item is dropped from the
-            // processing queue but stays in the persistent list. The check applies only to media
+            // If another worker already holds this DataFieldId with the same change date, the item
+            // is dropped from the processing queue but stays in the persistent list. A newer change
+            // goes back to the queue and this worker ends. The check applies only to media
             // items, because all backup items share an empty DataFieldId.
             if (_threadsProcessingItem.Any(i => uploadItem.IsSelvedexObject &&
                                                 i.Key == uploadItem.DataFieldId)) {
+              if (_threadsProcessingItem.Any(i => i.Key == uploadItem.DataFieldId &&
+                                                  i.Value != uploadItem.DataFieldChangeDt)) {
+                _processingQueue.Add(uploadItem);
+                break;
+              }
+
               continue;
             }
 
@@ -241,13 +248,14 @@ namespace LanraVel.Client.Common.Domain.Manager.Files {
           }
         }
         catch (Exception e) {
-          // A failed item goes back to the end of the queue and is retried while the remote stays
-          // reachable.
+          // A failed item goes back to the end of the queue and this worker ends, so the item is
+          // retried when the workers are started again.
           _processingQueue.Add(uploadItem);
 
           var exception = new Exception($"Upload failed for {uploadItem}, will retry", e);
 
           SingletonBase<AppCenterManager>.Instance.Report(exception);
+          break;
         }
         finally {
           // This runs on every path, including the continue above, so the slot is always freed.
@@ -325,7 +333,15 @@ namespace LanraVel.Client.Common.Domain.Manager.Files {
 
       await ApiService.GetFor<IFileApi>().UploadFieldFile(fileUpload);
 
-      // The flag is set and stored only after the server call returned.
+      // The flag is set and stored only after the server call returned, and not while a newer
+      // change of this value is still waiting in the persistent list.
+      lock (_persistentQueue) {
+        if (_persistentQueue.Any(i => i.DataFieldId == uploadQueueItem.DataFieldId &&
+                                      i.DataFieldChangeDt > uploadQueueItem.DataFieldChangeDt)) {
+          return;
+        }
+      }
+
       fieldValue.IsMediaUploaded = true;
 
       await LocalStoreHandler.Instance.PutObject(selvedexObject.Id, selvedexObject);
