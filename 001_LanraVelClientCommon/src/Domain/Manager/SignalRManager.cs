@@ -61,6 +61,7 @@ namespace LanraVel.Client.Common.Domain.Manager
                 // Deletions are passed on without the authentication check applied to updates.
                 _formDataHubConnection.On<List<Guid>>("FormDataDeleted", FormDataManager.Instance.OnServerFormDeleted);
 
+                _formDataHubConnection.Closed += OnConnectionClosed;
                 await _formDataHubConnection.StartAsync();
             }
             catch (Exception ex)
