@@ -175,8 +175,11 @@ namespace LanraVel.Client.Common.Services
 
 		public async Task<List<Guid>> GetAllIds<T> () where T : class, IBaseModel
 		{
-			// Runs without the lock and without error reporting, unlike the other reads.
-			return await _dbConnection.QueryAsync<Guid> ("Select Id from " + typeof (T).Name);
+			// Runs under the lock but without error reporting, unlike the other reads.
+			using (await AsyncLock.Instance.LockAsync ())
+			{
+				return await _dbConnection.QueryScalarsAsync<Guid> ("Select Id from " + typeof (T).Name);
+			}
 		}
   
 		public async Task<T> GetAsync<T> (Expression<Func<T, bool>> predicate) where T : class, IBaseModel, new ()
@@ -510,7 +513,7 @@ namespace LanraVel.Client.Common.Services
 					{
 						if (dbVersion == 0)
 						{
-							MigrateDbToVersion240 ();
+							await MigrateDbToVersion240 ();
 						}
 						else if (dbVersion <= 243)
 						{
@@ -603,32 +606,32 @@ namespace LanraVel.Client.Common.Services
 			await SetDatabaseVersion (250);
 		}
 
-		private void MigrateDbToVersion240 ()
+		private async Task MigrateDbToVersion240 ()
 		{
 			// kein Daten übernehmen, alle tables löschen
-			_dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS BezugspunktModel");
-			_dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS FieldModel");
-			_dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS FormMandantModel");
-			_dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS FormDefinitionModel");
-			_dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS FormFieldDefinitionModel");
-			_dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS ImportPackageMandantModel");
-			_dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS ImportPackageModel");
-			_dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS ImportedObjectModel");
-			_dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS LayoutFieldModel");
-			_dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS LayoutFormModel");
-			_dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS LayoutTabModel");
-			_dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS ListItemModel");
-			_dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS ListItemValueModel");
-			_dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS ListModel");
-			_dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS ObservationModel");
-			_dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS SelvedexObjectFieldModel");
-			_dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS SelvedexObjectModel");
-			_dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS OfflineMapMaterialModel");
-			_dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS OfflineMapPackageModel");
-			_dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS ReportConfigModel");
-			_dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS ReportVariantModel");
-			_dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS MapLayerModel");
-			SetDatabaseVersion (240);
+			await _dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS BezugspunktModel");
+			await _dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS FieldModel");
+			await _dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS FormMandantModel");
+			await _dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS FormDefinitionModel");
+			await _dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS FormFieldDefinitionModel");
+			await _dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS ImportPackageMandantModel");
+			await _dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS ImportPackageModel");
+			await _dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS ImportedObjectModel");
+			await _dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS LayoutFieldModel");
+			await _dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS LayoutFormModel");
+			await _dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS LayoutTabModel");
+			await _dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS ListItemModel");
+			await _dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS ListItemValueModel");
+			await _dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS ListModel");
+			await _dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS ObservationModel");
+			await _dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS SelvedexObjectFieldModel");
+			await _dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS SelvedexObjectModel");
+			await _dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS OfflineMapMaterialModel");
+			await _dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS OfflineMapPackageModel");
+			await _dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS ReportConfigModel");
+			await _dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS ReportVariantModel");
+			await _dbConnection.ExecuteAsync ("DROP TABLE IF EXISTS MapLayerModel");
+			await SetDatabaseVersion (240);
 		}
 
 		private SQLiteAsyncConnection _dbConnection;
