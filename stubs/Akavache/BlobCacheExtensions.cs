@@ -58,7 +58,8 @@ namespace Akavache
         public static IObservable<Unit> InvalidateAllObjects<T>(this IBlobCache blobCache) => blobCache.InvalidateAll(typeof(T).FullName);
 
         /// <summary>The bytes cached under key, or else those downloaded from url (then cached).</summary>
-        public static IObservable<byte[]> DownloadUrl(this IBlobCache blobCache, string key, string url, IDictionary<string, string> headers = null) =>
+        public static IObservable<byte[]> DownloadUrl(this IBlobCache blobCache, string key, string url, IDictionary<string, string> headers = null,
+            DateTimeOffset? absoluteExpiration = null) =>
             blobCache.Get(key).Catch<byte[], KeyNotFoundException>(_ => Observable.FromAsync(async () =>
             {
                 using var request = new HttpRequestMessage(HttpMethod.Get, url);
@@ -67,7 +68,7 @@ namespace Akavache
                 using var response = await Http.SendAsync(request);
                 response.EnsureSuccessStatusCode();
                 return await response.Content.ReadAsByteArrayAsync();
-            }).SelectMany(data => blobCache.Insert(key, data, null, null).Select(_ => data)));
+            }).SelectMany(data => blobCache.Insert(key, data, null, absoluteExpiration).Select(_ => data)));
 
         static IObservable<T> FetchAndInsert<T>(IBlobCache blobCache, string key, Func<Task<T>> fetchFunc, DateTimeOffset? absoluteExpiration) =>
             Observable.FromAsync(fetchFunc).SelectMany(value => blobCache.InsertObject(key, value, absoluteExpiration).Select(_ => value));

@@ -253,7 +253,7 @@ namespace LanraVel.Client.Common.Services
 		public async Task<byte[]> DownloadUrl(string key, string url, TimeSpan expiration, Dictionary<string, string> headers)
 		{
 			// The cast selects the DownloadUrl overload that takes a headers dictionary.
-			return await _userCache.DownloadUrl(key, url, (IDictionary<string, string>)headers);
+			return await _userCache.DownloadUrl(key, url, (IDictionary<string, string>)headers, absoluteExpiration: DateTimeOffset.Now + expiration);
 		}
 
 		#endregion
