@@ -23,11 +23,10 @@ namespace LanraVel.Client.Common.Tools.Converters
             }
             catch
             {
-                // Values that cannot be read as DateTimeOffset fall back to DateTime. The time of
-                // day is used as the offset, so a value at 02:00 gets a +02:00 offset; a time
-                // above 14 hours makes the constructor throw.
+                // Values that cannot be read as DateTimeOffset fall back to DateTime. The offset
+                // follows the value's kind: UTC values get a zero offset, others the local offset.
                 var dt = (DateTime) serializer.Deserialize(token.CreateReader(), typeof(DateTime));
-                return new DateTimeOffset(dt, dt.TimeOfDay);
+                return new DateTimeOffset(dt);
             }
         }
 
