@@ -88,12 +88,15 @@ namespace LanraVel.Client.Common.Tools.Helpers
                     _clientDictionaries.Add(httpClientCacheId, httpClient);
                 }
 
-                // Any failure, including non-success statuses whose body is still returned, is
-                // swallowed below and reported as null.
+                // Any failure, including non-success statuses, is reported as null.
                 var response = await httpClient.GetAsync(uri);
                 if (response == null)
                 {
                     throw new Exception("HttpClient Response was null");
+                }
+                if (!response.IsSuccessStatusCode)
+                {
+                    return null;
                 }
                 return await response.Content.ReadAsByteArrayAsync();
             }
