@@ -64,6 +64,10 @@ namespace LanraVel.Client.Common.Tools.Helpers
                             btmCanvas.DrawText(watermark, x, j, tp);
 
                             textWidth = tp.MeasureText(watermark);
+                            if (textWidth + xGap <= 0)
+                            {
+                                break;
+                            }
                         }
                     }
 
