@@ -92,6 +92,8 @@ namespace LanraVel.Client.Common.ViewModels.Form
         public bool HasDisappeared { get; set; }
         public bool LockSave { get; set; }
 
+        private bool _lastSyncFailed;
+
         private bool _isRadialMenuOpen;
         public bool IsRadialMenuOpen
         {
@@ -631,6 +633,7 @@ namespace LanraVel.Client.Common.ViewModels.Form
 
         private async Task SyncCommandExecuted(bool toastSuccessful)
         {
+            _lastSyncFailed = true;
             using (await HudHelper.Instance.GetBusyHud())
             {
                 if (await RunSafeNet(async () =>
@@ -653,6 +656,7 @@ namespace LanraVel.Client.Common.ViewModels.Form
                     return;
             }
 
+            _lastSyncFailed = false;
             if (toastSuccessful)
                 await HudHelper.Instance.ShowSuccess(ResStrings.DataSyncSuccessful_Toast);
 
@@ -696,6 +700,7 @@ namespace LanraVel.Client.Common.ViewModels.Form
                     return;
             }
 
+            var reportSent = false;
             using (await HudHelper.Instance.GetBusyHud())
             {
                 await RunSafeNet(async () =>
@@ -703,6 +708,8 @@ namespace LanraVel.Client.Common.ViewModels.Form
                     // Necessary to upload all data
                     Source.LastMailingDate = DateTimeOffset.Now;
                     await SyncCommandExecuted(false);
+                    if (_lastSyncFailed)
+                        return;
 
                     var rootId = Source.Id;
                     var reportTemplate = Source.FormDefinition.ReportConfig.FirstOrDefault()?.Variants.FirstOrDefault();
@@ -713,7 +720,7 @@ namespace LanraVel.Client.Common.ViewModels.Form
                         var nestedIds = Source.GetNestedIds();
                         foreach (var nestedId in nestedIds)
                         {
-                            using var nestedForm = await FormDataManager.Instance.GetSelvedexObject(nestedId, false);
+                            using var nestedForm = await FormDataManager.Instance.GetSelvedexObject(nestedId, false, false);
                             if (nestedForm != null)
                             {
                                 reportTemplate = nestedForm.FormDefinition.ReportConfig.FirstOrDefault()?.Variants.FirstOrDefault();
@@ -732,11 +739,13 @@ namespace LanraVel.Client.Common.ViewModels.Form
                     }
 
                     await ApiService.GetFor<IReportingApi>().GenerateReport(rootId, reportTemplate.Id, CodeLanguage);
+                    reportSent = true;
                 });
             }
 
-            // The success toast is shown even when RunSafeNet caught an error or no report was
-            // configured.
+            // The success toast is shown only when the report was generated.
+            if (!reportSent)
+                return;
             await HudHelper.Instance.ShowSuccess(ResStrings.ObservationSentMsg);
 
             IsRadialMenuOpen = false;
@@ -1160,8 +1169,8 @@ namespace LanraVel.Client.Common.ViewModels.Form
                     // continue despite them.
                     foreach (var summary in summaries.Where(s => s.FormDefinitionId == checkFieldForm.Id))
                     {
-                        var subform = await FormDataManager.Instance.GetSelvedexObject(summary.Id, false);
-                        var checkField = subform.Fields.SingleOrDefault(f => f.FormFieldDefinitionId == extraParam.WorkflowWarningCountEmpty_SubformFieldId.Value);
+                        var subform = await FormDataManager.Instance.GetSelvedexObject(summary.Id, false, false);
+                        var checkField = subform?.Fields.SingleOrDefault(f => f.FormFieldDefinitionId == extraParam.WorkflowWarningCountEmpty_SubformFieldId.Value);
                         if (checkField == null || !checkField.HasValue)
                         {
                             emptyCount++;
