@@ -125,6 +125,7 @@ namespace LanraVel.Client.Common.ViewModels.Form
         public void CancelRecord()
         {
             _isChronoActivated = false;
+            _soundService.StopRecording();
             var fileService = IoCHelper.Instance.GetInstance<IFileAccessService>();
             var formFieldDefinition = ObservationField.FormFieldDefinition;
             fileService.DeleteMediaFileAsync(formFieldDefinition.FormDefinitionId, formFieldDefinition.Id, _recordingFileName);
