@@ -206,7 +206,7 @@ namespace LanraVel.Client.Common.ViewModels.Map
             if (toRemove.Count == 0)
                 return;
 
-            var updated = await _selvedexObjectSummaryRepository.GetAllByIdsAsync(selvedexObjects);
+            var updated = await _selvedexObjectSummaryRepository.GetAllByIdsAsync(toRemove.Select(o => o.Id).ToList());
 
             InvokeSelvedexObjectsChanged(new NotifyCollectionUpdatedEventArgs(updated, toRemove));
         }
