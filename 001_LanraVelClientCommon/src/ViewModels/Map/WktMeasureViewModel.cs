@@ -357,9 +357,9 @@ namespace LanraVel.Client.Common.ViewModels.Map
                     if (geopath.Count < 3)
                         return;
 
-                    // The area is signed, so winding order can make it negative; it then shows as
-                    // "n/a" in the matching unit.
-                    value = MapCoordinatesHelper.ComputeSignedArea(geopath);
+                    // The area is signed, so its absolute value is taken and either winding order
+                    // gives the same result.
+                    value = Math.Abs(MapCoordinatesHelper.ComputeSignedArea(geopath));
                     // Areas under 1 km² are shown in square metres, e.g. 0.25 becomes 250,000 m².
                     if (value < 1)
                     {
