@@ -323,6 +323,9 @@ namespace LanraVel.Client.Common.ViewModels.UserProfil
                 PropertyChangedHandler?.Invoke(this, new PropertyChangedEventArgs(nameof(IsProgressBarVisible)));
                 PropertyChangedHandler?.Invoke(this, new PropertyChangedEventArgs(nameof(ZipMbSize)));
                 PropertyChangedHandler?.Invoke(this, new PropertyChangedEventArgs(nameof(IsUpToDate)));
+                PropertyChangedHandler?.Invoke(this, new PropertyChangedEventArgs(nameof(IsDeleteVisible)));
+                PropertyChangedHandler?.Invoke(this, new PropertyChangedEventArgs(nameof(MetaInfo)));
+                PropertyChangedHandler?.Invoke(this, new PropertyChangedEventArgs(nameof(ZipSizeIsVisible)));
             }
         }
     }
