@@ -115,6 +115,8 @@ namespace LanraVel.Client.Common.ViewModels.UserProfil
                 DebugAllFields = MyDevice.DebugAllFields;
             }
             catch { }
+
+            _isServerChanged = false;
         }
 
         /// <summary>
@@ -137,6 +139,7 @@ namespace LanraVel.Client.Common.ViewModels.UserProfil
 
                 await ApplicationManager.Instance.ChangeSelectedEnvironment(SelectedEnvironment);
                 await ApplicationManager.Instance.ResetAppData();
+                _isServerChanged = false;
             }
 
             MyDevice.DebugUi = DebugUi;
