@@ -57,12 +57,12 @@ namespace LanraVel.Client.Common.Views.Controls
         private static void OnWktEditorViewModelChanged(BindableObject bindable, object oldValue, object newValue)
         {
             var control = (SelvedexMapControl)bindable;
-            // Only a change to null counts as removal; replacing one instance with another goes to
-            // the set path without unsubscribing the old one.
-            if (oldValue != null && newValue == null)
+            // Any previous instance is unsubscribed first; a change to null stops there.
+            if (oldValue != null)
             {
                 control.OnWktEditorVMRemoved((IWktEditorViewModel)oldValue);
-                return;
+                if (newValue == null)
+                    return;
             }
                 
             control.OnWktEditorVMSetted();
@@ -83,10 +83,11 @@ namespace LanraVel.Client.Common.Views.Controls
         private static void OnWktMeasureViewModelChanged(BindableObject bindable, object oldValue, object newValue)
         {
             var control = (SelvedexMapControl)bindable;
-            if (oldValue != null && newValue == null)
+            if (oldValue != null)
             {
                 control.OnWktMeasureVMRemoved((IWktMeasureViewModel)oldValue);
-                return;
+                if (newValue == null)
+                    return;
             }
 
             control.OnWktMeasureVMSetted();
@@ -129,6 +130,8 @@ namespace LanraVel.Client.Common.Views.Controls
         protected override void OnBindingContextChanged()
         {
             base.OnBindingContextChanged();
+            if (ViewModel != null)
+                ViewModel.SelvedexObjectsCollectionChanged -= OnSelvedexObjectsCollectionChanged;
             // A binding context that is not a MapBaseViewModel leaves ViewModel null, which the
             // handlers that write to ViewModel do not guard against.
             ViewModel = BindingContext as MapBaseViewModel;
