@@ -356,7 +356,7 @@ namespace LanraVel.Client.Common.Views.Converters
 			var offset = (DateTimeOffset?)value;
 
 			// The parameter picks a text format in local time; with no or an unknown parameter the
-			// result is the DateTime part as stored, without converting to local time.
+			// result is the DateTime converted to local time.
 			if(parameter != null && offset.HasValue)
             {
 				if (parameter.ToString().ToLower() == "datetime")
@@ -373,7 +373,7 @@ namespace LanraVel.Client.Common.Views.Converters
 				}
 			}
 
-			return (DateTime?)offset?.DateTime;
+			return (DateTime?)offset?.LocalDateTime;
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
