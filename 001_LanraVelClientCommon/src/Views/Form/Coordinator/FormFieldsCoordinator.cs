@@ -107,6 +107,8 @@ namespace LanraVel.Client.Common.Views.Form.Coordinator
             // Created by Register; if nothing was registered for this object the container is null
             // here.
             var container = GetControlsContainer(field.SelvedexObjectId);
+            if (container == null)
+                return;
 
             // Find the bp field group which concerns the axis only
             foreach (var bpControl in container.Bezugspunkts.Where(bpCtl =>
