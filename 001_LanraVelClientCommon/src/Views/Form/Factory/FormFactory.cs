@@ -354,7 +354,7 @@ namespace LanraVel.Client.Common.Views.Form.Factory
             // Only a DynamicFieldsContainer will be translated for UnitDynamicFields.
             // We need to create one DynamicFieldCollection container for each Guid. Each one will be placed on their LayoutFieldModel grid.
             IEnumerable<IGrouping<Guid, DynamicFieldModel>> dynamicGroup = 
-                source.DynamicFields.GroupBy(df => df.FieldDefinitionId);
+                source.DynamicFields.Where(df => df.FieldDefinition?.ParentId == parentFormFieldDefinitionId).GroupBy(df => df.FieldDefinitionId);
 
             foreach (IGrouping<Guid, DynamicFieldModel> dynamicField in dynamicGroup)
             {
