@@ -81,7 +81,7 @@ namespace LanraVel.Client.Common.Views.Form.FormFields.List
                 // Only the first entry in Values is shown, matched against the list by
                 // ValueListItemId.
                 var selected = items.FirstOrDefault(i => i.Id == Source.Values.First().ValueListItemId);
-                PriorityLbl.Text = selected.GetName(ViewModel.CodeLanguage);
+                PriorityLbl.Text = selected?.GetName(ViewModel.CodeLanguage);
             }
             else
             {
