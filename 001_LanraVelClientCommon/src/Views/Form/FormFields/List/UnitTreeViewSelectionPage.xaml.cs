@@ -103,12 +103,14 @@ namespace LanraVel.Client.Common.Views.Form.FormFields.List
 
         private void OnFilterTextChanged(object sender, TextChangedEventArgs e)
         {
+            SyncSelectionWithField(TreeViewListItems);
             // Clearing the text restores the full tree, the stored selection and the configured
             // expand mode. It then reopens the branches that hold chosen entries.
             if (string.IsNullOrEmpty(e.NewTextValue))
             {
                 ChangeSfTreeViewExpandMode(_expandTreeItems);
                 SfTreeView.ItemsSource = TreeViewListItems;
+                SelectedItems = TreeViewListItems.SelectMany(li => li.GetAllSelectedTreeViewItems()).ToObservableCollection();
                 SfTreeView.SelectedItems = SelectedItems;
                 ExpandSelectedSfTreeViewItems();
                 return;
@@ -128,6 +130,15 @@ namespace LanraVel.Client.Common.Views.Form.FormFields.List
             SfTreeView.SelectedItems = filteredItems.SelectMany(li => li.GetAllSelectedTreeViewItems()).ToObservableCollection();
         }
 
+        private void SyncSelectionWithField(IEnumerable<TreeViewListItem> items)
+        {
+            foreach (var item in items)
+            {
+                item.IsSelected = _sourceField.Values.Any(v => v.ValueListItemId == item.Item.Id);
+                SyncSelectionWithField(item.Children);
+            }
+        }
+
         /// <summary>
         /// Returns a copy of the branch that keeps only matching paths, or null when neither the
         /// node nor any descendant matches.
@@ -142,14 +153,17 @@ namespace LanraVel.Client.Common.Views.Form.FormFields.List
                 return filteredNode;
             }
 
-            // Iterate through child nodes and remove the node from the tree if it doesn't contain search word.
+            // Iterate through child nodes and keep only the filtered copies of those that contain the search word.
+            var filteredChildren = new List<TreeViewListItem>();
             foreach (var childNode in filteredNode.Children.ToList())
             {
-                if (GetFilteredTreeViewList(childNode, searchText) == null)
+                var filteredChild = GetFilteredTreeViewList(childNode, searchText);
+                if (filteredChild != null)
                 {
-                    filteredNode.Children.Remove(childNode);
+                    filteredChildren.Add(filteredChild);
                 }
             }
+            filteredNode.Children = filteredChildren;
 
             // If current node don't have a child after the filter , This node is not useful so it returns null;
             return filteredNode.HasChildren ? filteredNode : null;
