@@ -98,7 +98,7 @@ namespace LanraVel.Client.Common.Views.Form.FormFields
 					if (Source.FormFieldDefinition.FormulaDefinition.Contains(FormulaFunctions.GetLv95Coords.ToString()))
 						epsg = Epsg.Lv95;
 					else if (Source.FormFieldDefinition.FormulaDefinition.Contains(FormulaFunctions.GetCh1903Coords.ToString()))
-						epsg = Epsg.Lv95;
+						epsg = Epsg.Ch1903;
 					else if (Source.FormFieldDefinition.FormulaDefinition.Contains(FormulaFunctions.GetLambert93Coords.ToString()))
 						epsg = Epsg.Lambert93;
 				}
@@ -114,7 +114,7 @@ namespace LanraVel.Client.Common.Views.Form.FormFields
 						coords = Lambert93CoordinatesHelper.Wgs84ToLambert93(coords.Longitude, coords.Latitude);
 						break;
 					case Epsg.Ch1903:
-						coords = Lv95CoordinatesHelper.Wgs84ToLv95(coords.Longitude, coords.Latitude);
+						coords = Lv03_95CoordinatesHelper.Wgs84ToLv03(coords.Longitude, coords.Latitude);
 						break;
 				}
 
