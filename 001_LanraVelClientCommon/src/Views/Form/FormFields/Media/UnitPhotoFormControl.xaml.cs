@@ -126,8 +126,7 @@ namespace LanraVel.Client.Common.Views.Form.FormFields.Media
                 return;
             }
 
-            // Guid.Empty is not null, so this goes through the targeted refresh path. It returns
-            // without rendering if nothing was rendered yet, or if no value has an empty Id.
+            // Guid.Empty rebuilds the whole strip, as the removed value is no longer in Source.Values.
             await RenderMiniatures(Guid.Empty);
         }
 
@@ -141,6 +140,12 @@ namespace LanraVel.Client.Common.Views.Form.FormFields.Media
             if (Source == null)
             {
                 return;
+            }
+
+            // Guid.Empty, sent when a value is removed, rebuilds everything, as in UnitSignatureFormControl.
+            if (itemIdToRefresh == Guid.Empty)
+            {
+                itemIdToRefresh = null;
             }
 
             if (itemIdToRefresh != null || historyItemIdToRefresh != null)
