@@ -220,7 +220,11 @@ private void SegmentedControl_SelectedSegmentChanged(object sender,
         }
 
         var listItemModel = this._itemsSource.FirstOrDefault(i => i.Id == selectedItem);
+        if (listItemModel == null)
+        {
+            return;
+        }
         this.SegmentedControlHistory.SelectedSegments.Add(this._itemsSource.IndexOf(listItemModel));
-        this.SegmentedControlHistory.TintColor = Color.FromHex(listItemModel.IconBackground);
+        this.SegmentedControlHistory.TintColor = string.IsNullOrEmpty(listItemModel.IconBackground) ? (Color)Application.Current.Resources["DarkAccentColor"] : Color.FromHex(listItemModel.IconBackground);
     }
 }
