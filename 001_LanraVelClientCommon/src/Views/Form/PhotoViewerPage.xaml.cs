@@ -224,7 +224,10 @@ namespace LanraVel.Client.Common.Views.Form
                 // refused the page stays open and the edits are kept in the editor.
                 var permission = await Permissions.RequestAsync<Permissions.StorageWrite>();
                 if (permission == PermissionStatus.Granted)
+                {
                     ImgEditor.Save();
+                    await Navigation.PopAsync();
+                }
             }
             catch (Exception exception)
             {
