@@ -229,7 +229,7 @@ namespace LanraVel.Client.Common.Views.Map
             Animation menuAnimation = new Animation();
             menuAnimation.Add(0, 1, new Animation(
                                               f => MapMaterialsFrame.TranslationY = f,
-                                              open ? 0 : mapMaterialsFrameInitialTY, open ? mapMaterialsFrameInitialTY : 0,
+                                              open ? mapMaterialsFrameInitialTY : 0, open ? 0 : mapMaterialsFrameInitialTY,
                                               open ? Easing.CubicOut : Easing.CubicIn));
             menuAnimation.Add(0, 1, new Animation(f => OpacityGrid.Opacity = f, open ? 0 : 1, open ? 1 : 0, Easing.CubicOut));
             // The animation takes 400 ms at 16 ms per frame, about 25 frames. Both child
