@@ -21,7 +21,10 @@ namespace LanraVel.Client.Common.Views.Navigation
             // an ActivityPage.
             var resultFilterItem = ((ActivityPage)((ShellContent)this.MapPageShellContent).Content)._resultFilterMenuItem;
             if(resultFilterItem != null)
+            {
                 this.Dispatcher.BeginInvokeOnMainThread(() => ObsShell.Items.Insert(lastMainItemIndex + 1, resultFilterItem));
+                userGuideItemIndex++;
+            }
 
             var selectedFarmItem = ((ActivityPage)((ShellContent)this.MapPageShellContent).Content)._selectedFarmMenuItem;
             if (selectedFarmItem != null)
