@@ -10,21 +10,30 @@ namespace LanraVel.Common.Framework
     public sealed class AsyncLock : SingletonBase<AsyncLock>, ISingletonManageable
     {
         private bool _isLocked;
+        private readonly object _sync = new object();
 
         public AsyncLock()
         {
         }
 
         /// <summary>
-        /// The check and the set are not atomic, so two waiters can both go in; calling this again
+        /// The check and the set are atomic, so only one waiter goes in at a time; calling this again
         /// while holding the lock waits for ever.
         /// </summary>
         public async Task<IDisposable> LockAsync()
         {
-            while (_isLocked)
+            while (true)
+            {
+                lock (_sync)
+                {
+                    if (!_isLocked)
+                    {
+                        _isLocked = true;
+                        break;
+                    }
+                }
                 await Task.Delay(250);
-
-            _isLocked = true;
+            }
 
             // Disposing the result releases the lock; use it in a using block so an exception
             // still frees it.
@@ -33,7 +42,10 @@ namespace LanraVel.Common.Framework
 
         private void Release()
         {
-            _isLocked = false;
+            lock (_sync)
+            {
+                _isLocked = false;
+            }
         }
 
         private sealed class Releaser : IDisposable
