@@ -6,8 +6,8 @@ using System.Text.Json.Serialization;
 namespace LanraVel.Common.Framework.Converters
 {
     /// <summary>
-    /// _options is used only when serializing. Deserializing uses the library defaults, so names
-    /// match case-sensitively and trailing commas fail.
+    /// _options is used when serializing and deserializing, so names match case-insensitively
+    /// and trailing commas are allowed.
     /// </summary>
     public static class JsonHelper
     {
@@ -34,7 +34,7 @@ namespace LanraVel.Common.Framework.Converters
             }
             try
             {
-                return JsonSerializer.Deserialize<T>(value);
+                return JsonSerializer.Deserialize<T>(value, _options);
             }
             catch (Exception ex)
             {
