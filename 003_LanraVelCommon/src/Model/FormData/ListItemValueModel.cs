@@ -228,9 +228,12 @@ namespace LanraVel.Common.Model.FormData
             using (var locker = new PropertyChangedLocker(this, true))
             {
                 ValueStr = newVersion.ValueStr;
+                ValueNum = newVersion.ValueNum;
                 Comment = newVersion.Comment;
                 ValueChildId = newVersion.ValueChildId;
                 ValueExternalItemId = newVersion.ValueExternalItemId;
+                ValueExternalCode = newVersion.ValueExternalCode;
+                ValueExternalKey = newVersion.ValueExternalKey;
 
                 // The list item link and the collection notice change only when the chosen entry
                 // differs; a matching id keeps the existing ListItem reference.
