@@ -619,14 +619,15 @@ namespace LanraVel.Common.Model.FormData
                         ListItemValueModel newItem = ListItemValueModel.NewListItemValue(fromFieldItem);
                         newValues.Add(newItem);
                     }
+                    else
+                        return;
                 }
             }
 
 
-            // The copy is skipped when every current entry has a matching list item id among the
-            // new entries. For example, current {A} and new {A, B} counts as equal, and no B is
-            // added.
-            if (Values.Count > 0 && Values.All(v => newValues.Any(nv => nv.ValueListItemId == v.ValueListItemId)))
+            // The copy is skipped when both hold the same number of entries and every current entry
+            // has a matching list item id among the new entries.
+            if (Values.Count > 0 && Values.Count == newValues.Count && Values.All(v => newValues.Any(nv => nv.ValueListItemId == v.ValueListItemId)))
                 return; // Wenn die Werte die gleichen sind, abbrechen
 
             // Bestehende Values entfernen
