@@ -189,8 +189,8 @@ namespace LanraVel.Common.Model.FormData
         }
 
         /// <summary>
-        /// When both flags are set, the combined value matches no case, so the list comes back
-        /// empty.
+        /// When both flags are set, the combined value falls to the default branch, which returns
+        /// both polygons and polylines.
         /// </summary>
         public List<IShape> GetShapes()
         {
@@ -200,14 +200,14 @@ namespace LanraVel.Common.Model.FormData
                 case MapShapeType.Marker: shapes.Add(new UnitPoint(Longitude, Latitude)); break;
                 case MapShapeType.Polygon: shapes.AddRange(Polygons); break;
                 case MapShapeType.Polyline: shapes.AddRange(Polylines); break;
-                default: break;
+                default: shapes.AddRange(Polygons); shapes.AddRange(Polylines); break;
             }
             return shapes;
         }
 
         /// <summary>
-        /// With both shape kinds present, the combined type falls to the default branch and only
-        /// the single marker point is returned.
+        /// With both shape kinds present, the combined type falls to the default branch and the
+        /// vertices of all polygons and polylines are returned.
         /// </summary>
         public List<UnitPoint> GetShapeCoordinatesList()
         {
@@ -224,6 +224,14 @@ namespace LanraVel.Common.Model.FormData
                         points.AddRange(line.Geopath);
                     return points;
                 default:
+                    if (Polygons.Count > 0 && Polylines.Count > 0)
+                    {
+                        foreach (var polygon in Polygons)
+                            points.AddRange(polygon.Geopath);
+                        foreach (var line in Polylines)
+                            points.AddRange(line.Geopath);
+                        return points;
+                    }
                     points.Add(new UnitPoint(Longitude, Latitude));
                     return points;
             }
