@@ -39,7 +39,12 @@ namespace LanraVel.Common.Tools.Files
                 var chunk = new byte[currentSize];
                 // The offset advances by the bytes actually read, so a short read starts a new
                 // chunk.
-                offset += fileStream.Read(chunk, 0, currentSize);
+                var read = fileStream.Read(chunk, 0, currentSize);
+                if (read == 0)
+                    break;
+                if (read < currentSize)
+                    Array.Resize(ref chunk, read);
+                offset += read;
                 list.Add(chunk);
             }
 
