@@ -135,6 +135,9 @@ namespace Unit.Client.Droid.Maps
 
             _nativeMap.PolygonClick -= OnPolygonClicked;
             _nativeMap.PolylineClick -= OnPolylineClicked;
+            _nativeMap.CameraMoveStarted -= NativeMapCameraMoveStarted;
+            _nativeMap.CameraIdle -= NativeMapCameraIdle;
+            _nativeMap.SetOnMarkerClickListener(null);
 
             // Removing referenses.
             _nativeMap = null;
