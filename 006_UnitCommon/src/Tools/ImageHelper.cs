@@ -26,7 +26,7 @@ namespace Unit.Common.Tools
 
             try
             {
-                var magickImage = new MagickImage(imagePath);
+                using var magickImage = new MagickImage(imagePath);
                 return (int)magickImage.Quality;
             }
             catch
@@ -217,7 +217,10 @@ namespace Unit.Common.Tools
                     using (var canvas = new SKCanvas(bitmap))
                     {
                         canvas.RotateDegrees(180, bitmap.Width / 2, bitmap.Height / 2);
-                        canvas.DrawBitmap(bitmap.Copy(), 0, 0);
+                        using (var copy = bitmap.Copy())
+                        {
+                            canvas.DrawBitmap(copy, 0, 0);
+                        }
                     }
                     return bitmap;
                 case SKEncodedOrigin.RightTop:
@@ -382,8 +385,7 @@ namespace Unit.Common.Tools
                 {
                     // Rotated first so the stamp lands in the visible bottom-right corner.
                     using var modifiedBitmap = HandleOrientation(sKBitmap, codec.EncodedOrigin);
-                    SKSurface surface;
-                    surface = SKSurface.Create(new SKImageInfo(modifiedBitmap.Width, modifiedBitmap.Height, SKImageInfo.PlatformColorType, SKAlphaType.Premul));
+                    using SKSurface surface = SKSurface.Create(new SKImageInfo(modifiedBitmap.Width, modifiedBitmap.Height, SKImageInfo.PlatformColorType, SKAlphaType.Premul));
 
                     var canvas = surface.Canvas;
                     canvas.Clear(SKColors.Transparent);
@@ -399,7 +401,7 @@ namespace Unit.Common.Tools
                     // gives 85; under 35 px it becomes 0.
                     var smallestSpan = modifiedBitmap.Height < modifiedBitmap.Width ? modifiedBitmap.Height : modifiedBitmap.Width;
 
-                    var textpaint = new SKPaint
+                    using var textpaint = new SKPaint
                     {
                         IsAntialias = true,
                         Color = SKColors.Red,
@@ -413,7 +415,8 @@ namespace Unit.Common.Tools
 
                     MemoryStream memStream = new MemoryStream();
                     // Always written as JPEG at quality 100, whatever the source format.
-                    SKData data = surface.Snapshot().Encode(SKEncodedImageFormat.Jpeg, 100);
+                    using var snapshot = surface.Snapshot();
+                    using SKData data = snapshot.Encode(SKEncodedImageFormat.Jpeg, 100);
                     data.SaveTo(memStream);
 
                     File.WriteAllBytes(picturePath, data.ToArray());
