@@ -65,12 +65,11 @@ namespace Unit.Common.Tools.Map
         }
 
         /// <summary>
-        /// Passes east as north and north as east, so the first argument lands in the north slot of
-        /// V111.
+        /// Passes north and east into their matching slots of V111.
         /// </summary>
         public static string GetLv03BoundingBox(double east, double north, double boxWidthMeters, double boxHeightMeters)
         {
-            return GetLv03BoundingBoxV111(east, north, boxWidthMeters, boxHeightMeters);
+            return GetLv03BoundingBoxV111(north, east, boxWidthMeters, boxHeightMeters);
         }
 
         /// <summary>
@@ -145,8 +144,8 @@ namespace Unit.Common.Tools.Map
             var top = GetWgs84YOfRow(y + 1, z);
             var bottom = GetWgs84YOfRow(y, z);
 
-            // Culture-dependent formatting; a comma decimal separator would corrupt the BBOX list.
-            return string.Format("{0}&BBOX={1},{2},{3},{4}", urlTemplate, left, top, right, bottom);
+            // Invariant culture keeps dot decimal separators in the BBOX list.
+            return string.Format(CultureInfo.InvariantCulture, "{0}&BBOX={1},{2},{3},{4}", urlTemplate, left, top, right, bottom);
 
         }
     }
