@@ -88,10 +88,11 @@ namespace Unit.Common.Tools.Map
             var boundingBoxHeightMeters = imageHeight * metersPerPixel;
             var diagonalLength = Math.Sqrt(Math.Pow(boundingBoxHeightMeters, 2) + Math.Pow(boundingBoxWidthMeters, 2));
 
-            // Offsetting at ±45° gives a square box; the stored width and height can differ from
-            // it.
-            UpperLeft = MapCoordinatesHelper.CalculateDerivedPosition(Center, diagonalLength / 2, -45);
-            BottomRight = MapCoordinatesHelper.CalculateDerivedPosition(Center, diagonalLength / 2, 135);
+            // Offsetting along the image diagonal gives a box matching the stored width and
+            // height.
+            var diagonalBearing = Math.Atan2(boundingBoxWidthMeters, boundingBoxHeightMeters) * 180 / Math.PI;
+            UpperLeft = MapCoordinatesHelper.CalculateDerivedPosition(Center, diagonalLength / 2, -diagonalBearing);
+            BottomRight = MapCoordinatesHelper.CalculateDerivedPosition(Center, diagonalLength / 2, 180 - diagonalBearing);
             BoxWidthMeters = boundingBoxWidthMeters;
             BoxHeightMeters = boundingBoxHeightMeters;
         }
