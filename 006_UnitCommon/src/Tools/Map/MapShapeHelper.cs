@@ -12,7 +12,7 @@ namespace Unit.Common.Tools.Map
     {
         /// <summary>
         /// Pins come from the element's own coordinates. When ShapeType holds both Polyline and
-        /// Polygon, no case matches and the list is empty.
+        /// Polygon, both the polylines and the polygons are returned.
         /// </summary>
         public static List<IShape> GetShapes(IMapShape mapObject)
         {
@@ -31,6 +31,8 @@ namespace Unit.Common.Tools.Map
                     result.AddRange(mapObject.Polygons);
                     break;
                 default:
+                    result.AddRange(mapObject.Polylines);
+                    result.AddRange(mapObject.Polygons);
                     break;
             }
             return result;
