@@ -150,7 +150,7 @@ namespace LanraVel.Client.Common.Domain
 
         /// <summary>
         /// Flattens every path of the shape into one list, for example two polygons of 4 and 5
-        /// points give 9 points; any other shape type gives the single pin point.
+        /// points give 9 points, as do polygons and polylines together; a pin gives its single point.
         /// </summary>
         public List<UnitPoint> GetShapeCoordinatesList()
         {
@@ -172,6 +172,14 @@ namespace LanraVel.Client.Common.Domain
                     }
                     return result;
                 default: // Return pin coordinates
+                    if (Polygons.Count > 0 && Polylines.Count > 0)
+                    {
+                        foreach (var poly in Polygons)
+                            result.AddRange(poly.Geopath);
+                        foreach (var line in Polylines)
+                            result.AddRange(line.Geopath);
+                        return result;
+                    }
                     result.Add(new UnitPoint(Longitude, Latitude));
                     return result;
             }
