@@ -73,6 +73,31 @@ namespace Selvedex.Tests.ClientCommon
         }
 
         [Fact]
+        public async Task ComparisonsOfListsOfEmptyTextAndOfNestedResultsUseTheirValues()
+        {
+            var first = new FormFieldDefinitionModel { Id = Guid.NewGuid(), FieldType = FormFieldType.List, DefaultOrder = "3" };
+            var second = new FormFieldDefinitionModel { Id = Guid.NewGuid(), FieldType = FormFieldType.List, DefaultOrder = "4" };
+            var note = new FormFieldDefinitionModel { Id = Guid.NewGuid(), FieldType = FormFieldType.TextField, DefaultOrder = "5" };
+            var sameLists = Computed(FormFieldType.TextField, "IF(EQUALS_TO({0};{1});\"same\";\"different\")", $"{first.Id};{second.Id}", "6");
+            var noteIsAbc = Computed(FormFieldType.TextField, "IF(EQUALS({0};\"abc\");\"abc\";\"other\")", note.Id.ToString(), "7");
+            var nextYear = Computed(FormFieldType.Numeric, "ADD(GET_YEAR();1)", order: "8");
+            var record = Record(first, second, note, sameLists, noteIsAbc, nextYear);
+            Guid pier = Guid.NewGuid(), arch = Guid.NewGuid();
+            foreach (var list in new[] { first, second })
+            {
+                Field(record, list.Id).Values.Add(new ListItemValueModel { Id = Guid.NewGuid(), ValueListItemId = pier });
+                Field(record, list.Id).Values.Add(new ListItemValueModel { Id = Guid.NewGuid(), ValueListItemId = arch });
+            }
+
+            await FormulaManager.Instance.InitFormulas(record, "en");
+
+            Assert.Equal("same", Field(record, sameLists.Id).ValueStr);
+            Assert.Equal("other", Field(record, noteIsAbc.Id).ValueStr);
+            Assert.Equal(DateTimeOffset.Now.Year + 1, Field(record, nextYear.Id).ValueNum);
+            FormulaManager.Instance.Dispose(record.Id);
+        }
+
+        [Fact]
         public async Task VisibilityFormulaHidesTheFieldUntilItsConditionHolds()
         {
             var note = new FormFieldDefinitionModel { Id = Guid.NewGuid(), FieldType = FormFieldType.TextField, DefaultOrder = "3",
