@@ -103,6 +103,7 @@ namespace Selvedex.Tests.Jobs.Forms
             await _app.OnMain(() => { viewer.ToolbarItems.Single().Command.Execute(null); return true; });
             await Answer(_app, alertsBefore, ResStrings.ConfirmDeletePhoto_Msg, true);
             Assert.True(await _app.WaitUntil(() => photos.Values.Count == 1));
+            Assert.True(await _app.WaitUntil(() => (control.FindByName<ScrollView>("ScrollMiniatures").Content as StackLayout)?.Children.Count == 1), "the deleted photo's miniature is still shown");
             Assert.False(File.Exists(page.ViewModel.GetMediaItemFilePath(taken[0])));
             Assert.True(await _app.WaitUntil(async () => Value(await Stored(Bridge), 30).Values.Single().ValueStr == taken[1].ValueStr));
             await _app.GoTo("///MapPage", "MapPage");
