@@ -135,6 +135,17 @@ namespace Selvedex.Tests.Jobs.Map
             }
             await MapDriver.Tap(_app, menu, Close);
             Assert.Matches(@"^4\D?2\d\D?\d{3} m²$", value.Text);
+            // Drawn the other way round, the area is the same.
+            await MapDriver.Tap(_app, menu, Quit);
+            await MapDriver.Click(_app, Tool(await MapDriver.OpenTools(_app, page), ResStrings.MeasureDistance_Btn));
+            await MapDriver.Tap(_app, menu, Area);
+            foreach (var (x, y) in new[] { (7.0, 46.0), (7.01, 46.01), (7.01, 46.0) })
+            {
+                await MapDriver.MoveTo(_app, map, x, y);
+                await MapDriver.Tap(_app, menu, Add);
+            }
+            await MapDriver.Tap(_app, menu, Close);
+            Assert.Matches(@"^4\D?2\d\D?\d{3} m²$", value.Text);
 
             await MapDriver.Tap(_app, menu, Quit);
             Assert.Equal(MapInteractionMode.Normal, map.InteractionMode);
