@@ -99,6 +99,15 @@ namespace Selvedex.Tests.Jobs.Settings
                 Assert.Equal("Training", ApiService.Environment.EnvironmentName);
                 Assert.False(UserManager.Instance.IsAuthenticated);
                 Assert.True(FormFactory.DebugAllFields);
+
+                // Opened again with Training stored, flags alone are still saved without asking.
+                page = await OpenAsAdmin();
+                var debugUi = !page.ViewModel.DebugUi;
+                alerts = _app.Alerts.Count;
+                await _app.OnMain(() => { Screen.Toggle(Screen.All<Switch>(page).First(), debugUi); return Task.CompletedTask; });
+                await Click(page, "Save");
+                Assert.True(await _app.WaitUntil(async () => (await LocalStoreHandler.Instance.GetObject<DeviceModel>("MyDevice")).DebugUi == debugUi, 10));
+                Assert.Equal(alerts, _app.Alerts.Count);
             }
             finally
             {
