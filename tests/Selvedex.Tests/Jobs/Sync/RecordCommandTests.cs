@@ -76,6 +76,23 @@ namespace Selvedex.Tests.Jobs.Sync
             await Answer(shown, string.Format(ResStrings.SendObservationAgain_Msg, viewModel.Source.LastMailingDate.Value.LocalDateTime.ToString(System.Globalization.CultureInfo.CurrentCulture)), false);
             await Task.Delay(1000);
             Assert.Equal(1, Reports());
+
+            // Offline, a yes sends nothing and tells of no success.
+            App.IsRemoteReachable = false;
+            try
+            {
+                shown = _app.Alerts.Count;
+                var output = _app.Output.Count;
+                await _app.OnMain(() => { viewModel.SendReportCommand.Execute(null); return true; });
+                await Answer(shown, string.Format(ResStrings.SendObservationAgain_Msg, viewModel.Source.LastMailingDate.Value.LocalDateTime.ToString(System.Globalization.CultureInfo.CurrentCulture)), true);
+                await Task.Delay(1000);
+                Assert.DoesNotContain("[toast] " + ResStrings.ObservationSentMsg, _app.Output.Skip(output));
+            }
+            finally
+            {
+                App.IsRemoteReachable = true;
+            }
+            Assert.Equal(1, Reports());
             await _app.GoTo("///MapPage", "MapPage");
         }
 
