@@ -14,7 +14,7 @@ using Xunit;
 namespace Selvedex.Tests.Jobs.Account
 {
     /// <summary>
-    /// Registration, the app's licence (U1 to U5), on RegisterPage: the server stand-in answers
+    /// Registration, the app's licence, on RegisterPage: the server stand-in answers
     /// every request as a pending activation request, so the device never gets past it; the jobs
     /// of a registered device start from an approved device that the test stores itself.
     /// </summary>

@@ -18,7 +18,7 @@ using static Selvedex.Tests.Jobs.Forms.FormsData;
 namespace Selvedex.Tests.Jobs.Forms
 {
     /// <summary>
-    /// F8 and L3: child records added from a record's sub-form field, directly when one form may
+    /// Child records added from a record's sub-form field, directly when one form may
     /// be created there, through the form chooser when several may.
     /// </summary>
     [Collection(AppCollection.Name)]

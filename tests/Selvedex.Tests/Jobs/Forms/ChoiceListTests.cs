@@ -18,7 +18,7 @@ using static Selvedex.Tests.Jobs.Forms.FormsData;
 namespace Selvedex.Tests.Jobs.Forms
 {
     /// <summary>
-    /// F16: choice lists picked as a user does, static ones and those the server fills for the
+    /// Choice lists picked as a user does, static ones and those the server fills for the
     /// record's position.
     /// </summary>
     [Collection(AppCollection.Name)]

@@ -13,7 +13,7 @@ using static Selvedex.Tests.Jobs.Forms.FormsData;
 namespace Selvedex.Tests.Jobs.Forms
 {
     /// <summary>
-    /// F9: the parent link of a record: unlinked, linked to a chosen parent, and to a parent
+    /// The parent link of a record: unlinked, linked to a chosen parent, and to a parent
     /// created for it.
     /// </summary>
     [Collection(AppCollection.Name)]

@@ -17,7 +17,7 @@ using static Selvedex.Tests.Jobs.Forms.FormsData;
 namespace Selvedex.Tests.Jobs.Forms
 {
     /// <summary>
-    /// L1 and L2: the lists of records the flyout opens, searched, refreshed and tapped open.
+    /// The lists of records the flyout opens, searched, refreshed and tapped open.
     /// </summary>
     [Collection(AppCollection.Name)]
     public class ListTests

@@ -22,7 +22,7 @@ using static Selvedex.Tests.Jobs.Forms.FormsData;
 namespace Selvedex.Tests.Jobs.Forms
 {
     /// <summary>
-    /// F15: a record's position and outline set through the geometry editor, and the axes near
+    /// A record's position and outline set through the geometry editor, and the axes near
     /// it offered by the axis picker.
     /// </summary>
     [Collection(AppCollection.Name)]

@@ -24,7 +24,7 @@ using static Selvedex.Tests.Jobs.Forms.FormsData;
 namespace Selvedex.Tests.Jobs.Forms
 {
     /// <summary>
-    /// F13, F12 and F14: a signature drawn on the pad and a voice note recorded, each kept as a file
+    /// A signature drawn on the pad and a voice note recorded, each kept as a file
     /// of the record's field; the record's PDFs and one a formula chooses.
     /// </summary>
     [Collection(AppCollection.Name)]

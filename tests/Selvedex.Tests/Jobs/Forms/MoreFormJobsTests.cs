@@ -31,7 +31,7 @@ using static Selvedex.Tests.Jobs.Forms.FormsData;
 namespace Selvedex.Tests.Jobs.Forms
 {
     /// <summary>
-    /// F18 the two copy wizards, F11 the photo viewer, F16 the priority control, a checkbox with
+    /// The two copy wizards, the photo viewer, the priority control, a checkbox with
     /// its sub-field and WFS lists, on a roof inspection of Data/wizard and the bridge.
     /// </summary>
     [Collection(AppCollection.Name)]

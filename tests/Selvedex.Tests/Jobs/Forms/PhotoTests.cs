@@ -17,7 +17,7 @@ using static Selvedex.Tests.Jobs.Forms.FormsData;
 namespace Selvedex.Tests.Jobs.Forms
 {
     /// <summary>
-    /// F11: photos taken with the camera and picked from the gallery, their miniatures, and one
+    /// Photos taken with the camera and picked from the gallery, their miniatures, and one
     /// deleted from the viewer after confirmation.
     /// </summary>
     [Collection(AppCollection.Name)]

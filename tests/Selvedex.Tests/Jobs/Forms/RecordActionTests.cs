@@ -15,7 +15,7 @@ using static Selvedex.Tests.Jobs.Forms.FormsData;
 namespace Selvedex.Tests.Jobs.Forms
 {
     /// <summary>
-    /// F5 and F6: a record's radial menu shows it on the map, navigates there with the device's
+    /// A record's radial menu shows it on the map, navigates there with the device's
     /// maps app, and shows its history.
     /// </summary>
     [Collection(AppCollection.Name)]

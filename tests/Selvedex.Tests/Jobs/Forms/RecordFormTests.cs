@@ -20,7 +20,7 @@ using static Selvedex.Tests.Jobs.Forms.FormsData;
 namespace Selvedex.Tests.Jobs.Forms
 {
     /// <summary>
-    /// F1: a record opened from the map's shell, its page built by FormFactory, filled in and
+    /// A record opened from the map's shell, its page built by FormFactory, filled in and
     /// saved when the user leaves it or the app goes to sleep.
     /// </summary>
     [Collection(AppCollection.Name)]

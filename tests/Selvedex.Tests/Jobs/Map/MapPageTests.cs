@@ -31,8 +31,8 @@ using Xunit;
 namespace Selvedex.Tests.Jobs.Map
 {
     /// <summary>
-    /// The main map (MapPage): browsing the nearby records (M1), the label and interaction modes
-    /// (M8) and measuring (M7) from its tools list, read on the map control and its Google map.
+    /// The main map (MapPage): browsing the nearby records, the label and interaction modes
+    /// and measuring from its tools list, read on the map control and its Google map.
     /// </summary>
     [Collection(AppCollection.Name)]
     public class MapPageTests
@@ -66,7 +66,7 @@ namespace Selvedex.Tests.Jobs.Map
                 Assert.Equal(new[] { "17 - Oak", "18 - Meadow" }, map.MapLabels.Where(l => l.Id == oak.Id || l.Id == meadow.Id).Select(l => l.Text).OrderBy(t => t));
                 var (drawn, labels) = (google.Markers.Count, map.MapLabels.Count);
 
-                // M8: the tools list toggles the names off and back, and switches to pins only.
+                // The tools list toggles the names off and back, and switches to pins only.
                 var tools = await MapDriver.OpenTools(_app, page);
                 await MapDriver.Click(_app, Tool(tools, ResStrings.MapLabelDisplayName_Btn));
                 Assert.Equal(MapLabelMode.Number, map.MapLabelMode);

@@ -21,7 +21,7 @@ using Xunit;
 namespace Selvedex.Tests.Jobs.Map
 {
     /// <summary>
-    /// M10: a record's reference point placed on the placement map, from behind the licence; the
+    /// A record's reference point placed on the placement map, from behind the licence; the
     /// axis look-up and the linear point come from the server stand-in's axes.
     /// </summary>
     [Collection(AppCollection.Name)]

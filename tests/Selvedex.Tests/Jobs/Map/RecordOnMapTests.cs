@@ -22,8 +22,8 @@ namespace Selvedex.Tests.Jobs.Map
 {
     /// <summary>
     /// A record tapped on the main map, from behind the licence (an approved device holding the
-    /// forms' definitions and records): its preview, opening it (M4) and editing its geometry
-    /// (M6), a point or an outline.
+    /// forms' definitions and records): its preview, opening it and editing its geometry,
+    /// a point or an outline.
     /// </summary>
     [Collection(AppCollection.Name)]
     public class RecordOnMapTests : IAsyncLifetime

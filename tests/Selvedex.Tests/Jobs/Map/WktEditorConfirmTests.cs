@@ -17,7 +17,7 @@ using Xunit;
 
 namespace Selvedex.Tests.Jobs.Map
 {
-    /// <summary>M9: the editor's confirmations (discarding changes, deleting the shape).</summary>
+    /// <summary>The geometry editor's confirmations (discarding changes, deleting the shape).</summary>
     public partial class WktEditorTests
     {
         [Theory]

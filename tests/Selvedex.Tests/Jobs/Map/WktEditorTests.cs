@@ -17,7 +17,7 @@ using Xunit;
 namespace Selvedex.Tests.Jobs.Map
 {
     /// <summary>
-    /// M9, the geometry editor (MapWktEditorPage with its WktEditorMenu), opened modally over the
+    /// The geometry editor (MapWktEditorPage with its WktEditorMenu), opened modally over the
     /// map as the form fields open it; what it draws is read on the Google map, what it returns in
     /// the caller's callback.
     /// </summary>

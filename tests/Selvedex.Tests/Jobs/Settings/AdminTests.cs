@@ -28,7 +28,7 @@ using Xunit;
 namespace Selvedex.Tests.Jobs.Settings
 {
     /// <summary>
-    /// The admin page (U7) and the reset of the local data (U8), for a device whose user is an
+    /// The admin page and the reset of the local data, for a device whose user is an
     /// admin: the test's own setup stores that device, as an approved device holds it.
     /// </summary>
     [Collection(AppCollection.Name)]

@@ -20,7 +20,7 @@ using Xunit;
 
 namespace Selvedex.Tests.Jobs.Settings
 {
-    /// <summary>The settings page (U6), opened from the flyout of the app as MainActivity started it.</summary>
+    /// <summary>The settings page, opened from the flyout of the app as MainActivity started it.</summary>
     [Collection(AppCollection.Name)]
     public class SettingsTests
     {

@@ -21,7 +21,7 @@ using Xunit;
 namespace Selvedex.Tests.Jobs.StartUp
 {
     /// <summary>
-    /// The start (A1, A2), the app's sleep and resume (A13) and its error reporting (A14), on the
+    /// The start, the app's sleep and resume and its error reporting, on the
     /// app as MainActivity started it.
     /// </summary>
     [Collection(AppCollection.Name)]

@@ -18,7 +18,7 @@ namespace Selvedex.Tests.Jobs.Sync
 {
     /// <summary>
     /// A record's page, opened as the lists open it, and the commands of its radial menu and
-    /// workflow bar that reach the server (F2 sync, F3 report, F4 delete, F7 workflow step).
+    /// workflow bar that reach the server (sync, report, delete, workflow step).
     /// </summary>
     [Collection(AppCollection.Name)]
     public class RecordCommandTests
@@ -59,7 +59,7 @@ namespace Selvedex.Tests.Jobs.Sync
             var viewModel = await Open(record);
 
             await _app.OnMain(() => { viewModel.SyncObservationCommand.Execute(null); return true; });
-            Assert.True(await _app.WaitUntil(async () => (await SyncSetup.OnServer(_app, record.Id)) != null, 20), "F2 did not send the record");
+            Assert.True(await _app.WaitUntil(async () => (await SyncSetup.OnServer(_app, record.Id)) != null, 20), "the sync did not send the record");
 
             var reports = Path.Combine(_app.ServerDataDir, "store", "reports");
             int Reports() => Directory.Exists(reports) ? Directory.GetFiles(reports).Count(f => File.ReadAllText(f).Contains(record.Id.ToString())) : 0;

@@ -30,7 +30,7 @@ using Xunit;
 namespace Selvedex.Tests.Jobs.Sync
 {
     /// <summary>
-    /// The synchronisation jobs (A3 to A12) against the server stand-in, each started from
+    /// The synchronisation jobs against the server stand-in, each started from
     /// behind the licence: the test's setup stores an approved device and the form, then calls the
     /// job's own entry.
     /// </summary>

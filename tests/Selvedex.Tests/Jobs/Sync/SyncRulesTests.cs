@@ -26,8 +26,8 @@ namespace Selvedex.Tests.Jobs.Sync
 {
     /// <summary>
     /// Rules the sync jobs rest on that the job tests leave aside: the media download's retry
-    /// after a failure, a form without a report configured (F3), and the update the server asks
-    /// for in the metadata (A4), and a change of the user's rights (A6).
+    /// after a failure, a form without a report configured, and the update the server asks
+    /// for in the metadata, and a change of the user's rights.
     /// </summary>
     [Collection(AppCollection.Name)]
     public class SyncRulesTests

@@ -114,7 +114,7 @@ namespace Selvedex.Tests.Jobs.Sync
 
         /// <summary>
         /// The device approved locally and the form on the device, fetched through the form
-        /// definition update (A5) from the metadata the server gives now.
+        /// definition update from the metadata the server gives now.
         /// </summary>
         public static async Task Start(AppFixture app)
         {
