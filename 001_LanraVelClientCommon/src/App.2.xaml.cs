@@ -1,9 +1,0 @@
-using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
-
-namespace LanraVel.Client.Common
-{
-    public partial class App : Application
-    {
-    }
-}
