@@ -13,7 +13,8 @@ namespace LanraVel.Client.Common.Views.Navigation
             InitializeComponent();
 
             // Both indices are read before any item is inserted, and the inserts below are only
-            // queued, so these positions come from the collection as InitializeComponent built it.
+            // queued, so these positions come from the collection as InitializeComponent built it;
+            // the result filter item, inserted above AboutHeader, moves userGuideItemIndex on by one.
             var lastMainItemIndex = ObsShell.Items.IndexOf(ObservationsFlyout);
             var userGuideItemIndex = ObsShell.Items.IndexOf(AboutHeader);
 
