@@ -1,4 +1,4 @@
-// Stands in for the Syncfusion.SfComboBox.XForms namespaces that 001 imports but uses nothing from
+// Stands in for the Syncfusion.SfComboBox.XForms namespaces that LanraVel.Client.Common imports but uses nothing from
 // (the combo box itself lives in Syncfusion.XForms.ComboBox); each holds only an internal placeholder.
 namespace Syncfusion.SfComboBox.XForms
 {

@@ -1,4 +1,4 @@
-// Stands in for Syncfusion's SfRangeSlider (single value, as 001 uses it): a Xamarin.Forms slider
+// Stands in for Syncfusion's SfRangeSlider (single value, as LanraVel.Client.Common uses it): a Xamarin.Forms slider
 // whose Value (two-way) stays between Minimum and Maximum and, with SnapsTo.Ticks, lands on the
 // ticks every TickFrequency from Minimum. The stand-in lays the slider out horizontally only.
 using System;
