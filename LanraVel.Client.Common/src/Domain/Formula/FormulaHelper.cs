@@ -793,13 +793,13 @@ namespace LanraVel.Client.Common.Domain.Formula
 
                     return valueToMatch.ValueStr?.ToLower() == sourceValue.Field.ValueStr?.ToLower();
                 }
-                else if ((int)sourceValue.Field.FormFieldDefinition.FieldType == 301)
+                else if (sourceValue.Field.FormFieldDefinition.FieldType == FormFieldType.ParentForm)
                 {
                     // Checking if an element has a parent or not
                     bool valueBl = ((bool?)await valueToMatch.GetValue()).GetValueOrDefault();
                     return valueBl ? selvedexObject.ParentId != null : selvedexObject.ParentId == null;
                 }
-                else if ((int)sourceValue.Field.FormFieldDefinition.FieldType == 302)
+                else if (sourceValue.Field.FormFieldDefinition.FieldType == FormFieldType.NestedForm)
                 {
                     // Checking if an element has a child or not
                     bool valueBl = ((bool?)await valueToMatch.GetValue()).GetValueOrDefault();
