@@ -13,9 +13,9 @@ namespace LanraVel.Client.Common.Views.Navigation
     {
         internal object LoadDataTemplate()
         {
-            Grid grid1 = new Grid();
+            Grid grid = new Grid();
             // A 15-unit gap, a 30-unit icon column, then the title takes the remaining width.
-            grid1.ColumnDefinitions = new ColumnDefinitionCollection
+            grid.ColumnDefinitions = new ColumnDefinitionCollection
             {
                 new ColumnDefinition { Width = new GridLength(15.0) },
                 new ColumnDefinition { Width = new GridLength(30.0) },
@@ -23,8 +23,8 @@ namespace LanraVel.Client.Common.Views.Navigation
             };
             // The background is a dynamic resource and follows theme changes, whereas the icon and
             // label colours are read once and keep their value.
-            grid1.SetDynamicResource(VisualElement.BackgroundColorProperty, "MainBackgroundColor");
-            grid1.HeightRequest = 45.0;
+            grid.SetDynamicResource(VisualElement.BackgroundColorProperty, "MainBackgroundColor");
+            grid.HeightRequest = 45.0;
 
             Image image = new Image();
             image.Margin = new Thickness(5.0, 10.0);
@@ -36,7 +36,7 @@ namespace LanraVel.Client.Common.Views.Navigation
             // The cast throws if the resource exists but is not a Color.
             icon.Color = (Color)LookUpStaticResource("InverseTextColor");
             image.Source = icon;
-            grid1.Children.Add(image);
+            grid.Children.Add(image);
 
             Label label = new Label();
             Grid.SetColumn(label, 2);
@@ -44,9 +44,9 @@ namespace LanraVel.Client.Common.Views.Navigation
             label.TextColor = (Color)LookUpStaticResource("InverseTextColor");
             label.FontSize = 20.0;
             label.VerticalTextAlignment = TextAlignment.Center;
-            grid1.Children.Add(label);
+            grid.Children.Add(label);
 
-            return grid1;
+            return grid;
         }
 
         /// <summary>
