@@ -71,6 +71,21 @@ namespace Selvedex.Tests.UnitCommon
         }
 
         [Theory]
+        [InlineData("POLYGON ((7 46, 7.1 46, 7.1 46.1, 7 46.1, 7 46), (7.02 46.02, 7.04 46.02, 7.04 46.04, 7.02 46.02))")]
+        [InlineData("MULTIPOLYGON (((7 46, 7.1 46, 7.1 46.1, 7 46.1, 7 46), (7.02 46.02, 7.04 46.02, 7.04 46.04, 7.02 46.02)), ((8 47, 8.1 47, 8.1 47.1, 8 47)))")]
+        [InlineData("GEOMETRYCOLLECTION (POINT (7 46), LINESTRING (7 46, 7.1 46.1))")]
+        [InlineData("GEOMETRYCOLLECTION (POINT (7 46), POINT (7.1 46.1))")]
+        public void Wkt_converts_every_ring_and_member_of_the_shape(string wkt)
+        {
+            var source = new NetTopologySuite.IO.WKTReader().Read(wkt);
+
+            var converted = new NetTopologySuite.IO.WKTReader().Read(WktHelper.ConvertWkt(wkt, Epsg.Wgs84, Epsg.Lv95));
+
+            Assert.Equal(source.NumGeometries, converted.NumGeometries);
+            Assert.Equal(source.NumPoints, converted.NumPoints);
+        }
+
+        [Theory]
         [InlineData(7.05, 46.05, true)]
         [InlineData(7.2, 46.05, false)]
         [InlineData(7.1, 46.05, false)]
@@ -99,6 +114,11 @@ namespace Selvedex.Tests.UnitCommon
 
             Assert.Equal(10, WktHelper.GetDistanceFromPointOnWkt(line, point), 6);
             Assert.Throws<ArgumentException>(() => WktHelper.GetPointOnWktFromDistance(line, WktHelper.GetLineStringLengthInKm(line) + 1));
+
+            // Nearest to the middle of the first segment, then nearer still to the third.
+            line = (NetTopologySuite.Geometries.LineString)new NetTopologySuite.IO.WKTReader().Read("LINESTRING (7 46, 7.1 46, 7.1 46.1, 7 46.1)");
+            var projection = WktHelper.ProjectPointOnLineStringAndGetDistance(line, new NetTopologySuite.Geometries.Coordinate(7.05, 46.09));
+            Assert.Equal(WktHelper.GetDistanceFromPointOnWkt(line, projection.ProjectedPoint), projection.Distance, 6);
         }
     }
 }

@@ -56,23 +56,37 @@ namespace Unit.Common.Tools.Map
                     }
                     return writer.Write(gf.CreateMultiLineString(multiLineString.ToArray()));
                 case "Polygon":
-                    foreach (var coordinate in geometry.Coordinates)
+                    // Each ring is converted on its own, so a hole stays a hole and every ring
+                    // stays closed.
+                    var rings = new List<NetTopologySuite.Geometries.LinearRing>();
+                    foreach (var ring in ((NetTopologySuite.Geometries.Polygon)geometry).InteriorRings.Prepend(((NetTopologySuite.Geometries.Polygon)geometry).ExteriorRing))
                     {
-                        var newcoo = Coordinates.MapCoordinatesHelper.ConvertCoordinates(new Model.Map.Shapes.UnitPoint(coordinate.X, coordinate.Y), sourceEpsg, targetEpsg);
-                        coordinates.Add(new NetTopologySuite.Geometries.Coordinate(newcoo.Longitude, newcoo.Latitude));
+                        coordinates = new List<NetTopologySuite.Geometries.Coordinate>();
+                        foreach (var coordinate in ring.Coordinates)
+                        {
+                            var newcoo = Coordinates.MapCoordinatesHelper.ConvertCoordinates(new Model.Map.Shapes.UnitPoint(coordinate.X, coordinate.Y), sourceEpsg, targetEpsg);
+                            coordinates.Add(new NetTopologySuite.Geometries.Coordinate(newcoo.Longitude, newcoo.Latitude));
+                        }
+                        rings.Add(gf.CreateLinearRing(coordinates.ToArray()));
                     }
-                    return writer.Write(gf.CreatePolygon(coordinates.ToArray()));
+                    return writer.Write(gf.CreatePolygon(rings[0], rings.Skip(1).ToArray()));
                 case "MultiPolygon":
                     var polygons = new List<NetTopologySuite.Geometries.Polygon>();
                     foreach (var geometry3 in ((NetTopologySuite.Geometries.MultiPolygon)geometry).Geometries)
                     {
-                        var coordinates3 = new List<NetTopologySuite.Geometries.Coordinate>();
-                        foreach (var coordinate in geometry3.Coordinates)
+                        // As for a polygon, each ring of the member is converted on its own.
+                        var rings3 = new List<NetTopologySuite.Geometries.LinearRing>();
+                        foreach (var ring in ((NetTopologySuite.Geometries.Polygon)geometry3).InteriorRings.Prepend(((NetTopologySuite.Geometries.Polygon)geometry3).ExteriorRing))
                         {
-                            var newcoo = Coordinates.MapCoordinatesHelper.ConvertCoordinates(new Model.Map.Shapes.UnitPoint(coordinate.X, coordinate.Y), sourceEpsg, targetEpsg);
-                            coordinates3.Add(new NetTopologySuite.Geometries.Coordinate(newcoo.Longitude, newcoo.Latitude));
+                            var coordinates3 = new List<NetTopologySuite.Geometries.Coordinate>();
+                            foreach (var coordinate in ring.Coordinates)
+                            {
+                                var newcoo = Coordinates.MapCoordinatesHelper.ConvertCoordinates(new Model.Map.Shapes.UnitPoint(coordinate.X, coordinate.Y), sourceEpsg, targetEpsg);
+                                coordinates3.Add(new NetTopologySuite.Geometries.Coordinate(newcoo.Longitude, newcoo.Latitude));
+                            }
+                            rings3.Add(new NetTopologySuite.Geometries.LinearRing(coordinates3.ToArray()));
                         }
-                        polygons.Add(new NetTopologySuite.Geometries.Polygon(new NetTopologySuite.Geometries.LinearRing(coordinates3.ToArray())));
+                        polygons.Add(new NetTopologySuite.Geometries.Polygon(rings3[0], rings3.Skip(1).ToArray()));
                     }
                     return writer.Write(gf.CreateMultiPolygon(polygons.ToArray()));
                 case "Point":
@@ -82,11 +96,8 @@ namespace Unit.Common.Tools.Map
                     var s = "GEOMETRYCOLLECTION(";
                     foreach (var geometry3 in ((NetTopologySuite.Geometries.GeometryCollection)geometry).Geometries)
                     {
-                        if (geometry3.GeometryType != "Point")
-                        {
-                            s += ConvertWkt(geometry3.ToText(), sourceEpsg, targetEpsg);
-                            s += ", ";
-                        }
+                        s += ConvertWkt(geometry3.ToText(), sourceEpsg, targetEpsg);
+                        s += ", ";
                     }
 
                     // Drops the trailing ", " added after the last converted member before closing
@@ -229,8 +240,10 @@ namespace Unit.Common.Tools.Map
                 if (point.Distance(projection) <= point.Distance(projectedPoint))
                 {
                     projectedPoint = projection;
-                    totalDistance += Coordinates.MapCoordinatesHelper.GetKmDistanceFromWgs84(new Model.Map.Shapes.UnitPoint(segmentStart.X, segmentStart.Y), new Model.Map.Shapes.UnitPoint(projection.X, projection.Y));
-                    closestPoint = totalDistance;
+                    closestPoint = totalDistance + Coordinates.MapCoordinatesHelper.GetKmDistanceFromWgs84(new Model.Map.Shapes.UnitPoint(segmentStart.X, segmentStart.Y), new Model.Map.Shapes.UnitPoint(projection.X, projection.Y));
+                    // The running total always takes the whole segment, so a later match counts
+                    // every segment before it in full.
+                    totalDistance += Coordinates.MapCoordinatesHelper.GetKmDistanceFromWgs84(new Model.Map.Shapes.UnitPoint(segmentStart.X, segmentStart.Y), new Model.Map.Shapes.UnitPoint(segmentEnd.X, segmentEnd.Y));
                 }
                 else
                 {
