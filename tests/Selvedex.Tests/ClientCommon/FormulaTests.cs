@@ -81,8 +81,11 @@ namespace Selvedex.Tests.ClientCommon
             var sameLists = Computed(FormFieldType.TextField, "IF(EQUALS_TO({0};{1});\"same\";\"different\")", $"{first.Id};{second.Id}", "6");
             var noteIsAbc = Computed(FormFieldType.TextField, "IF(EQUALS({0};\"abc\");\"abc\";\"other\")", note.Id.ToString(), "7");
             var nextYear = Computed(FormFieldType.Numeric, "ADD(GET_YEAR();1)", order: "8");
-            var record = Record(first, second, note, sameLists, noteIsAbc, nextYear);
+            var noteIsNotAbc = Computed(FormFieldType.TextField, "IF(NOT_EQUALS({0};\"abc\");\"other\";\"abc\")", note.Id.ToString(), "9");
+            var firstIsNotPier = Computed(FormFieldType.TextField, "IF(NOT_EQUALS_TO_LIST_VALUE({0};1;\"pier\");\"other\";\"pier\")", first.Id.ToString(), "10");
+            var record = Record(first, second, note, sameLists, noteIsAbc, nextYear, noteIsNotAbc, firstIsNotPier);
             Guid pier = Guid.NewGuid(), arch = Guid.NewGuid();
+            first.List = new LanraVel.Common.Model.FormDefinition.List.ListModel { Items = { new LanraVel.Common.Model.FormDefinition.List.ListItemModel { Id = pier, Value = "P;pier" } } };
             foreach (var list in new[] { first, second })
             {
                 Field(record, list.Id).Values.Add(new ListItemValueModel { Id = Guid.NewGuid(), ValueListItemId = pier });
@@ -94,6 +97,8 @@ namespace Selvedex.Tests.ClientCommon
             Assert.Equal("same", Field(record, sameLists.Id).ValueStr);
             Assert.Equal("other", Field(record, noteIsAbc.Id).ValueStr);
             Assert.Equal(DateTimeOffset.Now.Year + 1, Field(record, nextYear.Id).ValueNum);
+            Assert.Equal("other", Field(record, noteIsNotAbc.Id).ValueStr);
+            Assert.Equal("pier", Field(record, firstIsNotPier.Id).ValueStr);
             FormulaManager.Instance.Dispose(record.Id);
         }
 

@@ -737,9 +737,9 @@ namespace LanraVel.Client.Common.Domain.Formula
                     }
 
                     // EQUALS_LIST_VALUE starts true and ANDs every group, so all groups must
-                    // match. NOT_EQUALS_TO_LIST_VALUE starts false and ORs every group, so it is
-                    // true when any group matches. For example, with two groups giving true and
-                    // false, the first returns false and the second returns true.
+                    // match. NOT_EQUALS_TO_LIST_VALUE starts false and ORs every group's negation,
+                    // so it is true when any group does not match. For example, with two groups
+                    // matching and not matching, the first returns false and the second true.
                     bool retValue = Function == LanraVel.Common.Model.Enums.FormulaFunctions.EQUALS_LIST_VALUE;
 
                     for (int i = 0; i < EvaluateArguments.Count; i += 3)
@@ -770,7 +770,7 @@ namespace LanraVel.Client.Common.Domain.Formula
                         }
                         else
                         {
-                            retValue |= FormulaHelper.Others.EqualsListValue(fieldArga, (int) valueArg.ValueNum.Value,
+                            retValue |= !FormulaHelper.Others.EqualsListValue(fieldArga, (int) valueArg.ValueNum.Value,
                                 EvaluateArguments[i + 2]);
                         }
                     }
@@ -873,9 +873,8 @@ namespace LanraVel.Client.Common.Domain.Formula
                     }
 
                     // This case never sees BOOL_AND, so only AND starts true and combines with &=.
-                    // OR, EQUALS and NOT_EQUALS start false and combine with |=. The pairs are
-                    // passed to the helper together with Function, which decides how each pair is
-                    // compared.
+                    // OR, EQUALS and NOT_EQUALS start false and combine with |=. The helper
+                    // compares each pair for equality, and NOT_EQUALS takes its negation.
                     bool retValue = Function == LanraVel.Common.Model.Enums.FormulaFunctions.BOOL_AND || Function == LanraVel.Common.Model.Enums.FormulaFunctions.AND;
 
                     // Every pair is awaited in turn, even once the result is already settled. Any
@@ -888,7 +887,7 @@ namespace LanraVel.Client.Common.Domain.Formula
                         }
                         else
                         {
-                            retValue |= await FormulaHelper.Others.Equals(AttachedObject, EvaluateArguments[i], EvaluateArguments[i + 1], Function);
+                            retValue |= await FormulaHelper.Others.Equals(AttachedObject, EvaluateArguments[i], EvaluateArguments[i + 1], Function) != (Function == LanraVel.Common.Model.Enums.FormulaFunctions.NOT_EQUALS);
                         }
                     }
 
