@@ -109,7 +109,7 @@ namespace LanraVel.Client.Common.Domain.Manager
                     await TaskHelper.RunSafeNet(async () =>
                     {
 
-                        await CheckUserMetadata();
+                        var metadataChecked = await CheckUserMetadata();
 
                         // A device that is not linked skips the SignalR connection, but metadata
                         // was still checked above.
@@ -118,9 +118,10 @@ namespace LanraVel.Client.Common.Domain.Manager
                             await SingletonBase<SignalRManager>.Instance.Connect();
                         }
 
-                        // Upload, download and resubmission need an authenticated user; returning
+                        // Upload, download and resubmission need an authenticated user and checked
+                        // metadata (no update asked for, form definitions up to date); returning
                         // here still runs the finally block.
-                        if (!SingletonBase<UserManager>.Instance.IsAuthenticated)
+                        if (!SingletonBase<UserManager>.Instance.IsAuthenticated || !metadataChecked)
                             return;
 
 

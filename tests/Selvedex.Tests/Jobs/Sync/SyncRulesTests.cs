@@ -118,6 +118,14 @@ namespace Selvedex.Tests.Jobs.Sync
                 Assert.Equal(opened + 1, Opened());
                 Assert.True(UserManager.Instance.IsAuthenticated);
 
+                // Forced, from a sync: the unsent record stays on the device.
+                var unsent = await SyncSetup.NewRecord(_app, "Elm 4");
+                shown = _app.Alerts.Count;
+                var sync = _app.OnMain(() => ApplicationManager.Instance.StartSync());
+                (await _app.WaitForAlert(shown, ResStrings.AppUpdateRequired_Msg)).SetResult(false);
+                await sync;
+                Assert.False(await _app.WaitUntil(async () => await SyncSetup.OnServer(_app, unsent.Id) != null, 5), "a sync ran with an update required");
+
                 // Suggested and put off: no store, nothing imported.
                 File.WriteAllText(update, JsonSerializer.Serialize(new MobileMetadataResponse { SuggestUpdate = true }, SystemTextJsonContentSerializer.GetDefaultJsonSerializerOptions()));
                 (shown, opened) = (_app.Alerts.Count, Opened());
