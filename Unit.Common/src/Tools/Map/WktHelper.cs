@@ -56,37 +56,12 @@ namespace Unit.Common.Tools.Map
                     }
                     return writer.Write(gf.CreateMultiLineString(multiLineString.ToArray()));
                 case "Polygon":
-                    // Each ring is converted on its own, so a hole stays a hole and every ring
-                    // stays closed.
-                    var rings = new List<NetTopologySuite.Geometries.LinearRing>();
-                    foreach (var ring in ((NetTopologySuite.Geometries.Polygon)geometry).InteriorRings.Prepend(((NetTopologySuite.Geometries.Polygon)geometry).ExteriorRing))
-                    {
-                        coordinates = new List<NetTopologySuite.Geometries.Coordinate>();
-                        foreach (var coordinate in ring.Coordinates)
-                        {
-                            var newcoo = Coordinates.MapCoordinatesHelper.ConvertCoordinates(new Model.Map.Shapes.UnitPoint(coordinate.X, coordinate.Y), sourceEpsg, targetEpsg);
-                            coordinates.Add(new NetTopologySuite.Geometries.Coordinate(newcoo.Longitude, newcoo.Latitude));
-                        }
-                        rings.Add(gf.CreateLinearRing(coordinates.ToArray()));
-                    }
-                    return writer.Write(gf.CreatePolygon(rings[0], rings.Skip(1).ToArray()));
+                    return writer.Write(ConvertPolygon((NetTopologySuite.Geometries.Polygon)geometry));
                 case "MultiPolygon":
                     var polygons = new List<NetTopologySuite.Geometries.Polygon>();
                     foreach (var geometry3 in ((NetTopologySuite.Geometries.MultiPolygon)geometry).Geometries)
                     {
-                        // As for a polygon, each ring of the member is converted on its own.
-                        var rings3 = new List<NetTopologySuite.Geometries.LinearRing>();
-                        foreach (var ring in ((NetTopologySuite.Geometries.Polygon)geometry3).InteriorRings.Prepend(((NetTopologySuite.Geometries.Polygon)geometry3).ExteriorRing))
-                        {
-                            var coordinates3 = new List<NetTopologySuite.Geometries.Coordinate>();
-                            foreach (var coordinate in ring.Coordinates)
-                            {
-                                var newcoo = Coordinates.MapCoordinatesHelper.ConvertCoordinates(new Model.Map.Shapes.UnitPoint(coordinate.X, coordinate.Y), sourceEpsg, targetEpsg);
-                                coordinates3.Add(new NetTopologySuite.Geometries.Coordinate(newcoo.Longitude, newcoo.Latitude));
-                            }
-                            rings3.Add(new NetTopologySuite.Geometries.LinearRing(coordinates3.ToArray()));
-                        }
-                        polygons.Add(new NetTopologySuite.Geometries.Polygon(rings3[0], rings3.Skip(1).ToArray()));
+                        polygons.Add(ConvertPolygon((NetTopologySuite.Geometries.Polygon)geometry3));
                     }
                     return writer.Write(gf.CreateMultiPolygon(polygons.ToArray()));
                 case "Point":
@@ -107,6 +82,24 @@ namespace Unit.Common.Tools.Map
                     return s;
             }
             return "";
+
+            // Each ring is converted on its own, so a hole stays a hole and every ring stays
+            // closed.
+            NetTopologySuite.Geometries.Polygon ConvertPolygon(NetTopologySuite.Geometries.Polygon polygon)
+            {
+                var rings = new List<NetTopologySuite.Geometries.LinearRing>();
+                foreach (var ring in polygon.InteriorRings.Prepend(polygon.ExteriorRing))
+                {
+                    var ringCoordinates = new List<NetTopologySuite.Geometries.Coordinate>();
+                    foreach (var coordinate in ring.Coordinates)
+                    {
+                        var newcoo = Coordinates.MapCoordinatesHelper.ConvertCoordinates(new Model.Map.Shapes.UnitPoint(coordinate.X, coordinate.Y), sourceEpsg, targetEpsg);
+                        ringCoordinates.Add(new NetTopologySuite.Geometries.Coordinate(newcoo.Longitude, newcoo.Latitude));
+                    }
+                    rings.Add(gf.CreateLinearRing(ringCoordinates.ToArray()));
+                }
+                return gf.CreatePolygon(rings[0], rings.Skip(1).ToArray());
+            }
         }
 
         /// <summary>
@@ -241,14 +234,11 @@ namespace Unit.Common.Tools.Map
                 {
                     projectedPoint = projection;
                     closestPoint = totalDistance + Coordinates.MapCoordinatesHelper.GetKmDistanceFromWgs84(new Model.Map.Shapes.UnitPoint(segmentStart.X, segmentStart.Y), new Model.Map.Shapes.UnitPoint(projection.X, projection.Y));
-                    // The running total always takes the whole segment, so a later match counts
-                    // every segment before it in full.
-                    totalDistance += Coordinates.MapCoordinatesHelper.GetKmDistanceFromWgs84(new Model.Map.Shapes.UnitPoint(segmentStart.X, segmentStart.Y), new Model.Map.Shapes.UnitPoint(segmentEnd.X, segmentEnd.Y));
                 }
-                else
-                {
-                    totalDistance += Coordinates.MapCoordinatesHelper.GetKmDistanceFromWgs84(new Model.Map.Shapes.UnitPoint(segmentStart.X, segmentStart.Y), new Model.Map.Shapes.UnitPoint(segmentEnd.X, segmentEnd.Y));
-                }
+
+                // The running total always takes the whole segment, so a later match counts every
+                // segment before it in full.
+                totalDistance += Coordinates.MapCoordinatesHelper.GetKmDistanceFromWgs84(new Model.Map.Shapes.UnitPoint(segmentStart.X, segmentStart.Y), new Model.Map.Shapes.UnitPoint(segmentEnd.X, segmentEnd.Y));
 
                 previousPoint = currentPoint;
             }
